@@ -1,0 +1,16 @@
+using Evribex.Tracking.Logistic.Mobile.Enums;
+using Evribex.Tracking.Logistic.Mobile.Enums.CustomFields;
+
+namespace Evribex.Tracking.Logistic.Mobile.Common
+{
+    public static class DynamicPropertiesModelValidator
+    {
+        /// <summary>
+        /// Returns Success for every input, including null.
+        /// </summary>
+        public static MasterDataStatus CheckForMasterData(RootObject inputsRootObject)
+        {
+            return MasterDataStatus.Success;
+        }
+    }
+}

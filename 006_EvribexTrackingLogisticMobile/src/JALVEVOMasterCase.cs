@@ -1,0 +1,17 @@
+using Evribex.Tracking.Logistic.Mobile.Model;
+
+namespace Evribex.Tracking.Logistic.Mobile
+{
+    public class JALVEVOMasterCase : RegexResolver
+    {
+        public override ResolverResult Resolve(RItemTypeDescriptor itemTypeDescriptor, string code)
+        {
+            var result = base.Resolve(itemTypeDescriptor, code);
+            if (result.ItemType != ItemType.Unidentified)
+            {
+                result.OverrideItemType(ItemType.JALVEVOMasterCase);
+            }
+            return result;
+        }
+    }
+}
