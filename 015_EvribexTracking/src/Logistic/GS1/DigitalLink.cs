@@ -354,8 +354,8 @@ namespace Evribex.Tracking.Logistic.GS1
 
             var parsed = values.Values.OfType<PrimaryKeyValue>().OrderBy(p => p.Position).Select(p => p.Key.AI).ToArray();
 
-            // A path that fits no pattern only fails here when CheckAssociations is set.
-            if (!WalksThePath(parsed, out var walkedPath) && options.HasFlag(ParseOptions.CheckAssociations))
+            // A path that fits no pattern fails; there is no link type to give it.
+            if (!WalksThePath(parsed, out var walkedPath))
             {
                 reason = "invalid path";
                 return false;

@@ -4,7 +4,7 @@ using System.Globalization;
 using System.Linq;
 using System.Text;
 using static Evribex.Tracking.Logistic.GS1.AI;
-using static Evribex.Tracking.Logistic.GS1.GS1Alphabet;
+using static Evribex.Tracking.Logistic.GS1.Compression.GS1Alphabet;
 
 namespace Evribex.Tracking.Logistic.GS1.Compression
 {

@@ -3,7 +3,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using static Evribex.Tracking.Logistic.GS1.AI;
-using static Evribex.Tracking.Logistic.GS1.GS1Alphabet;
+using static Evribex.Tracking.Logistic.GS1.Compression.GS1Alphabet;
 
 namespace Evribex.Tracking.Logistic.GS1.Compression
 {
@@ -140,7 +140,7 @@ namespace Evribex.Tracking.Logistic.GS1.Compression
             // Ungrouped values are written in AI order, each with its own digit key.
             foreach (var value in valueById.Values.OrderBy(v => v.AI))
             {
-                writer.WriteGS1AIKey(ToIdString(value.AI));
+                writer.WriteGS1AIKey(value.AI.ToIdString());
                 writer.WriteValue(value);
             }
 

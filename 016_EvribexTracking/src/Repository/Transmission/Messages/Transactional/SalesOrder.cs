@@ -25,7 +25,7 @@ namespace Evribex.Tracking.Repository.Transmission.Messages.Transactional
         /// omits any of them, even an empty list.
         /// </summary>
         [DataMember(Name = "products", IsRequired = true)]
-        public List<Evribex.Tracking.Repository.Transmission.Interfaces.Objects.Product> Products { get; set; }
+        public List<Product> Products { get; set; }
 
         [DataMember(Name = "relatedDocuments", IsRequired = true)]
         public List<string> RelatedDocuments { get; set; }
@@ -35,10 +35,10 @@ namespace Evribex.Tracking.Repository.Transmission.Messages.Transactional
         /// business entity.
         /// </summary>
         [DataMember(Name = "stockOwner", IsRequired = true)]
-        public Interfaces.Objects.FinancialBusinessEntity StockOwner { get; set; }
+        public FinancialBusinessEntity StockOwner { get; set; }
 
         [DataMember(Name = "soldTo", IsRequired = true)]
-        public Interfaces.Objects.FinancialBusinessEntity SoldTo { get; set; }
+        public FinancialBusinessEntity SoldTo { get; set; }
 
         [DataMember(Name = "destination", IsRequired = true)]
         public Interfaces.Objects.BusinessEntity Destination { get; set; }

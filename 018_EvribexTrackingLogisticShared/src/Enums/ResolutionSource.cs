@@ -1,0 +1,13 @@
+namespace Evribex.Tracking.Logistic.Shared.Enums
+{
+    /// <summary>
+    /// Where the resolution of an item came from.
+    /// </summary>
+    public enum ResolutionSource
+    {
+        Unknown,
+        Code,
+        ProductMaster,
+        Server
+    }
+}
