@@ -25,7 +25,8 @@ public enum EnumValidationStatus
     Undefined,
     Optional,
     Invalid,
-    Valid
+    Valid,
+    None = Undefined
 }
 
 public enum DisplayStatus

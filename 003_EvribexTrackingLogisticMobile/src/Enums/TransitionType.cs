@@ -2,9 +2,6 @@ namespace Evribex.Tracking.Logistic.Mobile.Enums
 {
     public enum TransitionType
     {
-        /// <summary>
-        /// None is -1 so that Default stays at zero.
-        /// </summary>
         None = -1,
         Default = 0,
         Fade,
@@ -13,6 +10,18 @@ namespace Evribex.Tracking.Logistic.Mobile.Enums
         SlideFromLeft,
         SlideFromRight,
         SlideFromTop,
-        SlideFromBottom
+        SlideFromBottom,
+
+        // The callers' names for these animations.
+        Root = Default,
+        Reset = Default,
+        DynamicPropertiesAndMainMenu = Fade,
+        CarouselLeft = SlideFromLeft,
+        FromRightTransition = SlideFromRight,
+        SlideLeftIn = SlideFromRight,
+        Dismiss = SlideFromTop,
+        ModalSlideDown = SlideFromTop,
+        Modal = SlideFromBottom,
+        ModalAnimated = SlideFromBottom
     }
 }
