@@ -43,6 +43,8 @@ public abstract partial class BaseRealmGate : IHostedService
 
     public abstract RealmConfiguration GetRealmConfiguration(string path, byte[] key);
 
+    protected abstract Realm OpeningCeremony(Realm realm);
+
     public BaseRealmGate(Microsoft.Extensions.Logging.ILogger logger, IDeviceInfo deviceInfo, string storagePath)
     {
         this.logger = logger;

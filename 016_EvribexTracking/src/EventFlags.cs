@@ -53,5 +53,15 @@ public enum EventFlags
     /// and 16384, so ANDing with this mask clears those flags but keeps 128
     /// (IsDocumentEventPreparation) and 512 (EventConsumed).
     /// </summary>
+    IrrelevantTrackingEvent = 1,
+    NotSendableWithDefaultSync = 2,
+    CompletedByUser = 4,
+    // The callers' names for the flags above.
+    SavedByMobile = IsNotFinalized,
+    FromMobile = IsCreatedOnMobile,
+    ProductTracking = ProductTrack,
+    DispatchAdviceTracking = DispatchAdviceTrack,
+    PartiallyTracked = PartialTracked,
+
     TRANSMISSION_PARTNER_FLAG_MASK = int.MaxValue - 32112
 }

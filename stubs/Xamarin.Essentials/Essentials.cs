@@ -19,6 +19,16 @@ namespace Xamarin.Essentials
         public static bool IsMainThread => Xamarin.Forms.Device.PlatformServices == null || !Xamarin.Forms.Device.IsInvokeRequired;
     }
 
+    /// <summary>
+    /// The app's folders: under EVRIBEX_APP_DATA when set, else under the user's local application data.
+    /// </summary>
+    public static class FileSystem
+    {
+        public static string AppDataDirectory =>
+            System.IO.Directory.CreateDirectory(Environment.GetEnvironmentVariable("EVRIBEX_APP_DATA")
+                ?? System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Evribex")).FullName;
+    }
+
     public static class DeviceDisplay
     {
         /// <summary>

@@ -75,7 +75,7 @@ namespace Evribex.Tracking.Logistic.Mobile.Model
             // event type.
             if (mode.IsDocumentCreateOnlyOperation())
             {
-                var documentType = Extensions.Helper.DetermineDocumentType(mode);
+                var documentType = Helper.DetermineDocumentType(mode);
                 return realm.All<RDocument>()
                     .Where(d => (d.DocumentNumber != default) && d.DocumentNumber.Equals(documentNumber, StringComparison.OrdinalIgnoreCase)
                         && d.DocumentType == documentType.ToString() && !d.DocumentUid.Equals(currentDocumentUid, StringComparison.OrdinalIgnoreCase) && !d.IsSynchronized)
@@ -84,8 +84,8 @@ namespace Evribex.Tracking.Logistic.Mobile.Model
             }
             else
             {
-                var documentType = Extensions.Helper.GetDocumentTypeByMode(mode);
-                var eventType = Extensions.Helper.GetEventType(mode);
+                var documentType = Helper.GetDocumentTypeByMode(mode);
+                var eventType = Helper.GetEventType(mode);
 
                 // The event filter runs after this call, outside the Realm query.
                 return TempHackExtensions.ToListHackP1(realm.All<RDocument>()

@@ -14,6 +14,15 @@ namespace Evribex.Tracking.Logistic
         VendingMachineGroup = 7,
         Transport = 8,
         Route = 9,
-        Factory = 10
+        Factory = 10,
+        Seller = 11,
+        Buyer = 12,
+        DispatchPoint = 13,
+        Distribution = 14,
+        SystemOwner = 15,
+        CarrierTransporter = 16,
+        Consignor = 17,
+        Recipient = 18,
+        Supplier = 19
     }
 }

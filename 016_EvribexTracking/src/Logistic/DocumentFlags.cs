@@ -9,6 +9,9 @@ namespace Evribex.Tracking.Logistic
     public enum DocumentFlags
     {
         None = 0,
+        ReferencedOrderInfo = 1,
+        ObjectEventDocumentSendable = 2,
+        M1_CUSTOM_DOCUMENT = 4,
         OrderInfoShipped = 4096,
         OrderInfoCancelled = 8192,   //order info cancelled
         IsCompleted = 16384,

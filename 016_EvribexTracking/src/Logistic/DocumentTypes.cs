@@ -23,6 +23,11 @@ namespace Evribex.Tracking.Logistic
         GoodsReceipt = 20,
         PaymentReceipt = 21,
         DtsWayBill = 22,
-        Batch = 23
+        Batch = 23,
+        AssignTransportUnit = 24,
+        PreparedPackaging = 25,
+        ReceivingProtocol = 26,
+        Delivery = 27,
+        NotApplicable = 254
     }
 }
