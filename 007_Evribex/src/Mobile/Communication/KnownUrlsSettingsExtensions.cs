@@ -71,7 +71,7 @@ namespace Evribex.Mobile.Communication {
 
 			// Each value is "certificate;device;transmission;external;description"; fewer than
 			// five parts throws and the entry is logged and skipped. The token bases then derive
-			// from the certificate URL.
+			// from the certificate URL, and the other services' bases from the device URL.
 			var serverKeys = appSettings.AppSettingKeys.Where(k => k.StartsWith("ServerSetting_")).ToList();
 			ILogger<KnownUrls> logger = null;
 			foreach (var sKey in serverKeys) {
@@ -84,6 +84,11 @@ namespace Evribex.Mobile.Communication {
 						BaseDeviceTransmissionServices = configParsed[2],
 						BaseExternalSystemServices = configParsed[3],
 						Description = configParsed[4],
+						BaseBasicStockControl = new Uri(new Uri(configParsed[1]), "../BasicStockControl/v1/").ToString(),
+						BaseNotification = new Uri(new Uri(configParsed[1]), "../Live/").ToString(),
+						BaseTrackingService = new Uri(new Uri(configParsed[1]), "../Tracking/v1/").ToString(),
+						BaseAuditService = new Uri(new Uri(configParsed[1]), "../Audit/devicedump/").ToString(),
+						BaseAggregationService = new Uri(new Uri(configParsed[1]), "../Aggregation/v1/").ToString(),
 					});
 				}
 				catch (Exception e) {
