@@ -1,5 +1,4 @@
 using Evribex.Tracking.Logistic.Mobile.Views;
-using Evribex.Tracking.Logistic.Mobile.Views.ContentTemplates;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -8,8 +8,6 @@ using Xamarin.Forms;
 using Evribex.Tracking.Logistic.Mobile.Controls;
 using Evribex.Tracking.Logistic.Mobile.Enums;
 using Evribex.Tracking.Logistic.Mobile.UI;
-using Evribex.Tracking.Logistic.Mobile.Device;
-using Evribex.Tracking.Logistic.Shared.Helpers;
 using AppResources = Evribex.Tracking.Logistic.Mobile.Properties.Resources;
 
 namespace Evribex.Tracking.Logistic.Mobile

@@ -15,24 +15,14 @@ using Microsoft.Extensions.Logging;
 
 using Acr.UserDialogs;
 
-using Evribex.Library.Mobile.Scanner.Interface;
-using Evribex.Library.Mobile.Scanner.Concepts;
 
 using Evribex.Tracking.Logistic.Mobile.UI;
 using Evribex.Tracking.Logistic.Mobile.Common;
 using Evribex.Tracking.Logistic.Mobile.Services;
-using Evribex.Tracking.Logistic.Shared.Helpers;
 using Evribex.Tracking.Logistic.Mobile.Enums;
 using Evribex.Tracking.Logistic.Mobile.Helpers;
 using Evribex.Tracking.Logistic.Mobile.Geolocation;
-using Evribex.Tracking.Logistic.Mobile.Data.Context;
-using Evribex.Tracking.Logistic.Mobile.Database.Contexts;
-using Evribex.Tracking.Logistic.Mobile.Synchronization.Utilities;
 using Evribex.Tracking.Logistic.Mobile.Application;
-using Evribex.Tracking.Logistic.Mobile.Data.Contracts;
-using Evribex.Tracking.Logistic.Mobile.Device;
-using Evribex.Tracking.Logistic.Mobile.Printing.Printers;
-using Evribex.Tracking.Logistic.Mobile.Printing;
 
 using Evribex.Tracking.Logistic.Mobile.Views;
 using Evribex.Tracking.Logistic.Mobile.ViewModels;

@@ -1,11 +1,7 @@
 using Acr.UserDialogs;
 using Evribex.Tracking.Logistic.Mobile.Helpers;
 using Evribex.Tracking.Logistic.Mobile.Model;
-using Evribex.Tracking.Logistic.Mobile.Model.Extensions;
-using Evribex.Tracking.Logistic.Mobile.Outputs;
 using Evribex.Tracking.Logistic.Mobile.Properties;
-using Evribex.Tracking.Logistic.Mobile.Resolvers;
-using Evribex.Tracking.Logistic.Mobile.Services.Interfaces;
 using Evribex.Tracking.Logistic.Mobile.UI;
 using ObservableComputations;
 using Realms;

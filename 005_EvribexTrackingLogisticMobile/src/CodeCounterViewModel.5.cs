@@ -5,25 +5,16 @@ using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
-using Evribex.Tracking.Logistic.Mobile.Business.Concepts;
-using Evribex.Tracking.Logistic.Mobile.Data;
 using Evribex.Tracking.Logistic.Mobile.Enums;
 using Evribex.Tracking.Logistic.Mobile.UI;
-using Evribex.Tracking.Logistic.Mobile.Packing;
 using Evribex.Tracking.Logistic.Mobile.Model;
 using Evribex.Tracking.Logistic.Mobile.Services;
 using Evribex.Tracking.Logistic.Mobile.Common;
-using Evribex.Tracking.Logistic.Mobile.Common.Enums;
 using Evribex.Tracking.Logistic.Mobile.Properties;
-using Evribex.Tracking.Logistic.Mobile.Business.ItemDescription;
 using Realms;
 using System.Drawing;
 using Microsoft.Extensions.Logging;
-using Evribex.Library.Mobile.Concepts;
-using Evribex.Library.Mobile.Scanner;
-using Evribex.Tracking.Logistic.Mobile.Upgrade;
 using Evribex.Tracking.Logistic.Mobile.Helpers;
-using Evribex.Tracking.Logistic.Shared.Helpers;
 
 namespace Evribex.Tracking.Logistic.Mobile
 {

@@ -1,6 +1,4 @@
 using System;
-using Evribex.Tracking.Logistic.Mobile.Common.Component;
-using Evribex.Tracking.Logistic.Mobile.Common.Interface;
 using Evribex.Tracking.Logistic.Mobile.Properties;
 using Evribex.Tracking.Logistic.Mobile.UI;
 using Evribex.Tracking.Logistic.Mobile.Views;

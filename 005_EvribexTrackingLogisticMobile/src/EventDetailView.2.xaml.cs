@@ -1,7 +1,5 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Evribex.Tracking.Logistic.Mobile.Common.Utilities;
-using Evribex.Tracking.Logistic.Mobile.Common.ViewModels;
 using Evribex.Tracking.Logistic.Mobile.UI;
 using Evribex.Tracking.Logistic.Mobile.Views;
 

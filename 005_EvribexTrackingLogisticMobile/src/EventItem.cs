@@ -1,4 +1,3 @@
-using Evribex.Tracking.Logistic.Mobile.Common.Enums;
 using Evribex.Tracking.Logistic.Mobile.Enums;
 using Evribex.Tracking.Logistic.Mobile.Helpers;
 using Evribex.Tracking.Logistic.Mobile.Model;

@@ -1,4 +1,3 @@
-using Evribex.Tracking.Logistic.Mobile.Business.Concepts;
 using Evribex.Tracking.Logistic.Mobile.Controls.EventList;
 using Evribex.Tracking.Logistic.Mobile.Enums;
 using Evribex.Tracking.Logistic.Mobile.Views;

@@ -10,8 +10,6 @@ using Plugin.Iconize;
 
 using Realms;
 
-using Evribex.Library.Mobile.Concepts;
-using Evribex.Tracking.Logistic.Mobile.Business.Concepts;
 using Evribex.Tracking.Logistic.Mobile.Model;
 using Evribex.Tracking.Logistic.Mobile.UI;
 using Evribex.Tracking.Logistic.Mobile.Services;

@@ -2,7 +2,6 @@ using Evribex.Tracking.Logistic.Mobile.Model;
 using Microsoft.Extensions.Logging;
 using System.Drawing;
 using Evribex.Tracking.Logistic.Mobile.UI;
-using Xamarin.CommunityToolkit.ObjectModel;
 
 namespace Evribex.Tracking.Logistic.Mobile
 {

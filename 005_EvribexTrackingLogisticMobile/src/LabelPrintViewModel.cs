@@ -9,8 +9,6 @@ namespace Evribex.Tracking.Logistic.Mobile
 {
     using Acr.UserDialogs;
     using Evribex.Tracking.Logistic.Mobile.Application;
-    using Evribex.Tracking.Logistic.Mobile.Business.Concepts;
-    using Evribex.Tracking.Logistic.Mobile.Dto;
     using Evribex.Tracking.Logistic.Mobile.Enums;
     using Evribex.Tracking.Logistic.Mobile.Framework.Application.Printer;
     using Evribex.Tracking.Logistic.Mobile.Helpers;

@@ -1,4 +1,3 @@
-using Evribex.Tracking.Logistic.Mobile.Device;
 using Evribex.Tracking.Logistic.Mobile.Helpers;
 using Xamarin.Essentials;
 using Xamarin.Forms;

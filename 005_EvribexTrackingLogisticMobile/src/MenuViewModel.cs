@@ -7,7 +7,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
-using Evribex.Library.Mobile.Scanner;
 using Evribex.Tracking.Logistic.Mobile.Application;
 using Evribex.Tracking.Logistic.Mobile.Common;
 using Evribex.Tracking.Logistic.Mobile.Enums;

@@ -2,7 +2,6 @@ using Evribex.Tracking.Logistic.Mobile.Enums;
 using Evribex.Tracking.Logistic.Mobile.ViewModels;
 using Evribex.Tracking.Logistic.Mobile.Views;
 using System;
-using Xamarin.CommunityToolkit.Effects;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,7 +1,3 @@
-using Evribex.Tracking.Logistic.Mobile.Data.Attributes;
-using Evribex.Tracking.Logistic.Mobile.Data.Input;
-using Evribex.Tracking.Logistic.Mobile.Data.Model;
-using Evribex.Tracking.Logistic.Mobile.Synthesis;
 using Newtonsoft.Json;
 using Serilog;
 using System;

@@ -1,7 +1,4 @@
-using Evribex.Tracking.Logistic.Mobile.Business.Concepts;
-using Evribex.Tracking.Logistic.Mobile.Notifications;
 using Evribex.Tracking.Logistic.Mobile.Services;
-using Evribex.Tracking.Logistic.Mobile.Ui;
 using Evribex.Tracking.Logistic.Mobile.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,4 +1,3 @@
-using Evribex.Tracking.Logistic.Mobile.Data.Model;
 
 namespace Evribex.Tracking.Logistic.Mobile
 {

@@ -1,6 +1,5 @@
 using Acr.UserDialogs;
 using Evribex.Tracking.Logistic.Mobile.Application;
-using Evribex.Tracking.Logistic.Mobile.Resources;
 using Evribex.Tracking.Logistic.Mobile.Services;
 using Evribex.Tracking.Logistic.Mobile.Synchronization;
 using Evribex.Tracking.Logistic.Mobile.UI;

@@ -3,14 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
-using Evribex.Tracking.Logistic.Mobile.Data;
-using Evribex.Tracking.Logistic.Mobile.Device;
 using Evribex.Tracking.Logistic.Mobile.Enums;
 using Evribex.Tracking.Logistic.Mobile.Helpers;
 using Evribex.Tracking.Logistic.Mobile.Model;
 using Evribex.Tracking.Logistic.Mobile.Properties;
 using Evribex.Tracking.Logistic.Mobile.Synchronization;
-using Evribex.Tracking.Logistic.Shared.Helpers;
 using Microsoft.Extensions.DependencyInjection;
 using Serilog;
 

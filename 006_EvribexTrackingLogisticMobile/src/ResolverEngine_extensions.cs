@@ -1,4 +1,3 @@
-using Evribex.Tracking.Logistic.Mobile.Data;
 using System;
 using System.Collections.Generic;
 using Microsoft.Extensions.DependencyInjection;

@@ -4,7 +4,6 @@ using Evribex.Tracking.Logistic.Mobile.Helpers;
 using Evribex.Tracking.Logistic.Mobile.Model;
 using Evribex.Tracking.Logistic.Mobile.Enums;
 using Evribex.Tracking.Logistic.Mobile.Properties;
-using Evribex.Tracking.Logistic.Shared.Helpers;
 
 namespace Evribex.Tracking.Logistic.Mobile
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Evribex.Tracking.Logistic.Mobile.Model;
-using Evribex.Tracking.Logistic.Shared.Contracts;
 using Serilog;
 
 namespace Evribex.Tracking.Logistic.Mobile

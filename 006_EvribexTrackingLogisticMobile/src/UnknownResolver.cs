@@ -1,5 +1,4 @@
 using Evribex.Tracking.Logistic.Mobile.Model;
-using Evribex.Tracking.Logistic.Shared.Contracts;
 
 namespace Evribex.Tracking.Logistic.Mobile
 {

@@ -1,4 +1,3 @@
-using Evribex.Library.Mobile.Scanner;
 using Evribex.Tracking.Logistic.Mobile.Enums;
 using System;
 using System.Collections.Generic;

@@ -29,6 +29,25 @@ namespace Xamarin.Essentials
                 ?? System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Evribex")).FullName;
     }
 
+    public enum NetworkAccess
+    {
+        Unknown,
+        None,
+        Local,
+        ConstrainedInternet,
+        Internet
+    }
+
+    /// <summary>
+    /// The device's network; the host can take it away (SetNetworkAccess).
+    /// </summary>
+    public static class Connectivity
+    {
+        public static NetworkAccess NetworkAccess { get; private set; } = NetworkAccess.Internet;
+
+        public static void SetNetworkAccess(NetworkAccess access) => NetworkAccess = access;
+    }
+
     public static class DeviceDisplay
     {
         /// <summary>

@@ -1,5 +1,4 @@
 using Evribex.Tracking.Logistic.Mobile.Enums;
-using Evribex.Tracking.Logistic.Mobile.Enums.CustomFields;
 
 namespace Evribex.Tracking.Logistic.Mobile.Common
 {

@@ -3,7 +3,6 @@ namespace Evribex.Tracking.Logistic.Mobile.Model
     using System.Collections.Generic;
     using System.Linq;
     using Evribex.Tracking.Logistic.Mobile.Application;
-    using Evribex.Tracking.Logistic.Mobile.Common.Enums;
     using Evribex.Tracking.Logistic.Mobile.Enums;
     using Evribex.Tracking.Logistic.Mobile.Storage;
 

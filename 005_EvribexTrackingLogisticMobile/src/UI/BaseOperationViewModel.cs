@@ -13,7 +13,6 @@ using System.Collections;
 using Evribex.Tracking.Logistic.Mobile.Synchronization;
 using Microsoft.Extensions.Logging;
 using Evribex.Tracking.Logistic.Mobile.Geolocation;
-using Evribex.Tracking.Logistic.Mobile.BusinessRules;
 using Evribex.Tracking.Logistic.Mobile.Application;
 using Evribex.Tracking.Logistic.Mobile.Properties;
 

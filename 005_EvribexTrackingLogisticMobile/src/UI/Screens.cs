@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using Evribex.Tracking.Logistic.Mobile.Business.Concepts;
 using Evribex.Tracking.Logistic.Mobile.Enums;
 
 namespace Evribex.Tracking.Logistic.Mobile.UI

@@ -1,4 +1,3 @@
-using Evribex.Tracking.Logistic.Mobile.Business.Concepts;
 using Xamarin.Forms;
 
 namespace Evribex.Tracking.Logistic.Mobile.UI

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Evribex.Tracking.Logistic.Mobile.Common.Model;
 using Realms;
 using MongoDB.Bson;
 

@@ -1,4 +1,3 @@
-using Evribex.Tracking.Logistic.Mobile.Common.Model;
 using MongoDB.Bson;
 using Realms;
 

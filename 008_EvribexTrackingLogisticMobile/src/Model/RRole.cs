@@ -1,6 +1,5 @@
 using System.Linq;
 
-using Evribex.Tracking.Logistic.Mobile.Common.Model;
 using MongoDB.Bson;
 using Realms;
 

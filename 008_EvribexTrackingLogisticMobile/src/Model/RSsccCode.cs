@@ -1,5 +1,4 @@
 using System;
-using Evribex.Tracking.Logistic.Mobile.Common.Model;
 using Realms;
 
 namespace Evribex.Tracking.Logistic.Mobile.Model

@@ -1,7 +1,4 @@
 using System;
-using Evribex.Library.Mobile.Concepts;
-using Evribex.Tracking.Logistic.Mobile.Common.Enum;
-using Evribex.Tracking.Logistic.Mobile.Resource;
 using Realms;
 using PropertyChanged;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Linq.Expressions;
-using Evribex.Library.Mobile.Concepts;
 using MongoDB.Bson;
 using Newtonsoft.Json;
 using Realms;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using AutoMapper;
-using Evribex.Library.Mobile.Concepts;
 using Evribex.Tracking.Contract.ComplexType;
 using Evribex.Tracking.Contract.Event;
 using Evribex.Tracking.Logistic.Helpers;

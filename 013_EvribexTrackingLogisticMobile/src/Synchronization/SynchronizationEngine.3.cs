@@ -3,7 +3,6 @@ using Evribex.Tracking.Logistic.Mobile.Enums;
 using Evribex.Tracking.Logistic.Mobile.Helpers;
 using Evribex.Tracking.Logistic.Mobile.Model;
 using Evribex.Tracking.Logistic.Mobile.Properties;
-using Evribex.Tracking.Logistic.Shared.Helpers;
 using Evribex.Tracking.Logistic.Transmissions;
 using Evribex.Tracking.Logistic.Transmissions.Messages;
 using Evribex.Tracking.Repository.Transmission.Interfaces.Messages;

@@ -9,25 +9,14 @@ using System.Threading.Tasks;
 using Evribex.Tracking.Contract;
 using Evribex.Tracking.Contract.Document;
 using Evribex.Tracking.Contract.Event;
-using Evribex.Tracking.Contract.Device;
 using Evribex.Tracking.Logistic;
 using Evribex.Tracking.Logistic.Mobile.Application;
 using Evribex.Tracking.Logistic.Mobile.Common;
-using Evribex.Tracking.Logistic.Mobile.Data;
 using Evribex.Tracking.Logistic.Mobile.Model;
-using Evribex.Tracking.Logistic.Mobile.Business.BusinessEntities;
-using Evribex.Tracking.Logistic.Mobile.Business.TrackingInformation;
-using Evribex.Tracking.Logistic.Mobile.Business.TrackingInformation.Preprocessing;
-using Evribex.Tracking.Logistic.Mobile.Business.BusinessEntities.Validation;
-using Evribex.Tracking.Logistic.Mobile.Business.Generic;
 using Evribex.Tracking.Logistic.Mobile.Communication;
-using Evribex.Tracking.Logistic.Mobile.LiveNotification;
 using Evribex.Tracking.Logistic.Mobile.Properties;
-using Evribex.Tracking.Logistic.LiveNotification.Messages;
-using Evribex.Tracking.Repository.Transmission.Interfaces.Documents;
 using Evribex.Tracking.Repository.Transmission.Interfaces.Messages;
 using Evribex.Tracking.Repository.Transmission.Interfaces.Objects;
-using Evribex.Tracking.Logistic.Mobile.Business.TrackingInformation.Synchronization;
 
 namespace Evribex.Tracking.Logistic.Mobile.Synchronization
 {

@@ -6,7 +6,6 @@ using Evribex.Tracking.Logistic.Mobile.Model;
 using Evribex.Tracking.Repository.Transmission.Interfaces.Messages;
 using Evribex.Tracking.Repository.Transmission.Interfaces.Objects;
 using Evribex.Tracking.Repository.Transmission.Messages;
-using Evribex.Tracking.Logistic.Shared.Helpers;
 using HEventTypeDescriptor = Evribex.Tracking.Logistic.Mobile.HEventTypeDescriptor;
 using HItemTypeDescriptor = Evribex.Tracking.Logistic.Mobile.HItemTypeDescriptor;
 using HSsccCode = Evribex.Tracking.Logistic.Transmissions.HSsccCode;

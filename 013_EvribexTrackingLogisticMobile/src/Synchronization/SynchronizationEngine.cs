@@ -1,6 +1,5 @@
 using AutoMapper;
 
-using Evribex.Library.Mobile.Concepts.Events;
 using Evribex.Tracking.Contract;
 using Evribex.Tracking.Logistic.Mobile.Application;
 using Evribex.Tracking.Logistic.Mobile.Communication;
@@ -8,7 +7,6 @@ using Evribex.Tracking.Logistic.Mobile.Model;
 using Evribex.Tracking.Logistic.Mobile.Properties;
 using Evribex.Tracking.Logistic.Mobile.Storage;
 using Evribex.Tracking.Logistic.Mobile.UI;
-using Evribex.Tracking.Repository.Transmission.Interfaces.BusinessEntity;
 using Evribex.Tracking.Repository.Transmission.Interfaces.Messages;
 using Evribex.Tracking.Repository.Transmission.Interfaces.Objects;
 
@@ -72,7 +70,7 @@ public partial class SynchronizationEngine
 
             // With no network no step runs; the result is returned as failed with a warning title,
             // and the finally block still hides the dialog.
-            if (!Device.NetworkService.IsConnected())
+            if (!NetworkService.IsConnected())
             {
                 logger.LogInformation("SynchronizeEngine:Synchronize Device IS NOT connected!");
 

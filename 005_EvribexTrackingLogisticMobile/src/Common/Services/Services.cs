@@ -1,5 +1,4 @@
 using Evribex.Tracking.Logistic.Mobile.Application;
-using Evribex.Tracking.Logistic.Mobile.Device;
 using Evribex.Tracking.Logistic.Mobile.Storage;
 using Microsoft.AppCenter.Crashes;
 using Microsoft.Extensions.DependencyInjection;

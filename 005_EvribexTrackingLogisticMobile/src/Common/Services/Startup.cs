@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using Evribex.Tracking.Logistic.Mobile.Application;
-using Evribex.Tracking.Logistic.Mobile.Business.Concepts;
 using Evribex.Tracking.Logistic.Mobile.Communication;
 using Evribex.Tracking.Logistic.Mobile.Scanner;
 using Evribex.Tracking.Logistic.Mobile.Services;

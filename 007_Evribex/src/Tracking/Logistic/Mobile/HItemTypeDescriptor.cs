@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Newtonsoft.Json;
-using Evribex.Library.Mobile.Code.Identity;
 
 namespace Evribex.Tracking.Logistic.Mobile
 {

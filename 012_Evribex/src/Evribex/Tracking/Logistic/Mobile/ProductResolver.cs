@@ -60,7 +60,7 @@ namespace Evribex.Tracking.Logistic.Mobile
 
             try
             {
-                if (!Device.NetworkService.IsConnected())
+                if (!NetworkService.IsConnected())
                 {
                     // The message box is marshalled to the UI thread because this method may
                     // continue on a background thread after an await.
@@ -185,7 +185,7 @@ namespace Evribex.Tracking.Logistic.Mobile
 
             try
             {
-                if (!Device.NetworkService.IsConnected())
+                if (!NetworkService.IsConnected())
                 {
                     return null;
                 }

@@ -2,13 +2,9 @@ using Evribex.Tracking.Logistic.Mobile.Application;
 using System;
 using System.Linq;
 using Evribex.Tracking.Logistic.Mobile.Common;
-using Evribex.Tracking.Logistic.Mobile.Validation;
 using Realms;
 using Evribex.Tracking.Logistic.Mobile.Properties;
 using Evribex.Tracking.Logistic.Mobile.Enums;
-using Evribex.Tracking.Logistic.Mobile.Data.Archive.Helpers;
-using Evribex.Tracking.Logistic.Mobile.Data.Archive.Model;
-using Evribex.Library.Mobile.Concepts;
 using Evribex.Tracking.Logistic.Mobile.Storage;
 
 namespace Evribex.Tracking.Logistic.Mobile.Model

@@ -4,7 +4,6 @@ using Evribex.Tracking.Logistic.Mobile.Model;
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using Evribex.Tracking.Logistic.ReportingInterface;
 using Evribex.Tracking.Repository.Transmission.Interfaces.Messages;
 using Evribex.Tracking.Repository.Transmission.Interfaces.Objects;
 using System.Threading;
@@ -75,9 +74,9 @@ namespace Evribex.Tracking.Logistic.Mobile.Services
 					if (token.IsCancellationRequested) { token.ThrowIfCancellationRequested(); }
 					// An event still marked as transmitting goes back to not synchronized once the
 					// server has reported on it.
-					if (e.evt.Event.SyncState == (byte)Core.Concepts.SyncState.Transmitting)
+					if (e.evt.Event.SyncState == (byte)SyncState.Transmitting)
                     {
-                        e.evt.Event.SyncState = (byte)Core.Concepts.SyncState.NotSynchonized;
+                        e.evt.Event.SyncState = (byte)SyncState.NotSynchonized;
                     }
                     //associate the retrieved status with the correct event.
                     e.evt.Event.LastUpdateDate = e.status.LastUpdateDate;
