@@ -10,6 +10,7 @@ using Evribex.Tracking.Repository.Transmission.Interfaces.Messages;
 using Evribex.Tracking.Repository.Transmission.Messages;
 using Evribex.Tracking.Repository.Transmission.Messages.Transactional;
 using IdentityModel.Client;
+using Device = Evribex.Tracking.Repository.Transmission.Interfaces.Messages.Device;
 
 namespace Evribex.Tracking.Logistic.Mobile
 {

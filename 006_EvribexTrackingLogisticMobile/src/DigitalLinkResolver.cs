@@ -6,9 +6,8 @@ namespace Evribex.Tracking.Logistic.Mobile
     public class DigitalLinkResolver : IItemResolver
     {
         private const ParseOptions digitalLinkOptions =
-            ParseOptions.CheckLength
-            | ParseOptions.CheckDigit
-            | ParseOptions.SplitProductCode;
+            ParseOptions.CheckLengths
+            | ParseOptions.CheckDigitalSignatures;
 
         public ResolverResult Resolve(RItemTypeDescriptor itemTypeDescriptor, string code)
         {
@@ -25,7 +24,7 @@ namespace Evribex.Tracking.Logistic.Mobile
                 OriginalItemCode = code,
                 ItemCodes = new System.Collections.Generic.List<string> { code },
                 ProductCode = gtinLink.GetValueOrDefault(ApplicationIdentifier.RefNo) ?? string.Empty,
-                BarcodeVariant = gtinLink.GetValueOrDefault(ApplicationIdentifier.Val) ?? string.Empty,
+                BarcodeVariant = gtinLink.GetValueOrDefault(ApplicationIdentifier.Variant) ?? string.Empty,
                 ProductionDate = gtinLink.GetValueOrDefault(ApplicationIdentifier.ProdDate) ?? string.Empty,
                 BatchIdentification = gtinLink.Lot ?? string.Empty,
                 SerialNumber = gtinLink.Ser ?? string.Empty,

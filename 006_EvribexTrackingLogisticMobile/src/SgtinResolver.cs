@@ -1,5 +1,5 @@
 using Evribex.Tracking.Logistic.GS1;
-using Evribex.Tracking.Logistic.GS1.AI;
+using static Evribex.Tracking.Logistic.GS1.AI;
 using Evribex.Tracking.Logistic.Mobile.Helpers;
 using Evribex.Tracking.Logistic.Mobile.Model;
 using System.Collections.Generic;
@@ -10,21 +10,21 @@ namespace Evribex.Tracking.Logistic.Mobile
     {
         public ResolverResult Resolve(RItemTypeDescriptor itemTypeDescriptor, string code)
         {
-            if (!ElementString.TryParse(code, out ElementString? result, ParseOptions.CheckLength | ParseOptions.CheckDigit | ParseOptions.SplitProductCode | ParseOptions.AllowMissingGroupSeparator | ParseOptions.SkipUnknownIdentifiers))
+            if (!ElementString.TryParse(code, out ElementString? result, ParseOptions.CheckLengths | ParseOptions.CheckDigitalSignatures))
             {
                 return ResolverResult.UnknownTrackedItem();
             }
-            if (!result.TryGetValue(ApplicationIdentifier.SerialNo, out IValue? snValue))
+            if (!result.TryGetValue(ApplicationIdentifier.Ser, out IValue? snValue))
             {
                 return ResolverResult.UnknownTrackedItem();
             }
             var serialNumber = snValue.Value;
-            if (!result.TryGetValue(ApplicationIdentifier.GTIN, out IValue? gtinValue))
+            if (!result.TryGetValue(ApplicationIdentifier.Gtin, out IValue? gtinValue))
             {
                 return ResolverResult.UnknownTrackedItem();
             }
             var gtin = gtinValue.Value;
-            result.TryGetValue(ApplicationIdentifier.BatchNo, out IValue? batchValue);
+            result.TryGetValue(ApplicationIdentifier.Lot, out IValue? batchValue);
             var batchIdentification = string.Empty;
             if (batchValue != null)
             {
@@ -38,7 +38,7 @@ namespace Evribex.Tracking.Logistic.Mobile
                 productionDate = productionDateValue.Value;
             }
 
-            result.TryGetValue(ApplicationIdentifier.Val, out IValue? variantValue);
+            result.TryGetValue(ApplicationIdentifier.Variant, out IValue? variantValue);
             var barcodeVariant = string.Empty;
             if (variantValue != null)
             {

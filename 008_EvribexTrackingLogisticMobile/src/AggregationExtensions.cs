@@ -7,7 +7,7 @@ using Serilog;
 
 namespace Evribex.Tracking.Logistic.Mobile
 {
-    public static class AggregationExtensions
+    public static partial class AggregationExtensions
     {
         /// <summary>
         /// Events are applied in list order. A pack item is only changed when the incoming event is

@@ -7,7 +7,7 @@ namespace Evribex.Tracking.Logistic.Mobile
     /// <summary>
     /// Parent and child roles of items are read from bit flags; RItem uses its child list instead.
     /// </summary>
-    internal static class AggregationExtensions
+    public static partial class AggregationExtensions
     {
         [System.Obsolete]
         public static Item GetParentItemOrDefault(this IEnumerable<Item> items)
@@ -22,12 +22,6 @@ namespace Evribex.Tracking.Logistic.Mobile
         {
             // Bit 1 marks a child. An item may carry both bits.
             return items.Where(i => (i.ItemToEventFlags & 1) == 1).ToList();
-        }
-
-        public static RItem GetParentItemOrDefault(this IEnumerable<RItem> items)
-        {
-            // The first item that has any aggregated children is treated as the parent.
-            return items.FirstOrDefault(i => i.AggregatedChildren.Any());
         }
     }
 

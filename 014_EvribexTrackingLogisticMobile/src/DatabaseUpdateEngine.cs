@@ -10,6 +10,7 @@ using Microsoft.Extensions.Logging;
 using Serilog;
 using SQLite;
 using Xamarin.Forms;
+using ILogger = Microsoft.Extensions.Logging.ILogger;
 
 namespace Evribex.Tracking.Logistic.Mobile
 {

@@ -17,6 +17,9 @@ using Event = Evribex.Tracking.Logistic.Mobile.Model.Event;
 using Item = Evribex.Tracking.Logistic.Mobile.Model.Item;
 using Document = Evribex.Tracking.Logistic.Mobile.Model.Document;
 using BusinessEntity = Evribex.Tracking.Logistic.Mobile.Model.BusinessEntity;
+using Role = Evribex.Tracking.Logistic.Mobile.Model.Role;
+using Device = Evribex.Tracking.Logistic.Mobile.Model.Device;
+using Feature = Evribex.Tracking.Logistic.Mobile.Model.Feature;
 using TransmissionDocument = Evribex.Tracking.Repository.Transmission.Interfaces.Objects.Document;
 using TransmissionBusinessEntity = Evribex.Tracking.Repository.Transmission.Interfaces.Objects.BusinessEntity;
 

@@ -9,6 +9,7 @@ using Evribex.Tracking.Logistic.Mobile.Storage.Extensions;
 using Evribex.Tracking.Repository.Transmission.Interfaces.Objects;
 using Evribex.Tracking.Repository.Transmission.Messages.Transactional;
 using Realms;
+using BusinessEntity = Evribex.Tracking.Repository.Transmission.Messages.Transactional.BusinessEntity;
 
 namespace Evribex.Tracking.Logistic.Mobile.Helpers
 {
@@ -87,7 +88,7 @@ namespace Evribex.Tracking.Logistic.Mobile.Helpers
             };
         }
 
-        private static Properties[] AddRemainingProperties(RDocument document, string[] reservedPropNames)
+        private static Repository.Transmission.Interfaces.Objects.Properties[] AddRemainingProperties(RDocument document, string[] reservedPropNames)
         {
             // Properties are grouped by exact name, so a duplicate name keeps only its first
             // entry. The reserved-name filter ignores case, so "currency" and "Currency" are both

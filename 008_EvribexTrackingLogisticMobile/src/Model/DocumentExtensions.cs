@@ -8,7 +8,7 @@ namespace Evribex.Tracking.Logistic.Mobile.Model
     /// <summary>
     /// Query helpers over the local Realm store for document status, lookup and undo.
     /// </summary>
-    public static class DocumentExtensions
+    public static partial class DocumentExtensions
     {
         #region Conversions
         /// <summary>

@@ -2,10 +2,11 @@ using Evribex.Tracking.Logistic.Mobile.Model;
 using Evribex.Tracking.Repository.Transmission.Interfaces.Objects;
 using System.CodeDom;
 using System.Linq;
+using Item = Evribex.Tracking.Repository.Transmission.Interfaces.Objects.Item;
 
 namespace Evribex.Tracking.Logistic.Mobile.Storage
 {
-	internal static class ItemExtensions
+	internal static partial class ItemExtensions
 	{
 		/// <summary>
 		/// The unlabelled check comes first, so an unlabelled item always becomes a quantity line

@@ -28,7 +28,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 
 using ApplicationData = Evribex.Tracking.Logistic.Mobile.Model.RApplicationData;
-using Location = Evribex.Tracking.Contract.Location;
 
 namespace Evribex.Tracking.Logistic.Mobile.Synchronization;
 
@@ -521,255 +520,20 @@ public partial class SynchronizationEngine
                 throw new Exception("Error receiving configuration from the BackEnd!");
             }
 
-            byte? deviceStatus = null;
+            byte? deviceStatus = rd.Status;
 
-            // All configuration tables are cleared and rebuilt within one write, so readers never
-            // see a partial mix of old and new config.
+            // The device with its settings, roles and features is upserted and the label templates
+            // are replaced within one write, so readers never see a partial mix of old and new config.
             await realm.WriteEx(() =>
             {
+                var device = realm.All<RDevice>().FirstOrDefault() ?? realm.Add(new RDevice());
+                EntityMapper.Map(rd, device, realm);
+                device.LastServerConfigDate = rd.CurrentServerDateTime;
+
                 realm.RemoveAll<RTemplate>();
-                realm.RemoveAll<RTemplateGroup>();
-                realm.RemoveAll<RTemplateArgument>();
-
-                var rds = realm.All<RDeviceSetting>().ToArray();
-                if (rds.Any())
+                foreach (var t in rd.Templates ?? new List<Evribex.Tracking.Repository.Transmission.Interfaces.Messages.Template>())
                 {
-                    foreach (var iRemove in rds.ToList())
-                    {
-                        realm.Remove(iRemove);
-                    }
-                }
-
-                var gtins = realm.All<RTemplateGtin>().ToArray();
-                if (gtins.Any())
-                {
-                    foreach (var iRemove in gtins.ToList())
-                    {
-                        realm.Remove(iRemove);
-                    }
-                }
-
-                var rl = realm.All<RLocationReplica>().ToArray();
-                if (rl.Any())
-                {
-                    foreach (var iRemove in rl.ToList())
-                    {
-                        realm.Remove(iRemove);
-                    }
-                }
-
-                var rpm = realm.All<RporprintMapping>().ToArray();
-                if (rpm.Any())
-                {
-                    foreach (var iRemove in rpm.ToList())
-                    {
-                        realm.Remove(iRemove);
-                    }
-                }
-
-                // An empty ConfigItems leaves the config tables empty after the removals above.
-                if (rd == null || rd.ConfigItems == null)
-                {
-                    return;
-                }
-
-                if (rd.ConfigItems.Templates != null)
-                {
-                    foreach (var t in rd.ConfigItems.Templates)
-                    {
-                        if (t != null)
-                        {
-                            var rtemplate = new RTemplate();
-                            Mapper.Map(t, rtemplate);
-
-                            if (t.ProductInfoTemplate != null)
-                            {
-                                var rProductInfoTemplate = new RemoteTemplateProductInfo();
-                                Mapper.Map(t.ProductInfoTemplate, rProductInfoTemplate);
-                                realm.Add(rProductInfoTemplate, true);
-                            }
-
-                            realm.Add(rtemplate, true);
-                            if (t.TemplateArguments != null)
-                            {
-                                foreach (var argument in t.TemplateArguments)
-                                {
-                                    if (argument != null)
-                                    {
-                                        var ra = new RTemplateArgument { Template = rtemplate };
-
-                                        Mapper.Map(argument, ra);
-                                        // Options go through the separate build step instead of
-                                        // the mapper.
-                                        ra.Options = build(argument.Options);
-                                        realm.Add(ra);
-                                    }
-                                }
-                            }
-                        }
-                    }
-                }
-
-                if (rd.ConfigItems.DeviceSettings != null)
-                {
-                    foreach (var ds in rd.ConfigItems.DeviceSettings)
-                    {
-                        realm.Add(new RDeviceSetting
-                        {
-                            Key = ds.Key,
-                            Value = ds.Value
-                        });
-                    }
-
-                    var fieldServicesEntries = Rdef<FieldServices>.Bindings.Values;
-                    // A missing Service block is replaced by an empty one, so the property scan
-                    // below can read it.
-                    if (rd.ConfigItems.DeviceSettings.Service == null)
-                    {
-                        rd.ConfigItems.DeviceSettings.Service = new FieldServices();
-                    }
-
-                    // Without a service URL, the required list is rebuilt from every binding
-                    // marked required.
-                    if (rd.ConfigItems.DeviceSettings.Service.Url == null)
-                    {
-                        VariablesTemplateExtensions.RequiredFieldServices = fieldServicesEntries.Where(x => x.Required).Select(x => (Expression<Func<FieldServices, string>>)x.Path)
-                            .ToList();
-                    }
-
-                    var isFieldServicesUpdated = false;
-                    foreach (var item in fieldServicesEntries)
-                    {
-                        if (rd.ConfigItems.DeviceSettings.Service != null)
-                        {
-                            foreach (var service in rd.ConfigItems.DeviceSettings.Service.GetType().GetProperties()
-                            .Select(property => new { property, attributes = property.GetCustomAttributes(typeof(DisplayAttribute), true) }))
-                            {
-                                if (service.attributes.Length == 0)
-                                {
-                                    continue;
-                                }
-
-                                var displayAttr = ((DisplayAttribute)service.attributes.Single());
-                                // The resource type name minus its last character, joined to the
-                                // display name, forms the translation key that is compared with
-                                // each binding.
-                                var resourcesKeyName = displayAttr.ResourceType.Name.Remove(displayAttr.ResourceType.Name.Length - 1, 1); // Remove the "s" at the end of the type name
-
-                                if (item.TranslationKey != resourcesKeyName + "_" + displayAttr.Name)
-                                {
-                                    continue;
-                                }
-
-                                var pagName = service.property.GetValue(rd.ConfigItems.DeviceSettings.Service);
-                                if (pagName == null)
-                                {
-                                    continue;
-                                }
-
-                                // A configured service property removes the required entries whose
-                                // path mentions its name; the binding is then neither whitelisted
-                                // nor re-required.
-                                isFieldServicesUpdated = VariablesTemplateExtensions.RequiredFieldServices.RemoveAll(x => x.ToString().IndexOf(service.property.Name, StringComparison.InvariantCultureIgnoreCase) >= 0) > 0;
-                            }
-                        }
-
-                        if (isFieldServicesUpdated)
-                        {
-                            continue;
-                        }
-
-                        VariablesTemplateExtensions.WhiteList.Add(item.Path);
-
-                        if (item.Required)
-                        {
-                            VariablesTemplateExtensions.RequiredFieldServices.Add(item.Path);
-                        }
-                    }
-
-                    if (rd.ConfigItems.DeviceSettings.Service != null)
-                    {
-                        if (typeof(FieldServices).GetProperty("Url") != null)
-                        {
-                            realm.Add(new RDeviceSetting
-                            {
-                                Key = "url",
-                                Value = rd.ConfigItems.DeviceSettings.Service.Url.ToString()
-                            });
-                        }
-
-                        var fieldServices = typeof(FieldServices).GetProperties();
-                        foreach (var fieldService in fieldServices)
-                        {
-                            var pagName = fieldService.GetValue(rd.ConfigItems.DeviceSettings.Service);
-                            if (pagName == null)
-                            {
-                                continue;
-                            }
-
-                            // Each non-null service property is stored under "service." plus its
-                            // name. Uri values are stored in absolute form.
-                            realm.Add(new RDeviceSetting
-                            {
-                                Key = "service." + fieldService.Name,
-                                Value = (pagName is Uri uri) ? uri.AbsoluteUri : (pagName is not null) ? pagName.ToString() : null
-                            });
-                        }
-                    }
-
-                    if (rd.ConfigItems.DeviceSettings.Gtins != null && rd.ConfigItems.DeviceSettings.Gtins.Any())
-                    {
-                        foreach (var gtin in rd.ConfigItems.DeviceSettings.Gtins)
-                        {
-                            if (gtin == null || string.IsNullOrEmpty(gtin.Value))
-                            {
-                                continue;
-                            }
-
-                            realm.Add(new RTemplateGtin { Template = null, Value = gtin.Value });
-                        }
-                    }
-                }
-
-                if (rd.ConfigItems.Locations != null)
-                {
-                    foreach (var loc in rd.ConfigItems.Locations)
-                    {
-                        var lng = new RLocationReplica();
-                        Location.MapServerTOClient(loc, ref lng);
-                        realm.Add(lng);
-                    }
-                }
-
-                if (rd.ConfigItems.ProductReferences != null)
-                {
-                    foreach (TProductReference product in rd.ConfigItems.ProductReferences)
-                    {
-                        // A missing product id or GCP is stored as the default value or an empty
-                        // string.
-                        realm.Add(new RporprintMapping { IdProduct = product.IdProduct ?? default, Gcp = product.Gcp ?? string.Empty });
-                    }
-                }
-
-                Assembly ass = Assembly.GetExecutingAssembly();
-                foreach (var item in ass.GetResourceString("Evribex.Tracking.Logistic.Mobile.Synchronization.Resources.sql.MigrateConfig002.sql"))
-                {
-                    realm.Write(() => realm.RemoveAll<RTemplateMigration>());
-
-                    var migrate = new RTemplateMigration { Query = item };
-                    realm.Add(migrate);
-                }
-
-
-                context.Status = SynchronizationSteps.Done;
-
-                // When templates arrive or location replication is enabled, the app is marked not
-                // fully synchronised until the later steps complete.
-                if ((rd.ConfigItems.Templates != null && rd.ConfigItems.Templates.Length > 0) || (context.RemoteDeviceConfig.ConfigItems.DeviceSettings != null && context.RemoteDeviceConfig.ConfigItems.DeviceSettings.LocationReplicaEnabled))
-                {
-                    // notify we are now waiting from important stuff
-                    realm.Add(new RDeviceSetting { Key = "AppFullySynchronised", Value = false.ToString() });
-                    logger.LogInformation("Device Synchronization General status is requered:\nConfigItems.Templates.Length=" + (rd.ConfigItems.Templates != null ? rd.ConfigItems.Templates.Length.ToString() : "null") + "\nDeviceSettings.LocationReplicaEnabled=" + context.RemoteDeviceConfig.ConfigItems.DeviceSettings.LocationReplicaEnabled + ".");
+                    realm.Add(EntityMapper.Map<RTemplate>(t), true);
                 }
 
                 logger.LogInformation("Device Synchronization General status is done for PullDeviceConfiguration");

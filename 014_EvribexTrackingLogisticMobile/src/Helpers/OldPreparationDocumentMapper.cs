@@ -108,7 +108,7 @@ namespace Evribex.Tracking.Logistic.Mobile.Helpers
         /// check ignores case under the current culture. Within each exact name, the first property
         /// in list order wins.
         /// </summary>
-        private static Properties[] AddRemainingProperties(List<DocumentProperty> documentProperties, string[] reservedPropNames)
+        private static Repository.Transmission.Interfaces.Objects.Properties[] AddRemainingProperties(List<DocumentProperty> documentProperties, string[] reservedPropNames)
         {
             return documentProperties
                 .GroupBy(p => p.Name)

@@ -5,7 +5,7 @@ using Item = Evribex.Tracking.Logistic.Mobile.Model.Item;
 
 namespace Evribex.Tracking.Logistic.Mobile.Storage
 {
-    internal static class ItemExtensions
+    internal static partial class ItemExtensions
     {
         [Obsolete]
         public static ItemBase AsItemBase(this Item item,

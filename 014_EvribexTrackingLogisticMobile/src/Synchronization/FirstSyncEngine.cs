@@ -8,6 +8,7 @@ using Evribex.Tracking.Logistic.Mobile.Application;
 using Evribex.Tracking.Logistic.Mobile.Synchronization;
 using Evribex.Tracking.Logistic.Mobile.Model;
 using Evribex.Tracking.Logistic.Mobile.Storage;
+using Evribex.Tracking.Logistic.Mobile.UI;
 using Evribex.Tracking.Repository.Transmission.Interfaces.Messages;
 using Microsoft.Extensions.Logging;
 using Xamarin.Essentials;

@@ -9,6 +9,7 @@ using Microsoft.Extensions.Logging;
 using SQLite;
 using SQLiteNetExtensions.Extensions;
 using Evribex.Tracking.Logistic;
+using Event = Evribex.Tracking.Logistic.Mobile.Model.Event;
 
 namespace Evribex.Tracking.Logistic.Mobile.Storage.Aggregations
 {

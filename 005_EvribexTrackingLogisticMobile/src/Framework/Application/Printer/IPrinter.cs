@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using Evribex.Tracking.Logistic.Mobile.Printer;
 using Xamarin.Forms;
 
 namespace Evribex.Tracking.Logistic.Mobile.Framework.Application.Printer

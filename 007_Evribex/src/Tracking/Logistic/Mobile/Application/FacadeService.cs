@@ -11,6 +11,7 @@ using Evribex.Tracking.Repository.Transmission.Interfaces.Messages;
 using Evribex.Tracking.Repository.Transmission.Messages;
 using Evribex.Tracking.Repository.Transmission.Messages.Transactional;
 using IdentityModel.Client;
+using Device = Evribex.Tracking.Repository.Transmission.Interfaces.Messages.Device;
 using Newtonsoft.Json;
 using Serilog;
 using System;

@@ -7,7 +7,7 @@ using Evribex.Tracking.Logistic.Mobile.Properties;
 
 namespace Evribex.Tracking.Logistic.Mobile
 {
-    public static class AggregationExtensions
+    public static partial class AggregationExtensions
     {
         /// <summary>
         /// Picks the first item that has aggregated children; returns null when no item in the list

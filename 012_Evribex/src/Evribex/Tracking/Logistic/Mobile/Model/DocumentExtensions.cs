@@ -9,7 +9,7 @@ using Evribex.Tracking.Logistic.Mobile.Storage;
 
 namespace Evribex.Tracking.Logistic.Mobile.Model
 {
-    public static class DocumentExtensions
+    public static partial class DocumentExtensions
     {
         /// <summary>
         /// Returns selDoc unchanged when one is given. Otherwise it builds a new document, with a
