@@ -7,6 +7,7 @@ namespace Evribex.Tracking.Logistic.Mobile
     {
         string PackageVersion { get; }
         string PackageBuildNumber { get; }
+        string OSVersion();
         string OSVersionDetails();
         string GetDeviceId();
         string GetDeviceType();

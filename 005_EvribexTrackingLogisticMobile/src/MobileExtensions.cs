@@ -7,21 +7,35 @@ using Realms;
 
 namespace Evribex.Tracking.Logistic.Mobile
 {
-    /// <summary>
-    /// Small helpers for keys, dates, tasks, mapping and item types.
-    /// </summary>
-    public static class MobileExtensions
+    public static class KeyExtensions
     {
         /// <summary>
         /// A new unique key that starts with the tracking location's id.
         /// </summary>
         public static string NewTlPrefixedKey(this int trackingLocationId) => $"{trackingLocationId}-{Guid.NewGuid():N}";
+    }
 
+    public static class DateTimeExtension
+    {
         public static DateTimeOffset RemoveMilliseconds(this DateTimeOffset value) =>
             value.AddTicks(-(value.Ticks % TimeSpan.TicksPerSecond));
 
         public static DateTimeOffset RemoveMicroseconds(this DateTimeOffset value) =>
             value.AddTicks(-(value.Ticks % TimeSpan.TicksPerMillisecond));
+    }
+
+    /// <summary>
+    /// Small helpers for tasks, mapping and item types.
+    /// </summary>
+    public static class MobileExtensions
+    {
+        /// <summary>
+        /// The code without the control characters a scanner adds (line ends, tabs), keeping the GS1
+        /// group separator that element strings need, and without surrounding spaces.
+        /// </summary>
+        public static string RemoveSpecialCharacters(this string code) =>
+            code == null ? null : new string(code.Where(c => c == '\u001d' || !char.IsControl(c)).ToArray()).Trim();
+
 
         /// <summary>
         /// Awaits the task and throws the first inner exception of an AggregateException instead of the aggregate.

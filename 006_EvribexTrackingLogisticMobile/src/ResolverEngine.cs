@@ -176,15 +176,15 @@ public partial class ResolverEngine : IResolverEngine, IDisposable
                         if (!r.Success)
                             return ResolvedItemCodeResult.Empty(r.Message ?? string.Format(Resources.Scan_SsccCodeQueryError, result.OriginalItemCode));
 
-                        var itemList = new List<RItem>();
+                        var productItems = new List<RItem>();
                         // Runs after the download so that items imported from the pallet content
                         // are visible to the lookup.
                         var prd = ProductResolver(itd, result, mode, resolverSettings, productCode, minimalSerializedCode);
                         item = null;
                         if (prd != null)
-                            itemList.Add(prd);
+                            productItems.Add(prd);
 
-                        return ResolvedItemCodeResult.CreateResult(FilterOutProductsOutsideSubs(realm, itemList, resolverSettings), r.Message);
+                        return ResolvedItemCodeResult.CreateResult(FilterOutProductsOutsideSubs(realm, productItems, resolverSettings), r.Message);
                     }
                     
                     // A single code rejected by the aggregation-code check ends the search without

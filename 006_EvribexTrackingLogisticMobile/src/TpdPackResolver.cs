@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Evribex.Tracking.Logistic.Mobile.Model;
 using Serilog;
+using Realms;
 
 namespace Evribex.Tracking.Logistic.Mobile
 {

@@ -169,7 +169,7 @@ namespace Evribex.Tracking.Logistic.Mobile
 
         public BusinessEntity FindTrackingLocation(bool withChildren = false)
         {
-            var le = Database.Find<BusinessEntity>(be => be.BusinessEntityTypeId == (int)BusinessEntityTypes.Tracking);
+            var le = Database.Find<BusinessEntity>(be => be.BusinessEntityTypeId == (int)BusinessEntityTypes.TrackingLocation);
             if (le == null)
             {
                 // When no Tracking location exists, an empty entity is returned instead of null,
@@ -384,16 +384,16 @@ namespace Evribex.Tracking.Logistic.Mobile
                 }
 
                 var orderInfoReference = orderInfoReferences?.FirstOrDefault();
-                var docProps = new List<Properties>();
+                var docProps = new List<Repository.Transmission.Interfaces.Objects.Properties>();
 
                 // Event properties with an empty name or value are left out. If none remain,
                 // Properties is sent as null rather than as an empty array.
                 docProps.AddRange(eventToSync.EventProperties?.Where(dp => !string.IsNullOrEmpty(dp.Value) && !string.IsNullOrEmpty(dp.Name))
-                    .Select(dp => new Properties
+                    .Select(dp => new Repository.Transmission.Interfaces.Objects.Properties
                     {
                         Key = dp.Name,
                         Value = dp.Value
-                    }) ?? new List<Properties>());
+                    }) ?? new List<Repository.Transmission.Interfaces.Objects.Properties>());
                 TEvent result = new TEvent
                 {
                     Header = new Header
@@ -513,7 +513,7 @@ namespace Evribex.Tracking.Logistic.Mobile
         {
             // Properties of this document only. An empty result gives null in the message instead
             // of an empty array.
-            var docProperties = allDocumentproperties.Where(dp => dp.DocumentId == document.Id)?.Select(dpp => new Properties { Key = dpp.Name, Value = dpp.Value}).ToList();
+            var docProperties = allDocumentproperties.Where(dp => dp.DocumentId == document.Id)?.Select(dpp => new Repository.Transmission.Interfaces.Objects.Properties { Key = dpp.Name, Value = dpp.Value}).ToList();
 
             var docReferences = documentReferences ?? new List<DocumentReference>();
 
@@ -580,7 +580,7 @@ namespace Evribex.Tracking.Logistic.Mobile
 
         public Dictionary<string, string> GetDeviceSettings()
         {
-            return Database.Table<DeviceSetting>().ToDictionary(s => s.Name, s => s.Value);
+            return Database.Table<Model.DeviceSetting>().ToDictionary(s => s.Name, s => s.Value);
         }
 
         public void PatchDocumentNumber()

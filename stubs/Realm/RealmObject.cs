@@ -122,6 +122,10 @@ namespace Realms
 
     public abstract class EmbeddedObject : RealmObjectBase, IEmbeddedObject
     {
+        /// <summary>
+        /// The managed object that holds this one; null while unmanaged.
+        /// </summary>
+        public IRealmObjectBase Parent => store?.OwnerOf(this);
     }
 
     /// <summary>

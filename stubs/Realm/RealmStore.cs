@@ -384,6 +384,28 @@ namespace Realms
         public void RemoveAll(Type type) => Remove(All(type));
 
         /// <summary>
+        /// The managed object whose link or list holds the given embedded object, or null.
+        /// </summary>
+        internal RealmObjectBase OwnerOf(RealmObjectBase child)
+        {
+            foreach (var list in objects)
+            {
+                var refs = ModelInfo.Get(list.Key).Properties.Where(p => p.Kind != PropertyKind.Value).ToList();
+                foreach (var obj in list.Value)
+                {
+                    foreach (var p in refs)
+                    {
+                        var info = ModelInfo.Get(list.Key);
+                        if (p.Kind == PropertyKind.Link ? ReferenceEquals(info.Get(obj, p), child) : info.GetList(obj, p) is { } items && Raw(items).Contains(child))
+                            return obj;
+                    }
+                }
+            }
+
+            return null;
+        }
+
+        /// <summary>
         /// Objects put into links or lists of managed objects join the realm; embedded objects no longer owned are dropped.
         /// </summary>
         private void AdoptReachable()

@@ -10,9 +10,11 @@ using Evribex.Tracking.Repository.Transmission.Interfaces.Objects;
 using Evribex.Tracking.Repository.Transmission.Messages.Transactional;
 using Realms;
 using BusinessEntity = Evribex.Tracking.Repository.Transmission.Messages.Transactional.BusinessEntity;
+using Product = Evribex.Tracking.Repository.Transmission.Messages.Transactional.Product;
 
 namespace Evribex.Tracking.Logistic.Mobile.Helpers
 {
+    using Properties = Evribex.Tracking.Repository.Transmission.Interfaces.Objects.Properties;
     public static class PreparationDocumentMapper
     {
         public static DeliveryNote? MapDocumentToDeliveryNoteDocument(RDocument? sourceDocToSync, RBusinessEntity? trackingLocation, Realm realm)

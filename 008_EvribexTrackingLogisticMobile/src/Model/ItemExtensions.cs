@@ -125,7 +125,7 @@ namespace Evribex.Tracking.Logistic.Mobile.Model
 
             return CreateRItem(item, i.MinimalSerializedCode, originalItemCode, i.ItemTypeId, i.Quantity, productCode,
                 productBarcode, productBarcodeVariant, i.ProductNbUnits, productUnitType,
-                Helpers.ResourceHelper.GetUnitTypeLocalized(i.ProductUnitType), productDescription, eventDate);
+                ResourceHelper.GetUnitTypeLocalized(i.ProductUnitType), productDescription, eventDate);
         }
 
         public static RItem ToRItem(this HDispatchItem i, RItem item, DateTimeOffset eventDate)
@@ -139,7 +139,7 @@ namespace Evribex.Tracking.Logistic.Mobile.Model
 
             return CreateRItem(item, i.MinimalSerializedCode, originalItemCode, i.ItemTypeId, i.Quantity, productCode,
                 productBarcode, productBarcodeVariant, i.ProductNbUnits, productUnitType,
-                Helpers.ResourceHelper.GetUnitTypeLocalized(i.ProductUnitType), productDescription, eventDate);
+                ResourceHelper.GetUnitTypeLocalized(i.ProductUnitType), productDescription, eventDate);
         }
 
         private static RItem CreateRItem(RItem item, string minimalSerializedCode, string originalItemCode,
@@ -218,7 +218,7 @@ namespace Evribex.Tracking.Logistic.Mobile.Model
             }
 
             // On update the localized unit type is worked out again from the normalized unit type.
-            var unitTypeLocalized = Helpers.ResourceHelper.GetUnitTypeLocalized(productUnitType);
+            var unitTypeLocalized = ResourceHelper.GetUnitTypeLocalized(productUnitType);
             if (item.ProductUnitTypeLocalized != unitTypeLocalized)
             {
                 item.ProductUnitTypeLocalized = unitTypeLocalized;

@@ -36,7 +36,7 @@ namespace Evribex.Tracking.Logistic.Mobile.Model
                 RDocument documentToUpdate = null;
                 // Only the first document of the message is used; a null list throws, and an empty
                 // list throws an index error.
-                Document document = (Document)(transmissionMessage.Documents?[0] ??
+                Repository.Transmission.Interfaces.Objects.Document document = (Repository.Transmission.Interfaces.Objects.Document)(transmissionMessage.Documents?[0] ??
                                     throw new ArgumentNullException());
 
                 if (transmissionMessage.Event != null)
@@ -131,7 +131,7 @@ namespace Evribex.Tracking.Logistic.Mobile.Model
                 {
                     // Related documents are only linked when already stored locally; they are
                     // appended, so a document updated twice can collect the same link again.
-                    foreach (Document relatedDoc in document.RelatedDocuments.OfType<Document>())
+                    foreach (Repository.Transmission.Interfaces.Objects.Document relatedDoc in document.RelatedDocuments.OfType<Repository.Transmission.Interfaces.Objects.Document>())
                     {
                         RDocument existingRelatedDoc = realm.FindDocument(relatedDoc.DocumentNumber,
                             relatedDoc.DocumentType,

@@ -14,14 +14,15 @@ using Evribex.Tracking.Repository.Transmission.Interfaces.Messages;
 using Evribex.Tracking.Repository.Transmission.Interfaces.Objects;
 using Microsoft.Extensions.Logging;
 using Realms;
-using Constants = Evribex.Tracking.Logistic.Helpers.Constants;
 using DocumentReference = Evribex.Tracking.Repository.Transmission.Interfaces.Objects.DocumentReference;
 using Header = Evribex.Tracking.Repository.Transmission.Interfaces.Objects.Header;
 using Item = Evribex.Tracking.Contract.ComplexType.Item;
-using Properties = Evribex.Tracking.Repository.Transmission.Interfaces.Objects.Properties;
+using BusinessEntity = Evribex.Tracking.Repository.Transmission.Interfaces.Objects.BusinessEntity;
 
 namespace Evribex.Tracking.Logistic.Mobile.Synchronization
 {
+    using Constants = Evribex.Tracking.Logistic.Helpers.Constants;
+    using Properties = Evribex.Tracking.Repository.Transmission.Interfaces.Objects.Properties;
     /// <summary>
     /// Builds the outgoing tracking messages from locally stored REvent records. Events that cannot
     /// be mapped get SyncState 1.

@@ -32,7 +32,7 @@ namespace Evribex.Tracking.Logistic.Mobile.Synchronization
         /// </summary>
         public async void ShowStepInfo(string stepInfo)
         {
-            await Application.Current.MainPage.DisplayToastAsync(new ToastOptions
+            await Xamarin.Forms.Application.Current.MainPage.DisplayToastAsync(new ToastOptions
             {
                 Duration = TimeSpan.FromSeconds(3),
                 MessageOptions = new MessageOptions

@@ -127,83 +127,29 @@ namespace Evribex.Tracking.Logistic.Mobile.Synchronization
                 Realms.Realm realm = await Realm.GetInstanceAsync();
                 try
                 {
-                    // We retrieve the device settings
-                    RDevice? device = realm.All<RDevice>().Single();
-
-                    // Receive Aggregations/Disaggregation from the backEnd
-                    await foreach (var chunkEvents in PullAggregationsChunks())
+                    // Aggregations/Disaggregations are received page by page from the backEnd; each
+                    // page is stored in its own write, so pages already stored stay when a later one fails.
+                    long? lastEventId = null;
+                    bool hasMore = true;
+                    while (hasMore)
                     {
-                        // Store the Aggregations/Disaggregation received
-                        await realm.WriteEx(() =>
+                        var page = await facade.GetSomeAggregations(since, firstSync, lastEventId);
+                        if (page?.Events?.Count > 0)
                         {
-                            // firstSync is not cleared after the first chunk, so on a first sync
-                            // this cleanup runs again before each chunk.
-                            if (firstSync)
-                            {
-                                // Because we want to avoid duplicate aggregations from the backend,
-                                // and we do not want to receive year-old aggregation data from the backend,
-                                // we use "FirstSyncEventDays" setting to:
-                                // 1. Add aggregations originated from local start up to FirstSyncEventDays ago (all of them, even if they are older than FirstSyncEventDays)
-                                // 2. Add aggregations originated from backend up to FirstSyncEventDays ago (the oldest backend aggregations is FirstSyncEventDays ago)
-                                // 3. Backend returns aggregation from FirstSyncEventDays ago to current date
-                                // For example:
-                                // * aggregation created on iPad 3 months ago, then SVRytec installed: iPad aggregation kept, copy from SV pulled
-                                // * aggregation created on iPad 1 week ago, then SVRytec installed: iPad and SV aggregations kept
-                                // * aggregation created on SVRytec now and at start up: 1 aggregation kept (do not add duplicate)
-                                // * aggregation created on iPad now and at start up: 1 aggregation kept (do not add duplicate)
-                                // * aggregation created on iPad now, then another one from SVMovinx: 2 aggregations kept (different codes)
-                                var minFirstSyncEventDate = Evribex.Tracking.Logistic.Mobile.Utility.Clock.Now.AddDays(-device.FirstSyncEventDays);
+                            await realm.WriteEx(() => realm.ImportAggregationEvents(page.Events, firstSync, ref aggCount, ref disagCount));
+                        }
 
-                                // Only events marked delivered and logged within the
-                                // FirstSyncEventDays window are removed; older ones and ones still
-                                // waiting to be sent stay.
-                                realm.RemoveRange(
-                                    realm.All<RAggEvt>()
-                                        .Where(x => x.LoggingDateTime >= minFirstSyncEventDate // Do not delete beyond FirstSyncEventDays
-                                            && x.IsDelivered));
+                        hasMore = page?.More?.HasMore == true;
+                        if (page?.More != null)
+                        {
+                            since = page.More.Since;
+                            firstSync = page.More.FirstSync;
+                            lastEventId = page.More.LastEventId;
+                        }
 
-                                realm.RemoveRange(
-                                    realm.All<RDisaggEvt>()
-                                        .Where(x => x.LoggingDateTime >= minFirstSyncEventDate // Do not delete beyond FirstSyncEventDays
-                                            && x.IsDelivered));
-                            }
-
-                            // Events of any other subtype are skipped silently and not counted.
-                            foreach (HAggEvent aggOrDisaggEvt in chunkEvents)
-                            {
-                                if (aggOrDisaggEvt is HAggregationEventDetail aggEvt)
-                                {
-                                    // Map received aggregation event in order to persist it locally
-                                    RAggEvt rAggEvt = EntityMapper.Map<HAggregationEventDetail, RAggEvt>(aggEvt);
-                                    // Set flag IsDelivered to true as we received event from backend
-                                    rAggEvt.IsDelivered = true;
-
-                                    // Add mapped aggregation event to local database
-                                    realm.Add(rAggEvt);
-
-                                    // Update context counter with received aggregation event
-                                    ++aggCount;
-                                }
-                                else if (aggOrDisaggEvt is HDisaggregationEventDetail disaggEvt)
-                                {
-                                    // Map received Disaggregation event in order to persist it locally
-                                    RDisaggEvt rDisaggEvt = EntityMapper.Map<HDisaggregationEventDetail, RDisaggEvt>(disaggEvt);
-                                    // Set flag IsDelivered to true as we received event from backend
-                                    rDisaggEvt.IsDelivered = true;
-
-                                    // Add mapped Disaggregation event to local database
-                                    realm.Add(rDisaggEvt);
-
-                                    // Update context counter with received disaggregation event
-                                    ++disagCount;
-                                }
-                            }
-                        });
-
-                        // The step label shows the date the pull started from, not the progress of
-                        // the current chunk.
+                        // The step label shows the date the next page starts from.
                         context.Update(SynchronizationSteps.RetrievingAggregations, $" {since:dd/MM/yyyy}");
-                    };
+                    }
 
                     if (aggCount > 0)
                     {
@@ -215,8 +161,7 @@ namespace Evribex.Tracking.Logistic.Mobile.Synchronization
                         context.SynchronizationResult.AppendToSummary(string.Format(Resources.Synchronization_SummaryDisaggregationIn, disagCount));
                     }
 
-                    // since is read at the start and never changed here, so this writes back the
-                    // same value the context already held.
+                    // The date the server gave for the next page becomes the start of the next pull.
                     context.LastServerAggregationDate = since;
                 }
                 finally
@@ -261,119 +206,59 @@ namespace Evribex.Tracking.Logistic.Mobile.Synchronization
         }
 
         /// <summary>
-        /// Pulls stock movements, then releases pre-committed stock items according to each
-        /// movement's final state; failures are logged and reported in the error summary without
-        /// rethrowing.
+        /// Pulls stock movements page by page into the last movement of each item and its history;
+        /// failures are logged and reported in the error summary without rethrowing.
         /// </summary>
         private async Task PullStockMovements(SynchronizationContext context)
         {
             try
             {
-                // since is used only for the progress label; the chunk source decides what is
-                // actually fetched.
-                DateTimeOffset? since = await GetSinceDateForPullingStockMovements();
                 int movementsCount = 0;
-
-                await foreach (List<HBasicStockMovement> chunk in PullStockMovementsChunks())
+                using var realm = await RealmStock.GetInstanceAsync();
+                DateTimeOffset? since = GetStockSyncInfo(realm).LastStockMovementSyncDate;
+                int? skip = null;
+                bool hasMore = true;
+                while (hasMore)
                 {
-                    // Each chunk opens and disposes its own stock realm, so movements from earlier
-                    // chunks stay stored if a later chunk fails.
-                    using var r = await RealmStock.GetInstanceAsync();
-                    await r.WriteEx(() =>
+                    var page = await facade.GetLatestStockMovements(since, skip);
+                    var movements = page?.Movements ?? new List<HBasicStockMovement>();
+
+                    // Each page is stored in its own write with the date to resume from, so movements
+                    // from earlier pages stay stored if a later page fails.
+                    await realm.WriteEx(() =>
                     {
-                        AddMissingMovements(r, chunk);
+                        foreach (var movement in movements)
+                        {
+                            var last = realm.Find<RLastItemStockMovement>(movement.MiniSgtin)
+                                ?? realm.Add(new RLastItemStockMovement { MiniSgtin = movement.MiniSgtin, Code = movement.Code, LastEventDate = DateTimeOffset.MinValue });
+                            last.MovementHistory.Add(new RLastItemStockMovementHistory { Out = movement.Delta < 0, LastEventDate = movement.LastEventDate, LastUpdateDate = movement.LastUpdateDate });
+                            if (movement.LastEventDate >= last.LastEventDate)
+                            {
+                                last.Delta = movement.Delta;
+                                last.LastEventDate = movement.LastEventDate;
+                                last.LastUpdateDate = movement.LastUpdateDate;
+                            }
+                        }
+
+                        hasMore = page?.More?.HasMore == true;
+                        since = page?.More?.Since ?? since;
+                        skip = page?.More?.Skip;
+                        var syncInfo = GetStockSyncInfo(realm);
+                        syncInfo.LastStockMovementSyncDate = since;
+                        realm.Add(syncInfo, update: true);
                     });
 
-                    movementsCount += chunk.Count;
+                    movementsCount += movements.Count;
                     context.Update(SynchronizationSteps.RetrievingLatestStockMovements, $" {since:dd/MM/yyyy}");
                 }
 
-                Realms.Realm realm = await RealmStock.GetInstanceAsync();
-                try
+                // The count covers every received movement, including ones already present
+                // locally, since each page's size is added whole.
+                if (movementsCount > 0)
                 {
-                    // The four release passes run in one write so stock item states and the
-                    // MovementCanBeModified flags change together or not at all.
-                    await realm.WriteEx(() =>
-                    {
-                        // 1. Allocated StockItems become Current when released from pre-commit
-                        realm.All<RStockMovement>()
-                            .Where(x => x.IsCancelled &&
-                                        x.State == StockMovementState.Pending &&
-                                        (x.TransType == StockMovementType.Inbound || x.TransType == StockMovementType.Outbound) &&
-                                        x.MovementCanBeModified)
-                            .ForEach(x =>
-                            {
-                                // A movement that was cancelled while pending gives its allocated
-                                // item back to Current stock.
-                                StockItem si = context.ResolveStockItemFromLocalRealm(realm, x.DocLineUid);
-                                si.State = StockItemState.Current;
-                                // Clearing MovementCanBeModified in every pass keeps a movement
-                                // from being processed again on the next synchronization.
-                                x.ModifiedDateTimeUtc = DateTimeOffset.Now;
-                                x.MovementCanBeModified = false;
-                            });
-
-                        // 2. Confirmed StockItems become Committed when released from Outbound pre-commit
-                        realm.All<RStockMovement>()
-                            .Where(x => !x.IsCancelled &&
-                                        x.TransType == StockMovementType.Outbound &&
-                                        x.State == StockMovementState.Executed &&
-                                        x.MovementCanBeModified)
-                            .ForEach(x =>
-                            {
-                                // An executed outbound movement commits its stock item.
-                                StockItem si = context.ResolveStockItemFromLocalRealm(realm, x.DocLineUid);
-                                si.State = StockItemState.Committed;
-                                x.MovementCanBeModified = false;
-                            });
-
-                        // 3. Confirmed StockItems become Current when released from Misc. pre-commit
-                        realm.All<RStockMovement>()
-                            .Where(x => !x.IsCancelled &&
-                                        (x.TransType == StockMovementType.Surplus || x.TransType == StockMovementType.Shrinkage) &&
-                                        x.State == StockMovementState.Executed &&
-                                        x.MovementCanBeModified)
-                            .ForEach(x =>
-                            {
-                                // Executed surplus and shrinkage movements return the item to
-                                // Current.
-                                StockItem si = context.ResolveStockItemFromLocalRealm(realm, x.DocLineUid);
-                                si.State = StockItemState.Current;
-                                x.MovementCanBeModified = false;
-                            });
-
-                        // 4. Cancelled StockItems become Committed when released from Outbound pre-commit
-                        realm.All<RStockMovement>()
-                            .Where(x => x.IsCancelled &&
-                                        x.TransType == StockMovementType.Outbound &&
-                                        (x.State == StockMovementState.Executed || x.State == StockMovementState.Cancelled) &&
-                                        x.MovementCanBeModified)
-                            .ForEach(x =>
-                            {
-                                // A cancelled outbound movement that was executed or cancelled
-                                // removes its stock item entirely rather than changing its state.
-                                StockItem si = context.ResolveStockItemFromLocalRealm(realm, x.DocLineUid);
-                                realm.Remove(si);
-                                x.MovementCanBeModified = false;
-                            });
-
-                        // Runs inside the same write, after the release passes have read the
-                        // movements.
-                        RemoveDuplicateCancelMovements(realm);
-                    });
-
-                    // The count covers every received movement, including ones already present
-                    // locally, since each chunk's size is added whole.
-                    if (movementsCount > 0)
-                    {
-                        string message = string.Format(Resources.Synchronization_SummaryStockMovementsIn, movementsCount);
-                        context.SynchronizationResult.AppendToSummary(message);
-                        context.ShowStepInfo(message);
-                    }
-                }
-                finally
-                {
-                    realm?.Dispose();
+                    string message = string.Format(Resources.Synchronization_SummaryStockMovementsIn, movementsCount);
+                    context.SynchronizationResult.AppendToSummary(message);
+                    context.ShowStepInfo(message);
                 }
             }
             catch (Exception e)
@@ -384,8 +269,7 @@ namespace Evribex.Tracking.Logistic.Mobile.Synchronization
         }
 
         /// <summary>
-        /// Pulls preparation events page by page, processes each page in its own write, and marks
-        /// the matching local preparation details as delivered.
+        /// Pulls preparation events page by page and stores each page in its own write.
         /// </summary>
         private async Task PullPreparationEvents(SynchronizationContext context)
         {
@@ -398,34 +282,24 @@ namespace Evribex.Tracking.Logistic.Mobile.Synchronization
                 try
                 {
                     RDevice? device = realm.All<RDevice>().Single();
-                    await foreach (List<PreparationEvent> batch in PullPreparationEventsPage())
+                    // Preparation events are received page by page; Skip goes with Since to page through
+                    // events that share the same timestamp.
+                    int? skip = null;
+                    bool hasMore = true;
+                    while (hasMore)
                     {
+                        var page = await facade.GetSomePreparationEvents2(since, skip);
+                        var batch = page?.Events ?? new List<PreparationEvent>();
+                        hasMore = page?.More?.HasMore == true;
+                        since = page?.More?.Since ?? since;
+                        skip = page?.More?.Skip;
                         await realm.WriteEx(() =>
                         {
-                            // These values are recomputed for every page because they are read
-                            // inside each write.
-                            RouteNodeOperationState routeNodeOpCompleteState = GetCompleteStateForRouteNodeOperation(context);
-                            ItemTypeCategory typeCategory = GetItemTypeCategoryFromDescriptorName(context);
-                            RDeviceSetting? stockControlSetting = device.DeviceSettings.FirstOrDefault(s => s.Name == "StockControl");
-                            bool checkStockMovement = stockControlSetting != null
-                                && Enum.TryParse(stockControlSetting.Value, out StockControlMode scMode)
-                                && scMode == StockControlMode.Use;
-                            // nbProcessedEvents is passed by ref so the total builds up across
-                            // pages for the summary.
-                            var resultDetails = ProcessPreparationDetails(ref nbProcessedEvents, batch, typeCategory, checkStockMovement, realm, context, routeNodeOpCompleteState);
-
-                            // Mark events as delivered
-                            realm.All<RPreparationDetail>()
-                                .Where(x => x.PreparationUid == null)
-                                .AsEnumerable()
-                                .Join(
-                                    resultDetails,
-                                    d => d.DistributionUid,
-                                    s => s.DistributionUid,
-                                    (x, y) => new { StockItem = x, ProcessedReceipt = y },
-                                    new EntityComparer())
-                                .Select(w => w.StockItem)
-                                .ForEach(x => x.IsDelivered = true);
+                            realm.StorePreparationEvents(batch, appContext.TrackingLocation.Id);
+                            // Events whose update time equals the previous sync date are not counted, as
+                            // they were already received by the last pull.
+                            nbProcessedEvents += batch.Count(e => e.LastUpdateDateTime != context.LastServerPreparationEventDate);
+                            device.LastServerPreparationEventDate = since;
                         });
 
                         context.Update(SynchronizationSteps.PreparationEvents, $" {since:dd/MM/yyyy}");

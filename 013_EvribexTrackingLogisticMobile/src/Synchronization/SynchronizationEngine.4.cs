@@ -17,6 +17,7 @@ using Evribex.Tracking.Logistic.Mobile.Communication;
 using Evribex.Tracking.Logistic.Mobile.Properties;
 using Evribex.Tracking.Repository.Transmission.Interfaces.Messages;
 using Evribex.Tracking.Repository.Transmission.Interfaces.Objects;
+using Response = Evribex.Tracking.Repository.Transmission.Interfaces.Messages.Response;
 
 namespace Evribex.Tracking.Logistic.Mobile.Synchronization
 {
@@ -353,7 +354,6 @@ namespace Evribex.Tracking.Logistic.Mobile.Synchronization
       yield return SyncStep(SynchronizationSteps.PushTrackingEvents, (ctx) => PushTrackingEvents(ctx, appContext.Realm), context);
       yield return SyncStep(SynchronizationSteps.PushDeviceProperties, PushDeviceProperties, context);
       yield return SyncStep(SynchronizationSteps.PushNotifications, PushNotifications, context);
-      yield return SyncStep(SynchronizationSteps.PushLogs, PushLogs, context);
       // Runs inside the timed wrapper so its failure lands in the error summary and its duration
       // is logged like any other step.
       yield return SyncStep(SynchronizationSteps.Finalization, FinalizeSynchronization, context);
@@ -361,13 +361,13 @@ namespace Evribex.Tracking.Logistic.Mobile.Synchronization
 
     /// <summary>
     /// An empty completed Lazy is passed as previous so the first step goes through the
-    /// previous-task handling. The tracking push runs inside the context's unit of work.
+    /// previous-task handling.
     /// </summary>
     public IEnumerable<Func<Task>> GetLiveSequence(SynchronizationContext context)
     {
       var beginningTask = new Lazy<Task>(() => Task.CompletedTask);
 
-      yield return SyncStep(SynchronizationSteps.PushTrackingEvents, (ctx) => ctx.UnitOfWork.RunAsync(c => this.PushTrackingEvents(c, this.appContext.Realm)), context, previous: beginningTask);
+      yield return SyncStep(SynchronizationSteps.PushTrackingEvents, (ctx) => this.PushTrackingEvents(ctx, this.appContext.Realm), context, previous: beginningTask);
 
       yield return SyncStep(SynchronizationSteps.PushDeviceProperties, PushDeviceProperties, context);
       yield return SyncStep(SynchronizationSteps.Finalization, FinalizeSynchronization, context);
@@ -561,7 +561,7 @@ namespace Evribex.Tracking.Logistic.Mobile.Synchronization
     private async Task<DateTimeOffset?> GetLastStockMovementSyncDate()
     {
       using var realm = await this.RealmStock.GetInstanceAsync();
-      return this.GetStockSyncState(realm).LastStockMovementSyncDate;
+      return GetStockSyncInfo(realm).LastStockMovementSyncDate;
     }
   }
 }

@@ -28,6 +28,8 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 
 using ApplicationData = Evribex.Tracking.Logistic.Mobile.Model.RApplicationData;
+using Response = Evribex.Tracking.Repository.Transmission.Interfaces.Messages.Response;
+using Evribex.Tracking.Logistic.Mobile.Helpers;
 
 namespace Evribex.Tracking.Logistic.Mobile.Synchronization;
 
@@ -90,7 +92,7 @@ public partial class SynchronizationEngine
 
                 // Steps run at most four at a time. Any exception that is a CriticalStepException
                 // ends the wait and surfaces in the catch below.
-                await stack.Select(f => f()).WaitAllEventually(maxDegreeOfParallelism: 4, e => e is CriticalStepException);
+                await stack.Select(f => f()).WaitAllEventually(parrallelFactor: 4, e => e is CriticalStepException);
             }
 
             FinializeSynchronizationStatus(context);

@@ -7,10 +7,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using BusinessEntity = Evribex.Tracking.Repository.Transmission.Messages.Transactional.BusinessEntity;
-using Properties = Evribex.Tracking.Repository.Transmission.Interfaces.Objects.Properties;
+using Product = Evribex.Tracking.Repository.Transmission.Messages.Transactional.Product;
 
 namespace Evribex.Tracking.Logistic.Mobile.Helpers
 {
+    using Properties = Evribex.Tracking.Repository.Transmission.Interfaces.Objects.Properties;
     /// <summary>
     /// Each public mapper returns null when the document or the local storage is null. Callers must
     /// handle a null message rather than expect an exception.

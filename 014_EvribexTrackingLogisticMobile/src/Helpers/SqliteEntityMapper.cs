@@ -8,10 +8,11 @@ using Evribex.Tracking.Repository.Transmission.Interfaces.Objects;
 using Evribex.Tracking.Repository.Transmission.Messages;
 using BusinessEntity = Evribex.Tracking.Logistic.Mobile.Model.BusinessEntity;
 using ProductMapping = Evribex.Tracking.Logistic.Mobile.Model.ProductMapping;
-using Properties = Evribex.Tracking.Repository.Transmission.Interfaces.Objects.Properties;
+using Document = Evribex.Tracking.Repository.Transmission.Interfaces.Objects.Document;
 
 namespace Evribex.Tracking.Logistic.Mobile.Helpers
 {
+    using Properties = Evribex.Tracking.Repository.Transmission.Interfaces.Objects.Properties;
 	public static class SqliteEntityMapper
 	{
 		/// <summary>

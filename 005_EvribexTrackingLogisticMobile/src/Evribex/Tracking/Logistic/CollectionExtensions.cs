@@ -10,6 +10,11 @@ namespace Evribex.Tracking.Logistic
     public static class CollectionExtensions
     {
         /// <summary>
+        /// The items in lists of at most <paramref name="size"/> items, in order; the last list holds the rest.
+        /// </summary>
+        public static IEnumerable<List<T>> Batches<T>(this IEnumerable<T> items, int size) => items.Chunk(size).Select(c => c.ToList());
+
+        /// <summary>
         /// Appends each item, one Add at a time, so that a realm list adds the items to its realm.
         /// </summary>
         public static void AddRange<T>(this IList<T> target, IEnumerable<T> items)

@@ -227,7 +227,7 @@ namespace Evribex.Tracking.Logistic.Mobile.Application
         {
             // Each date is added only when it has a value, so a first sync sends no date
             // parameters at all instead of empty ones.
-            var path = Urls.BuildUrl(ServiceTypes.Messages, "GetDeviceTypeDescriptorsV2", null, prms:
+            var path = Urls.BuildUrl(ServiceTypes.Messages, "GetDeviceTypeDescriptorsV2", null, parameters:
                 BuildParameters());
             return Authenticated.GetJsonAsync<TypeDescriptorMessageV2>(path);
 
@@ -252,7 +252,7 @@ namespace Evribex.Tracking.Logistic.Mobile.Application
 
         public Task<LabelPrinting> GetSsccCodes(int numberOfCodes)
         {
-            var path = Urls.BuildUrl(ServiceTypes.Messages, "GetSsccCodesV2", null, prms:
+            var path = Urls.BuildUrl(ServiceTypes.Messages, "GetSsccCodesV2", null, parameters:
                 new SortedDictionary<string, object>()
                 {
                     {

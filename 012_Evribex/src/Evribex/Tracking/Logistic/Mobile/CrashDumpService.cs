@@ -86,12 +86,12 @@ namespace Evribex.Tracking.Logistic.Mobile
                 dlg.Title = Resources.About_FeedbackCleaningFiles;
                 dlg.PercentComplete = 95;
                 
-                uiService.MessageBox(Resources.MessageBox_InformationTitle, Resources.About_SuccessfullFeedback, Resources.Button_Close, MessageType.Information);
+                uiService.MessageBox(Resources.MessageBox_InformationTitle, Resources.About_SuccessfullFeedback, Resources.Button_Close, (int)DialogResultNotificationActions.None);
             }
             catch (Exception aex)
             {
                 logger.LogError(aex, "Feedback error: cannot send the dump.");
-                uiService.MessageBox(Resources.MessageBox_ErrorTitle, "An error occurred: " + aex.Message, Resources.Button_Close, MessageType.Information);
+                uiService.MessageBox(Resources.MessageBox_ErrorTitle, "An error occurred: " + aex.Message, Resources.Button_Close, (int)DialogResultNotificationActions.None);
             }
             finally
             {

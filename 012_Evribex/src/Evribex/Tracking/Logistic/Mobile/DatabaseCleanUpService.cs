@@ -65,7 +65,7 @@ namespace Evribex.Tracking.Logistic.Mobile
 			// true.
 			Cancelled = false;
 
-			Device.BeginInvokeOnMainThread(() => DeviceDisplay.KeepScreenOn = true);
+			Xamarin.Forms.Device.BeginInvokeOnMainThread(() => DeviceDisplay.KeepScreenOn = true);
 
 			try
 			{
@@ -121,7 +121,7 @@ namespace Evribex.Tracking.Logistic.Mobile
 				dlg.Hide();
 				dlg.Dispose();						
 
-				Device.BeginInvokeOnMainThread(() => DeviceDisplay.KeepScreenOn = false);
+				Xamarin.Forms.Device.BeginInvokeOnMainThread(() => DeviceDisplay.KeepScreenOn = false);
 			}
 		}
 

@@ -8,6 +8,7 @@ using Evribex.Tracking.Repository.Transmission.Interfaces.Messages;
 using Evribex.Tracking.Repository.Transmission.Interfaces.Objects;
 using System.Threading;
 using System.Threading.Tasks;
+using Event = Evribex.Tracking.Repository.Transmission.Interfaces.Objects.Event;
 
 namespace Evribex.Tracking.Logistic.Mobile.Services
 {
