@@ -1,0 +1,131 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
+using Evribex.Mobile.Communication;
+using Evribex.Tracking.Logistic.Mobile;
+using Evribex.Tracking.Logistic.Mobile.Application;
+using Evribex.Tracking.Logistic.Mobile.Communication;
+using Evribex.Tracking.Logistic.Mobile.Enums;
+using Evribex.Tracking.Repository.Transmission.Interfaces.Messages;
+using Microsoft.Extensions.Logging.Abstractions;
+using Xunit;
+
+namespace Evribex.Tests.Mobile
+{
+    /// <summary>
+    /// A server on this machine that answers each path with what the test set for it and keeps the last request.
+    /// </summary>
+    public sealed class LoopbackServer
+    {
+        public static readonly LoopbackServer Instance = new LoopbackServer();
+
+        public readonly ConcurrentDictionary<string, (int Status, string Body)> Answers = new();
+        public HttpListenerRequest LastRequest;
+        public string LastBody;
+        public readonly string BaseUrl;
+
+        private LoopbackServer()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            BaseUrl = $"http://localhost:{port}/";
+            var listener = new HttpListener();
+            listener.Prefixes.Add(BaseUrl);
+            listener.Start();
+            Task.Run(async () =>
+            {
+                while (true)
+                {
+                    var context = await listener.GetContextAsync();
+                    Stream body = context.Request.InputStream;
+                    if (context.Request.Headers["Content-Encoding"] == "gzip") body = new GZipStream(body, CompressionMode.Decompress);
+                    LastBody = new StreamReader(body).ReadToEnd();
+                    LastRequest = context.Request;
+                    var (status, text) = Answers.TryGetValue(context.Request.Url.AbsolutePath, out var answer) ? answer : (404, "");
+                    context.Response.StatusCode = status;
+                    var bytes = Encoding.UTF8.GetBytes(text);
+                    await context.Response.OutputStream.WriteAsync(bytes);
+                    context.Response.Close();
+                }
+            });
+        }
+    }
+
+    public class ServerTests : AppDataTest
+    {
+        private readonly LoopbackServer server = LoopbackServer.Instance;
+        private readonly AccessTokenHolder tokens;
+        private readonly FacadeService facade;
+        private readonly AppSettingsManager settings;
+
+        public ServerTests()
+        {
+            settings = new AppSettingsManager(Storage);
+            var b = server.BaseUrl;
+            settings.AddOrUpdateSetting("ServerSetting_T", $"{b}Certificate/;{b}Device/v1/;{b}Transmission/v1/;{b}External/v1/;Test server");
+            settings.AddOrUpdateSetting("CommSettingsIdentifier", "T");
+            tokens = new AccessTokenHolder(new RealmTokenGate(Storage, NullLogger<RealmTokenGate>.Instance, new TestDevice()), () => facade, NullLogger<AccessTokenHolder>.Instance);
+            tokens.Set("refresh-1", "access-1", 3600);
+            facade = new FacadeService(settings, new RestClientFactory(() => new TokenizedRestClient(tokens), () => new AnomymousRestClient(),
+                () => new CertificatedRestClient(Storage)));
+        }
+
+        [Fact]
+        public async Task AnAuthenticatedCallSendsTheBearerTokenToTheConfiguredServer()
+        {
+            server.Answers["/Device/v1/GetCodeFormats"] = (200, "[{\"CodeFormatId\":3,\"IsoCountryCode\":\"FR\"}]");
+
+            var formats = await facade.GetCodeFormats(null);
+
+            Assert.Equal("FR", formats.Single().IsoCountryCode);
+            Assert.Equal("Bearer access-1", server.LastRequest.Headers["Authorization"]);
+        }
+
+        [Fact]
+        public async Task AnUnauthorizedAnswerBecomesTheCommunicationExceptionTheSyncChecks()
+        {
+            server.Answers["/Device/v1/GetConfig"] = (401, "");
+            server.Answers[new Uri(settings.GetKnownUrls().BuildUrl(ServiceTypes.Idp, "Refresh")).AbsolutePath] = (401, "");
+
+            var e = await Assert.ThrowsAsync<CommunicationException>(() => facade.GetDeviceConfiguration(null));
+
+            Assert.Equal(HttpStatusCode.Unauthorized, e.StatusCode);
+        }
+
+        [Fact]
+        public async Task NotFoundRevokedUsersAreAnEmptyList()
+        {
+            server.Answers.TryRemove("/Device/v1/GetTrackingLocationRevokedUsers", out _);
+
+            Assert.Empty(await facade.GetTrackingLocationRevokedUsers(DateTimeOffset.UtcNow));
+        }
+
+        [Fact]
+        public async Task AnEventIsPostedAsGzipJson()
+        {
+            server.Answers["/Transmission/v1/StoreEvent"] = (200, "{}");
+
+            await facade.SendStoreEvent(new ObjectEvent { EventFlags = 5 });
+
+            Assert.Equal("gzip", server.LastRequest.Headers["Content-Encoding"]);
+            Assert.Contains("\"eventFlags\":5", server.LastBody);
+        }
+
+        [Fact]
+        public void EveryServiceOfAServerSettingHasAnAbsoluteAddressOnThatServer()
+        {
+            foreach (ServiceTypes type in Enum.GetValues(typeof(ServiceTypes)))
+            {
+                Assert.StartsWith(server.BaseUrl, settings.GetKnownUrls().BuildUrl(type, "Method"));
+            }
+        }
+    }
+}
