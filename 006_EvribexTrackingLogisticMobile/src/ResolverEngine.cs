@@ -212,7 +212,7 @@ public partial class ResolverEngine : IResolverEngine, IDisposable
         return ResolvedItemCodeResult.Empty(Resources.Scan_InvalidCodeBody + "\n'" + code + "'");
     }
 
-    public Task<ResolvedItemCodeResult> ResolveCode(string code, ScanModes mode, ResolverSettings resolveSettings, string productCode)
+    public Task<ResolvedItemCodeResult> ResolveCode(string code, ScanModes mode, ResolverSettings resolveSettings, string productCode = null)
     {
         // Callers without an explicit aggregation mode default to PalletMode.
         return ResolveCode(code, mode, ResolverSettings.AggregationScanModes.PalletMode, resolveSettings, productCode);
@@ -276,11 +276,11 @@ public partial class ResolverEngine : IResolverEngine, IDisposable
 
     private async Task<ResolvedSsccContentResult> ResolveSsccContent(ResolverResult result, ResolverSettings resolverSettings, ScanModes mode, RItem item)
     {
-        // A download is needed only when all of these hold: the code is an Sscc, pallet resolving
+        // A download is needed only when all of these hold: the code is an SSCC, pallet resolving
         // is enabled, and the event restriction either is None or is Aggregation while the scan
         // mode is Pallet. In addition, the item must not be stored with a known product, and the
         // mode must not be one that only consumes stored content.
-        bool resolvingRequiredDownload = result.ItemType == ItemType.Sscc
+        bool resolvingRequiredDownload = result.ItemType is ItemType.Sscc or ItemType.GSCode
             && resolverSettings.PalletResolvingMode != ResolverSettings.PalletResolvingModes.None
             && !(resolverSettings.PalletResolvingForEvent != ResolverSettings.PalletResolvingForEvents.None
             && !(

@@ -20,7 +20,7 @@ namespace Evribex.Tracking.Logistic.Mobile
     /// </summary>
     public interface IResolverEngine
     {
-        Task<ResolvedItemCodeResult> ResolveCode(string code, ScanModes mode, ResolverSettings resolveSettings, string productCode);
+        Task<ResolvedItemCodeResult> ResolveCode(string code, ScanModes mode, ResolverSettings resolveSettings, string productCode = null);
     }
 
     /// <summary>

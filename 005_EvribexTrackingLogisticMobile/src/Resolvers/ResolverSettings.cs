@@ -13,10 +13,14 @@ namespace Evribex.Tracking.Logistic.Mobile
             SkuOnly
         }
 
+        /// <summary>
+        /// Which products a scan accepts; AllDevices (the device setting's "scan outside the subscription")
+        /// accepts any.
+        /// </summary>
         public enum ProductScopes
         {
             Any,
-            AllDevices,
+            AllDevices = Any,
             DeviceOnly,
             Strict
         }

@@ -59,14 +59,15 @@ namespace Evribex.Tests.Mobile
         }
     }
 
-    public class ServerTests : AppDataTest
+    /// <summary>The app's server calls, pointed by a ServerSetting entry at the loopback server.</summary>
+    public abstract class ServerTest : AppDataTest
     {
-        private readonly LoopbackServer server = LoopbackServer.Instance;
-        private readonly AccessTokenHolder tokens;
-        private readonly FacadeService facade;
-        private readonly AppSettingsManager settings;
+        protected readonly LoopbackServer server = LoopbackServer.Instance;
+        protected readonly AccessTokenHolder tokens;
+        protected readonly FacadeService facade;
+        protected readonly AppSettingsManager settings;
 
-        public ServerTests()
+        protected ServerTest()
         {
             settings = new AppSettingsManager(Storage);
             var b = server.BaseUrl;
@@ -78,6 +79,11 @@ namespace Evribex.Tests.Mobile
                 () => new CertificatedRestClient(Storage)));
         }
 
+        protected string PathOf(ServiceTypes type, string method) => new Uri(settings.GetKnownUrls().BuildUrl(type, method)).AbsolutePath;
+    }
+
+    public class ServerTests : ServerTest
+    {
         [Fact]
         public async Task AnAuthenticatedCallSendsTheBearerTokenToTheConfiguredServer()
         {
@@ -93,7 +99,7 @@ namespace Evribex.Tests.Mobile
         public async Task AnUnauthorizedAnswerBecomesTheCommunicationExceptionTheSyncChecks()
         {
             server.Answers["/Device/v1/GetConfig"] = (401, "");
-            server.Answers[new Uri(settings.GetKnownUrls().BuildUrl(ServiceTypes.Idp, "Refresh")).AbsolutePath] = (401, "");
+            server.Answers[PathOf(ServiceTypes.Idp, "Refresh")] = (401, "");
 
             var e = await Assert.ThrowsAsync<CommunicationException>(() => facade.GetDeviceConfiguration(null));
 
