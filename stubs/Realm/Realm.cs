@@ -141,7 +141,7 @@ namespace Realms
 
         public bool IsClosed { get; private set; }
 
-        public bool IsInTransaction => store.IsInTransaction;
+        public bool IsInTransaction => store.IsInTransactionFor(this);
 
         public Dynamic DynamicApi => new Dynamic(this);
 
@@ -155,7 +155,7 @@ namespace Realms
 
         public T Add<T>(T obj, bool update = false) where T : IRealmObject
         {
-            store.EnsureInTransaction();
+            store.EnsureInTransaction(this);
             return (T)(object)store.Add((RealmObjectBase)(object)obj ?? throw new ArgumentNullException(nameof(obj)), update);
         }
 
@@ -166,7 +166,7 @@ namespace Realms
 
         public void Remove(IRealmObjectBase obj)
         {
-            store.EnsureInTransaction();
+            store.EnsureInTransaction(this);
             if (obj is not RealmObjectBase managed || managed.store == null)
                 throw new ArgumentException("Object is not managed by Realm, so it cannot be removed.", nameof(obj));
             if (managed.removed) throw new RealmInvalidObjectException("This object has already been removed from the realm");
@@ -175,19 +175,19 @@ namespace Realms
 
         public void RemoveRange<T>(IQueryable<T> range) where T : IRealmObjectBase
         {
-            store.EnsureInTransaction();
+            store.EnsureInTransaction(this);
             store.Remove(range.ToList().Cast<RealmObjectBase>());
         }
 
         public void RemoveAll<T>() where T : IRealmObject
         {
-            store.EnsureInTransaction();
+            store.EnsureInTransaction(this);
             store.RemoveAll(typeof(T));
         }
 
         public void RemoveAll()
         {
-            store.EnsureInTransaction();
+            store.EnsureInTransaction(this);
             foreach (var type in store.Types) store.RemoveAll(type);
         }
 
@@ -262,7 +262,7 @@ namespace Realms
 
             public void RemoveAll(string className)
             {
-                realm.store.EnsureInTransaction();
+                realm.store.EnsureInTransaction(realm);
                 if (TypeOf(className) is { } type) realm.store.RemoveAll(type);
             }
         }

@@ -25,6 +25,7 @@ namespace Realms
         private readonly Dictionary<(Type, object), RealmObjectBase> byKey = new Dictionary<(Type, object), RealmObjectBase>();
         private readonly SemaphoreSlim writeGate = new SemaphoreSlim(1, 1);
         private readonly AsyncLocal<Transaction> flowTransaction = new AsyncLocal<Transaction>();
+        private Realm owner;
         private static readonly List<Action> subscribers = new List<Action>();
         private Transaction current;
         private Snapshot snapshot;
@@ -138,16 +139,22 @@ namespace Realms
 
         public bool IsInTransaction => current != null && flowTransaction.Value == current;
 
+        /// <summary>
+        /// A write belongs to the code flow that began it and to the Realm instance it was begun on, as a Realm
+        /// instance holds its transaction whatever awaits happen between its calls.
+        /// </summary>
+        public bool IsInTransactionFor(Realm realm) => IsInTransaction || (current != null && ReferenceEquals(owner, realm));
+
         public Transaction Begin(Realm realm)
         {
-            if (IsInTransaction) throw new RealmInvalidTransactionException("The Realm is already in a write transaction on this thread");
+            if (IsInTransactionFor(realm)) throw new RealmInvalidTransactionException("The Realm is already in a write transaction on this thread");
             writeGate.Wait();
             return Started(realm);
         }
 
         public async Task<Transaction> BeginAsync(Realm realm, CancellationToken cancellationToken)
         {
-            if (IsInTransaction) throw new RealmInvalidTransactionException("The Realm is already in a write transaction on this thread");
+            if (IsInTransactionFor(realm)) throw new RealmInvalidTransactionException("The Realm is already in a write transaction on this thread");
             await writeGate.WaitAsync(cancellationToken).ConfigureAwait(false);
             return Started(realm);
         }
@@ -158,14 +165,15 @@ namespace Realms
             {
                 snapshot = Capture();
                 current = new Transaction(this);
+                owner = realm;
             }
             flowTransaction.Value = current;
             return current;
         }
 
-        public void EnsureInTransaction()
+        public void EnsureInTransaction(Realm realm = null)
         {
-            if (!IsInTransaction)
+            if (!(realm == null ? IsInTransaction : IsInTransactionFor(realm)))
                 throw new RealmInvalidTransactionException("Cannot modify managed objects outside of a write transaction.");
         }
 
@@ -204,6 +212,7 @@ namespace Realms
         {
             snapshot = null;
             current = null;
+            owner = null;
             flowTransaction.Value = null;
             writeGate.Release();
         }

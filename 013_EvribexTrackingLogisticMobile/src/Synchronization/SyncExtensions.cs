@@ -57,10 +57,10 @@ namespace Evribex.Tracking.Logistic.Mobile.Synchronization
                         {
                             exes.Add(completed.Exception);
 
-                            // Stops on the first fault the predicate accepts and throws every
-                            // fault gathered so far.
-                            if (stopsWaiting != null && stopsWaiting(completed.Exception))
-                                throw exes.Any() ? new AggregateException(exes).Flatten() : completed.Exception;
+                            // Stops on the first task whose fault the predicate accepts and
+                            // throws that fault as the task raised it.
+                            if (stopsWaiting != null && stopsWaiting(completed.Exception.InnerException))
+                                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(completed.Exception.InnerException).Throw();
                         }
 
                         waiting.Remove(completed);

@@ -90,9 +90,9 @@ public partial class SynchronizationEngine
                 context.TotalSteps = stack.Count;
                 context.End(SynchronizationSteps.InitializingSynchronization);
 
-                // Steps run at most four at a time. Any exception that is a CriticalStepException
-                // ends the wait and surfaces in the catch below.
-                await stack.Select(f => f()).WaitAllEventually(parrallelFactor: 4, e => e is CriticalStepException);
+                // Steps run at most four at a time. A CriticalStepException or a CommunicationException
+                // (a step rethrows it as is) ends the wait and surfaces in the catches below.
+                await stack.Select(f => f()).WaitAllEventually(parrallelFactor: 4, e => e is CriticalStepException or CommunicationException);
             }
 
             FinializeSynchronizationStatus(context);

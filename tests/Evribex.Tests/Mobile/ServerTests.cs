@@ -45,17 +45,22 @@ namespace Evribex.Tests.Mobile
                 while (true)
                 {
                     var context = await listener.GetContextAsync();
-                    Stream body = context.Request.InputStream;
-                    if (context.Request.Headers["Content-Encoding"] == "gzip") body = new GZipStream(body, CompressionMode.Decompress);
-                    LastBody = new StreamReader(body).ReadToEnd();
-                    LastRequest = context.Request;
-                    var (status, text) = Answers.TryGetValue(context.Request.Url.AbsolutePath, out var answer) ? answer : (404, "");
-                    context.Response.StatusCode = status;
-                    var bytes = Encoding.UTF8.GetBytes(text);
-                    await context.Response.OutputStream.WriteAsync(bytes);
-                    context.Response.Close();
+                    _ = Task.Run(() => Answer(context));
                 }
             });
+        }
+
+        private void Answer(HttpListenerContext context)
+        {
+            Stream body = context.Request.InputStream;
+            if (context.Request.Headers["Content-Encoding"] == "gzip") body = new GZipStream(body, CompressionMode.Decompress);
+            LastBody = new StreamReader(body).ReadToEnd();
+            LastRequest = context.Request;
+            var (status, text) = Answers.TryGetValue(context.Request.Url.AbsolutePath, out var answer) ? answer : (404, "");
+            context.Response.StatusCode = status;
+            var bytes = Encoding.UTF8.GetBytes(text);
+            context.Response.OutputStream.Write(bytes);
+            context.Response.Close();
         }
     }
 

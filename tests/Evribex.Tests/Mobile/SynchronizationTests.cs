@@ -1,0 +1,72 @@
+using System.Linq;
+using System.Threading.Tasks;
+using Evribex.Tracking.Logistic.Mobile;
+using Evribex.Tracking.Logistic.Mobile.Application;
+using Evribex.Tracking.Logistic.Mobile.Enums;
+using Evribex.Tracking.Logistic.Mobile.Model;
+using Evribex.Tracking.Logistic.Mobile.Synchronization;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging.Abstractions;
+using Xunit;
+
+namespace Evribex.Tests.Mobile
+{
+    public class SynchronizationTests : ServerTest
+    {
+        private readonly RealmGate gate;
+        private readonly ApplicationContext context;
+        private readonly SynchronizationEngine engine;
+
+        public SynchronizationTests()
+        {
+            gate = NewGate();
+            context = new ApplicationContext(() => new RoleAuthorizationProvider(gate.GetInstance), gate, NullLogger<ApplicationContext>.Instance);
+            engine = new SynchronizationEngine(NullLogger<SynchronizationEngine>.Instance, context, facade, new TestDevice(), Storage, gate,
+                new RealmStockGate(Storage, NullLogger<RealmStockGate>.Instance, new TestDevice()), tokens, null);
+
+            // The program hands its services to Xamarin.Forms' DependencyService; the engine resolves the resolver engine there.
+            var services = new ServiceCollection()
+                .AddSingleton(gate)
+                .AddSingleton(new SsccService(facade, gate, null, NullLogger<SsccService>.Instance))
+                .AddResolverEngine()
+                .BuildServiceProvider();
+            Xamarin.Forms.Internals.DependencyResolver.ResolveUsing(services.GetService);
+        }
+
+        // The menu starts a sync from the main thread.
+        private Task<SyncResults> SynchronizeFromTheMenu() => Xamarin.Forms.Device.InvokeOnMainThreadAsync(() => engine.GoSynchronize(SyncTypes.Full));
+
+        [Fact]
+        public async Task AFullSyncStoresTheConfigurationAndCodeFormatsItReceives()
+        {
+            server.Answers[PathOf(ServiceTypes.Messages, "GetConfig")] = (200,
+                "{\"Id\":7,\"Name\":\"Scanner 7\",\"Code\":\"D7\",\"Status\":2,\"CurrentServerDateTime\":\"2026-12-14T08:00:00Z\"," +
+                "\"DeviceSettings\":[{\"Name\":\"TrackedDataRetentionPeriod\",\"Value\":\"30\"}],\"Templates\":[{\"Id\":1,\"Name\":\"Pallet label\",\"TemplateType\":1,\"IsDeleted\":false,\"RecordDate\":\"2026-12-01T00:00:00Z\",\"LastUpdateDate\":\"2026-12-01T00:00:00Z\"}]}");
+            server.Answers[PathOf(ServiceTypes.Messages, "GetCodeFormats")] = (200, "[{\"CodeFormatId\":3,\"IsoCountryCode\":\"FR\",\"RegularExpression\":\"^A\"}]");
+
+            await SynchronizeFromTheMenu();
+
+            using var realm = gate.GetInstance();
+            var device = realm.All<RDevice>().Single();
+            Assert.Equal("Scanner 7", device.Name);
+            Assert.Equal("30", device.DeviceSettings.Single(s => s.Name == "TrackedDataRetentionPeriod").Value);
+            Assert.Equal("Pallet label", realm.All<RTemplate>().Single().Name);
+            Assert.Equal("^A", realm.All<RCodeFormat>().Single().RegularExpression);
+        }
+
+        [Fact]
+        public async Task AnUnauthorizedServerAsksForEnrollmentAgain()
+        {
+            foreach (var method in new[] { "GetConfig", "GetCodeFormats", "GetDeviceBusinessEntities", "GetTrackingLocationUsers" })
+            {
+                server.Answers[PathOf(ServiceTypes.Messages, method)] = (401, "");
+            }
+
+            server.Answers[PathOf(ServiceTypes.Idp, "Refresh")] = (401, "");
+
+            await SynchronizeFromTheMenu();
+
+            Assert.True(context.LastSynchronizationResults.SecurityEnrollmentRequired);
+        }
+    }
+}
