@@ -6,6 +6,8 @@ namespace Android.App
 {
     public class Activity : Context
     {
+        public Android.Views.Window Window { get; } = new Android.Views.Window();
+
         protected virtual void OnCreate(Bundle savedInstanceState)
         {
         }

@@ -1,0 +1,50 @@
+using System;
+using Android.App;
+using Evribex.Tracking.Logistic.Mobile.Enums;
+using Evribex.Tracking.Logistic.Mobile.Scanner;
+using Microsoft.Extensions.Logging;
+
+namespace Evribex.Tracking.Logistic.Mobile.Droid.Scanner
+{
+    /// <summary>
+    /// Makes the scanner manager of the scan engine chosen in the settings and keeps it as the current scanner;
+    /// the previous scanner is disconnected and released.
+    /// </summary>
+    public class AndroidScannerManager : IScannerManager
+    {
+        private readonly ILoggerFactory loggerFactory;
+        private readonly Activity activity;
+        private readonly IScannerUserNotification scannerUserNotification;
+        private readonly IScannerInit scannerInit;
+
+        public AndroidScannerManager(ILoggerFactory loggerFactory, Activity activity, IScannerUserNotification scannerUserNotification, IScannerInit scannerInit)
+        {
+            this.loggerFactory = loggerFactory;
+            this.activity = activity;
+            this.scannerUserNotification = scannerUserNotification;
+            this.scannerInit = scannerInit;
+        }
+
+        public IScanner CurrentScanner { get; private set; }
+
+        public IScanner InitializeScanner(ScannerType type)
+        {
+            if (CurrentScanner != null)
+            {
+                CurrentScanner.Disconnect();
+                CurrentScanner.Release();
+            }
+
+            ScannerBase scanner = type switch
+            {
+                ScannerType.MockFile => new MockFileScannerManager(loggerFactory.CreateLogger<MockFileScannerManager>(), activity, scannerUserNotification),
+                ScannerType.Honeywell2D or ScannerType.Honeywell1D =>
+                    new HoneywellScannerManager(loggerFactory.CreateLogger<HoneywellScannerManager>(), activity, scannerUserNotification, type),
+                _ => throw new NotSupportedException($"No scan engine {type} on this device.")
+            };
+
+            scanner.Set1DSymbolsEnabled(string.Equals(scannerInit.Value("Enable1DSymbology", bool.FalseString), bool.TrueString, StringComparison.OrdinalIgnoreCase));
+            return CurrentScanner = scanner;
+        }
+    }
+}

@@ -1,0 +1,82 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Evribex.Tests.Mobile;
+using Evribex.Tracking.Logistic.Mobile;
+using Evribex.Tracking.Logistic.Mobile.Application;
+using Evribex.Tracking.Logistic.Mobile.Droid.Scanner;
+using Evribex.Tracking.Logistic.Mobile.Enums;
+using Evribex.Tracking.Logistic.Mobile.Scanner;
+using Honeywell.AIDC.CrossPlatform;
+using Microsoft.Extensions.Logging.Abstractions;
+using Xunit;
+
+namespace Evribex.Tests.Scanner
+{
+    public class ScannerTests : AppDataTest, System.IDisposable
+    {
+        private readonly AppSettingsManager settings;
+        private readonly AndroidScannerManager manager;
+        private readonly List<CodeScanCompletedEventArgs> reads = new List<CodeScanCompletedEventArgs>();
+
+        public ScannerTests()
+        {
+            settings = new AppSettingsManager(Storage);
+            manager = new AndroidScannerManager(NullLoggerFactory.Instance, new Android.App.Activity(), null, new ScannerInit(settings));
+        }
+
+        public void Dispose()
+        {
+            manager.CurrentScanner?.Disconnect();
+            manager.CurrentScanner?.Release();
+        }
+
+        private IScanner Connect(ScannerType type)
+        {
+            var scanner = manager.InitializeScanner(type);
+            scanner.RegisterScanListener(reads.Add);
+            scanner.Connect();
+            return scanner;
+        }
+
+        // The managers hand each read on through the main thread.
+        private static Task MainThreadDone() => Xamarin.Forms.Device.InvokeOnMainThreadAsync(() => { });
+
+        [Fact]
+        public void TheSimulatorScannerHandsOnTheCodeItIsGiven()
+        {
+            Connect(ScannerType.MockFile).SendSimulatorCode("00106141411234567897");
+
+            Assert.Equal("00106141411234567897", Assert.Single(reads).Code);
+        }
+
+        [Fact]
+        public async Task AHoneywellImagerReadReachesTheListenerWithItsSymbology()
+        {
+            Connect(ScannerType.Honeywell2D);
+            await Task.Delay(100);
+
+            BarcodeReader.Simulate("dcs.scanner.imager", "010950600013435221ABC123", "DataMatrix");
+            await MainThreadDone();
+
+            var read = Assert.Single(reads);
+            Assert.Equal(("010950600013435221ABC123", CodeScanCompletedStatus.Success, "DATAMATRIX"), (read.Code, read.Status, read.TypeData));
+        }
+
+        [Fact]
+        public async Task AOneDimensionalCodeIsDroppedUnlessOneDimensionalSymbologiesAreOn()
+        {
+            Connect(ScannerType.Honeywell2D);
+            await Task.Delay(100);
+            BarcodeReader.Simulate("dcs.scanner.imager", "9506000134352", "EAN13");
+            await MainThreadDone();
+            Assert.Empty(reads);
+
+            settings.AddOrUpdateSetting("Enable1DSymbology", bool.TrueString);
+            Connect(ScannerType.Honeywell2D);
+            await Task.Delay(100);
+            BarcodeReader.Simulate("dcs.scanner.imager", "9506000134352", "EAN13");
+            await MainThreadDone();
+            Assert.Equal("EAN13", Assert.Single(reads).TypeData);
+        }
+    }
+}
