@@ -30,9 +30,10 @@ namespace Evribex.Tests.Scanner
             manager.CurrentScanner?.Release();
         }
 
-        private IScanner Connect(ScannerType type)
+        private IScanner Connect(ScannerType type, CodeType symbology = CodeType.QRCode)
         {
             var scanner = manager.InitializeScanner(type);
+            scanner.SetSymbologyEnabled(symbology, true);
             scanner.RegisterScanListener(reads.Add);
             scanner.Connect();
             return scanner;
@@ -60,6 +61,18 @@ namespace Evribex.Tests.Scanner
 
             var read = Assert.Single(reads);
             Assert.Equal(("010950600013435221ABC123", CodeScanCompletedStatus.Success, "DATAMATRIX"), (read.Code, read.Status, read.TypeData));
+        }
+
+        [Fact]
+        public async Task AUrovoEngineReadReachesTheListener()
+        {
+            Connect(ScannerType.Urovo);
+
+            Android.Device.ScanEngine.Read("https://id.gs1.org/01/09506000134352/21/ABC123", Android.Device.Scanner.Configuration.Symbology.Qrcode);
+            await Android.Content.Context.BroadcastsDelivered;
+
+            var read = Assert.Single(reads);
+            Assert.Equal(("https://id.gs1.org/01/09506000134352/21/ABC123", CodeScanCompletedStatus.Ok, "QR"), (read.Code, read.Status, read.TypeData));
         }
 
         [Fact]

@@ -16,3 +16,11 @@ namespace Android.Views
         public void ClearFlags(WindowManagerFlags flags) => Flags &= ~flags;
     }
 }
+
+namespace Android.Views
+{
+    /// <summary>A view that holds others, as a camera preview's host.</summary>
+    public class ViewGroup
+    {
+    }
+}
