@@ -76,6 +76,17 @@ namespace Evribex.Tests.Scanner
         }
 
         [Fact]
+        public void ADatalogicEngineReadReachesTheListener()
+        {
+            Connect(ScannerType.Datalogic, CodeType.DataMatrix);
+
+            Com.Datalogic.Decode.BarcodeManager.Simulate("010950600013435221ABC123", Com.Datalogic.Decode.Symbology.Datamatrix);
+
+            var read = Assert.Single(reads);
+            Assert.Equal(("010950600013435221ABC123", CodeScanCompletedStatus.Success, "DATAMATRIX"), (read.Code, read.Status, read.TypeData));
+        }
+
+        [Fact]
         public async Task AOneDimensionalCodeIsDroppedUnlessOneDimensionalSymbologiesAreOn()
         {
             Connect(ScannerType.Honeywell2D);

@@ -8,7 +8,6 @@ using Android.Views;
 using Android.OS;
 using Android.Widget;
 using Xamarin.Forms;
-using Evribex.CrossPlatform.Mobile.Scanner;
 
 namespace Evribex.Cognex.MXDevice
 {   

@@ -40,6 +40,7 @@ namespace Evribex.Tracking.Logistic.Mobile.Droid.Scanner
                 ScannerType.MockFile => new MockFileScannerManager(loggerFactory.CreateLogger<MockFileScannerManager>(), activity, scannerUserNotification),
                 ScannerType.Honeywell2D or ScannerType.Honeywell1D =>
                     new HoneywellScannerManager(loggerFactory.CreateLogger<HoneywellScannerManager>(), activity, scannerUserNotification, type),
+                ScannerType.Datalogic => new DataLogic.DataLogicScannerManager(loggerFactory.CreateLogger<DataLogic.DataLogicScannerManager>(), activity, scannerUserNotification),
                 ScannerType.Urovo => new UrovoScannerManager(loggerFactory.CreateLogger<UrovoScannerManager>(), activity, scannerUserNotification),
                 _ => throw new NotSupportedException($"No scan engine {type} on this device.")
             };
