@@ -87,6 +87,23 @@ namespace Evribex.Tests.Scanner
         }
 
         [Fact]
+        public async Task ACognexReaderLoadsItsConfigurationFromTheAssetsOnFirstConnectAndHandsOnItsReads()
+        {
+            Android.Content.Res.AssetManager.Folder = System.IO.Path.Combine(AppData, "Assets");
+            System.IO.Directory.CreateDirectory(Android.Content.Res.AssetManager.Folder);
+            System.IO.File.WriteAllBytes(System.IO.Path.Combine(Android.Content.Res.AssetManager.Folder, "Cognex_MX-1502_5.7.0.cfg"), new byte[] { 1, 2, 3 });
+            var reader = Com.Cognex.Dataman.Sdk.DataManSystem.Attached = new Com.Cognex.Dataman.Sdk.DataManSystem("MX-1502", "5.7.0", "1A2B3C");
+
+            Connect(ScannerType.COGNEX_MXDEVICE, CodeType.DataMatrix);
+            reader.Read("010950600013435221ABC123", "DATAMATRIX");
+            await MainThreadDone();
+
+            Assert.Equal(new byte[] { 1, 2, 3 }, reader.Configuration);
+            var read = Assert.Single(reads);
+            Assert.Equal(("010950600013435221ABC123", "DATAMATRIX"), (read.Code, read.TypeData));
+        }
+
+        [Fact]
         public async Task AOneDimensionalCodeIsDroppedUnlessOneDimensionalSymbologiesAreOn()
         {
             Connect(ScannerType.Honeywell2D);

@@ -8,6 +8,8 @@ namespace Android.Content
 {
     public abstract class Context
     {
+        public Android.Content.Res.AssetManager Assets { get; } = new Android.Content.Res.AssetManager();
+
         private static readonly List<(BroadcastReceiver Receiver, IntentFilter Filter, Context Context)> receivers = new();
         private static readonly Dictionary<string, Intent> sticky = new();
         private static Task delivered = Task.CompletedTask;

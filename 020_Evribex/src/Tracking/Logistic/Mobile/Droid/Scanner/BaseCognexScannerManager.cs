@@ -3,10 +3,7 @@ using System.Linq;
 using Android.App;
 using Android.Views;
 using Evribex.Cognex.MXDevice;
-using Evribex.Tracking.Logistic.Mobile.Domain.Exceptions;
-using Evribex.Tracking.Logistic.Mobile.Hardware;
 using Microsoft.Extensions.Logging;
-using Evribex.Tracking.Logistic.Mobile.Extensions;
 
 namespace Evribex.Tracking.Logistic.Mobile.Droid.Scanner
 {
@@ -47,14 +44,14 @@ namespace Evribex.Tracking.Logistic.Mobile.Droid.Scanner
 
             ConnectionStatus = ScannerConnectionStatus.Connecting;
 
-            MXDevice.MXDevice.MXDeviceInstance.Connect();
+            MXDevice.MXDeviceInstance.Connect();
         }
 
         public override void Disconnect()
         {
             Logger.LogDebug($"{GetType().Name}:Disconnect -> MXDevice.MXDeviceInstance.Disconnect");
 
-            MXDevice.MXDevice.MXDeviceInstance.Disconnect();
+            MXDevice.MXDeviceInstance.Disconnect();
 
             ConnectionStatus = ScannerConnectionStatus.Disconnected;
         }
@@ -67,7 +64,7 @@ namespace Evribex.Tracking.Logistic.Mobile.Droid.Scanner
             // so its own state is reset.
             if (IsScanning)
             {
-                MXDevice.MXDevice.MXDeviceInstance.StopScanning();
+                MXDevice.MXDeviceInstance.StopScanning();
             }
 
             base.StopScanning();
@@ -123,7 +120,7 @@ namespace Evribex.Tracking.Logistic.Mobile.Droid.Scanner
                     $"{GetType().Name}" +
                     $":SetSymbologyEnabled Set symbol {symbology} to '{enabled}'");
 
-                MXDevice.MXDevice.MXDeviceInstance.SetSymbologyTypeEnabled(type, enabled);
+                MXDevice.MXDeviceInstance.SetSymbologyTypeEnabled(type, enabled);
             }
         }
 
@@ -131,7 +128,7 @@ namespace Evribex.Tracking.Logistic.Mobile.Droid.Scanner
         {
             // Everything is cleared on the device first, so symbologies outside SymbologySettings
             // stay off after this call.
-            MXDevice.MXDevice.MXDeviceInstance.DisableAllSymbologies();
+            MXDevice.MXDeviceInstance.DisableAllSymbologies();
 
             foreach (var symbologyKey in _symbologyKeys)
             {
@@ -206,16 +203,16 @@ namespace Evribex.Tracking.Logistic.Mobile.Droid.Scanner
         {
             return new ScannerDescriptor
             {
-                Model = $"Model: {MXDevice.MXDevice.MXDeviceInstance.DeviceType}",
-                Firmware = $"Firmware: {MXDevice.MXDevice.MXDeviceInstance.FirmwareVersion}",
-                SerialNumber = $"SerialNumber: {MXDevice.MXDevice.MXDeviceInstance.SerialNumber}",
-                SDKVersion = $"SDK Version: {MXDevice.MXDevice.MXDeviceInstance.SDKVersion}",
+                Model = $"Model: {MXDevice.MXDeviceInstance.DeviceType}",
+                Firmware = $"Firmware: {MXDevice.MXDeviceInstance.FirmwareVersion}",
+                SerialNumber = $"SerialNumber: {MXDevice.MXDeviceInstance.SerialNumber}",
+                SDKVersion = $"SDK Version: {MXDevice.MXDeviceInstance.SDKVersion}",
             };
         }
 
         public override int AntennaPower
         {
-            get => MXDevice.MXDevice.MXDeviceInstance.AntennaPower;
+            get => MXDevice.MXDeviceInstance.AntennaPower;
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using Android.App;
+using Evribex.Tracking.Logistic.Mobile.Droid.Scanner.Cognex;
 using Evribex.Tracking.Logistic.Mobile.Enums;
 using Evribex.Tracking.Logistic.Mobile.Scanner;
 using Microsoft.Extensions.Logging;
@@ -40,6 +41,9 @@ namespace Evribex.Tracking.Logistic.Mobile.Droid.Scanner
                 ScannerType.MockFile => new MockFileScannerManager(loggerFactory.CreateLogger<MockFileScannerManager>(), activity, scannerUserNotification),
                 ScannerType.Honeywell2D or ScannerType.Honeywell1D =>
                     new HoneywellScannerManager(loggerFactory.CreateLogger<HoneywellScannerManager>(), activity, scannerUserNotification, type),
+                ScannerType.COGNEX_MXDEVICE => new CognexMXSerieDeviceManager(loggerFactory.CreateLogger<CognexMXSerieDeviceManager>(), activity, scannerUserNotification, scannerInit),
+                ScannerType.COGNEX_DATAMANDEVICE =>
+                    new CognexDatamanDeviceScannerManager(loggerFactory.CreateLogger<CognexDatamanDeviceScannerManager>(), activity, scannerUserNotification, scannerInit),
                 ScannerType.Datalogic => new DataLogic.DataLogicScannerManager(loggerFactory.CreateLogger<DataLogic.DataLogicScannerManager>(), activity, scannerUserNotification),
                 ScannerType.Urovo => new UrovoScannerManager(loggerFactory.CreateLogger<UrovoScannerManager>(), activity, scannerUserNotification),
                 _ => throw new NotSupportedException($"No scan engine {type} on this device.")

@@ -13,7 +13,6 @@ namespace Evribex.Tracking.Logistic.Mobile.Droid.Scanner.Cognex
     using System.IO;
     using System.Linq;
     using System.Threading.Tasks;
-    using Evribex.Tracking.Logistic.Mobile.Android.Scanner;
     using global::Android.Content;
     /// <summary>
     /// Generic implementation for Cognex devices (MX100, MX50, Memor 10)

@@ -85,8 +85,8 @@ namespace Evribex.Tracking.Logistic.Mobile.Droid.Scanner.Manatee
             // connected, so they are not detached twice.
             if (ConnectionStatus == ScannerConnectionStatus.Connected)
             {
-                MXDevice.MXDevice.MXDeviceInstance.OnResults -= OnDeviceScanResults;
-                MXDevice.MXDevice.MXDeviceInstance.OnConnected -= OnDeviceConnected;
+                MXDevice.MXDeviceInstance.OnResults -= OnDeviceScanResults;
+                MXDevice.MXDeviceInstance.OnConnected -= OnDeviceConnected;
             }
 
             base.Disconnect();
@@ -96,7 +96,7 @@ namespace Evribex.Tracking.Logistic.Mobile.Droid.Scanner.Manatee
 
         public override void Release()
         {
-            MXDevice.MXDevice.MXDeviceInstance.Release();
+            MXDevice.MXDeviceInstance.Release();
         }
 
         public override Xamarin.Forms.View GetCodeScanConfigView()
@@ -125,7 +125,7 @@ namespace Evribex.Tracking.Logistic.Mobile.Droid.Scanner.Manatee
 
                     // The layout must be an Android ViewGroup, because the camera preview is
                     // placed inside it.
-                    MXDevice.MXDevice.MXDeviceInstance.InitDevice(new MXDeviceInitSettings
+                    MXDevice.MXDeviceInstance.InitDevice(new MXDeviceInitSettings
                     {
                         DeviceType = MXDeviceType.CameraDevice,
                         AutobatteryOptimization = false,
@@ -138,11 +138,11 @@ namespace Evribex.Tracking.Logistic.Mobile.Droid.Scanner.Manatee
                     // are not delivered twice.
                     if (ConnectionStatus != ScannerConnectionStatus.Connected)
                     {
-                        MXDevice.MXDevice.MXDeviceInstance.OnResults += OnDeviceScanResults;
-                        MXDevice.MXDevice.MXDeviceInstance.OnConnected += OnDeviceConnected;
+                        MXDevice.MXDeviceInstance.OnResults += OnDeviceScanResults;
+                        MXDevice.MXDeviceInstance.OnConnected += OnDeviceConnected;
                     }
 
-                    MXDevice.MXDevice.MXDeviceInstance.Connect();
+                    MXDevice.MXDeviceInstance.Connect();
                 };
             });
 
@@ -155,7 +155,7 @@ namespace Evribex.Tracking.Logistic.Mobile.Droid.Scanner.Manatee
 
             // The device is released on every stop, so the next start sets it up again through the
             // page callback.
-            MXDevice.MXDevice.MXDeviceInstance.Release();
+            MXDevice.MXDeviceInstance.Release();
 
             // Unsubscribing stops an old page's message from starting the device after scanning
             // has stopped.
@@ -182,14 +182,14 @@ namespace Evribex.Tracking.Logistic.Mobile.Droid.Scanner.Manatee
 
             ConnectionStatus = ScannerConnectionStatus.Connected;
 
-            MXDevice.MXDevice.MXDeviceInstance.SetAutomaticBeep(false);
-            MXDevice.MXDevice.MXDeviceInstance.SetCameraCustomOverlay(true);
+            MXDevice.MXDeviceInstance.SetAutomaticBeep(false);
+            MXDevice.MXDeviceInstance.SetCameraCustomOverlay(true);
 
             // Stored settings are replayed after each connect, because the device has just been
             // set up again and would not keep them.
             UpdateSymbologySettings();
 
-            MXDevice.MXDevice.MXDeviceInstance.StartScanning();
+            MXDevice.MXDeviceInstance.StartScanning();
         }
 
         private void OnDeviceDisconnect(
