@@ -17,11 +17,21 @@ namespace Evribex.Tests.Scanner
         private readonly AppSettingsManager settings;
         private readonly AndroidScannerManager manager;
         private readonly List<CodeScanCompletedEventArgs> reads = new List<CodeScanCompletedEventArgs>();
+        private readonly List<string> restarts = new List<string>();
+
+        private sealed class Restarter : IRestarter
+        {
+            private readonly List<string> restarts;
+
+            public Restarter(List<string> restarts) => this.restarts = restarts;
+
+            public void RestartWithOkDisplayMessage(string windowTitleText, string windowText, string closeButtonText) => restarts.Add(windowText);
+        }
 
         public ScannerTests()
         {
             settings = new AppSettingsManager(Storage);
-            manager = new AndroidScannerManager(NullLoggerFactory.Instance, new Android.App.Activity(), null, new ScannerInit(settings));
+            manager = new AndroidScannerManager(NullLoggerFactory.Instance, new Android.App.Activity(), null, new ScannerInit(settings), new Restarter(restarts));
         }
 
         public void Dispose()
@@ -37,6 +47,17 @@ namespace Evribex.Tests.Scanner
             scanner.RegisterScanListener(reads.Add);
             scanner.Connect();
             return scanner;
+        }
+
+        private static async Task AllBroadcastsDelivered()
+        {
+            Task delivered;
+            do
+            {
+                delivered = Android.Content.Context.BroadcastsDelivered;
+                await delivered;
+            }
+            while (delivered != Android.Content.Context.BroadcastsDelivered);
         }
 
         // The managers hand each read on through the main thread.
@@ -99,6 +120,27 @@ namespace Evribex.Tests.Scanner
             await MainThreadDone();
 
             Assert.Equal(new byte[] { 1, 2, 3 }, reader.Configuration);
+            var read = Assert.Single(reads);
+            Assert.Equal(("010950600013435221ABC123", "DATAMATRIX"), (read.Code, read.TypeData));
+        }
+
+        [Fact]
+        public async Task AZebraDeviceWithoutTheProfileGetsItAndRestartsThenItsScansReachTheListener()
+        {
+            global::Zebra.DataWedge.DataWedgeService.Install();
+            global::Zebra.DataWedge.DataWedgeService.Profiles.Remove("Briveria");
+
+            Connect(ScannerType.INTERNAL_IMAGER);
+            await AllBroadcastsDelivered();
+            Assert.Single(restarts);
+
+            // After the restart the app connects again, to the profile it made.
+            Connect(ScannerType.INTERNAL_IMAGER);
+            await AllBroadcastsDelivered();
+            global::Zebra.DataWedge.DataWedgeService.Scan("010950600013435221ABC123", "DATAMATRIX");
+            await AllBroadcastsDelivered();
+
+            Assert.Contains("Briveria", global::Zebra.DataWedge.DataWedgeService.Profiles);
             var read = Assert.Single(reads);
             Assert.Equal(("010950600013435221ABC123", "DATAMATRIX"), (read.Code, read.TypeData));
         }

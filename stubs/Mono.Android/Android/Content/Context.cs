@@ -10,6 +10,9 @@ namespace Android.Content
     {
         public Android.Content.Res.AssetManager Assets { get; } = new Android.Content.Res.AssetManager();
 
+        /// <summary>The app's package name; the host sets it.</summary>
+        public string PackageName { get; set; }
+
         private static readonly List<(BroadcastReceiver Receiver, IntentFilter Filter, Context Context)> receivers = new();
         private static readonly Dictionary<string, Intent> sticky = new();
         private static Task delivered = Task.CompletedTask;
@@ -118,6 +121,8 @@ namespace Android.Content
         public string GetStringExtra(string name) => extras.GetValueOrDefault(name) as string;
 
         public string[] GetStringArrayExtra(string name) => extras.GetValueOrDefault(name) as string[];
+
+        public Android.OS.Bundle GetBundleExtra(string name) => extras.GetValueOrDefault(name) as Android.OS.Bundle;
 
         public int GetIntExtra(string name, int defaultValue) => extras.GetValueOrDefault(name) is int value ? value : defaultValue;
 

@@ -17,9 +17,12 @@ namespace Evribex.Tracking.Logistic.Mobile.Droid.Scanner
         private readonly Activity activity;
         private readonly IScannerUserNotification scannerUserNotification;
         private readonly IScannerInit scannerInit;
+        private readonly IRestarter restarter;
 
-        public AndroidScannerManager(ILoggerFactory loggerFactory, Activity activity, IScannerUserNotification scannerUserNotification, IScannerInit scannerInit)
+        public AndroidScannerManager(ILoggerFactory loggerFactory, Activity activity, IScannerUserNotification scannerUserNotification, IScannerInit scannerInit,
+            IRestarter restarter)
         {
+            this.restarter = restarter;
             this.loggerFactory = loggerFactory;
             this.activity = activity;
             this.scannerUserNotification = scannerUserNotification;
@@ -44,6 +47,10 @@ namespace Evribex.Tracking.Logistic.Mobile.Droid.Scanner
                 ScannerType.COGNEX_MXDEVICE => new CognexMXSerieDeviceManager(loggerFactory.CreateLogger<CognexMXSerieDeviceManager>(), activity, scannerUserNotification, scannerInit),
                 ScannerType.COGNEX_DATAMANDEVICE =>
                     new CognexDatamanDeviceScannerManager(loggerFactory.CreateLogger<CognexDatamanDeviceScannerManager>(), activity, scannerUserNotification, scannerInit),
+                ScannerType.INTERNAL_IMAGER => new ZebraDataWedgeImagerScannerManager(loggerFactory.CreateLogger<ZebraDataWedgeImagerScannerManager>(), activity, scannerUserNotification, restarter),
+                ScannerType.INTERNAL_CAMERA => new ZebraDataWedgeCameraScannerManager(loggerFactory.CreateLogger<ZebraDataWedgeCameraScannerManager>(), activity, scannerUserNotification, restarter),
+                ScannerType.Impl_ZebraDataWedge_RS5100 =>
+                    new ZebraDataWedgeRS5100ScannerManager(loggerFactory.CreateLogger<ZebraDataWedgeRS5100ScannerManager>(), activity, scannerUserNotification, restarter, scannerInit),
                 ScannerType.Datalogic => new DataLogic.DataLogicScannerManager(loggerFactory.CreateLogger<DataLogic.DataLogicScannerManager>(), activity, scannerUserNotification),
                 ScannerType.Urovo => new UrovoScannerManager(loggerFactory.CreateLogger<UrovoScannerManager>(), activity, scannerUserNotification),
                 _ => throw new NotSupportedException($"No scan engine {type} on this device.")

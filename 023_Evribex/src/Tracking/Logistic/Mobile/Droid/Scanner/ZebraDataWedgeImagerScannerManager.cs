@@ -1,7 +1,5 @@
 using Android.App;
-using Evribex.Tracking.Logistic.Mobile.Droid.Helpers;
 using Evribex.Tracking.Logistic.Mobile.Enums;
-using Evribex.Tracking.Logistic.Mobile.Scanner.DataWedge;
 using Microsoft.Extensions.Logging;
 using Evribex.Tracking.Logistic.Mobile.Droid.Scanner;
 

@@ -18,7 +18,7 @@ namespace Evribex.Tracking.Logistic.Mobile.Droid.Scanner
             IScannerUserNotification scannerUserNotification,
             IRestarter restarter,
             IScannerInit scannerInit)
-            : base(logger, activity, scannerUserNotification, restarter, scannerInit)
+            : base(logger, activity, scannerUserNotification, restarter)
         {
         }
 
