@@ -146,6 +146,22 @@ namespace Evribex.Tests.Scanner
         }
 
         [Fact]
+        public async Task AnRfidTagReadWithTheHandheldTriggerReachesTheListenerDecoded()
+        {
+            var tag = new Evribex.Zebra.MXDevice.Sgtin198 { Filter = 1, Partition = 5, CompanyPrefix = 9506000, ItemRef = 13435, SerialNumber = "ABC123" };
+            var sled = new Com.Zebra.Rfid.Api3.RFIDReader();
+            sled.TagsInField.Add(System.Convert.ToHexString(tag.Encode()));
+            Com.Zebra.Rfid.Api3.Readers.Attached.Add(sled);
+
+            Connect(ScannerType.ZEBRA_RFD2000);
+            for (var i = 0; i < 100 && !sled.Events.HandheldEvent; i++) await Task.Delay(50);
+            sled.PressTrigger(true);
+            for (var i = 0; i < 100 && reads.Count == 0; i++) await Task.Delay(50);
+
+            Assert.Equal("010950600013435221ABC123", Assert.Single(reads).Code);
+        }
+
+        [Fact]
         public async Task AOneDimensionalCodeIsDroppedUnlessOneDimensionalSymbologiesAreOn()
         {
             Connect(ScannerType.Honeywell2D);

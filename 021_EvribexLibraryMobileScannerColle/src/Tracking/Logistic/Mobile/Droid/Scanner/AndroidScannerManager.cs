@@ -51,6 +51,8 @@ namespace Evribex.Tracking.Logistic.Mobile.Droid.Scanner
                 ScannerType.INTERNAL_CAMERA => new ZebraDataWedgeCameraScannerManager(loggerFactory.CreateLogger<ZebraDataWedgeCameraScannerManager>(), activity, scannerUserNotification, restarter),
                 ScannerType.Impl_ZebraDataWedge_RS5100 =>
                     new ZebraDataWedgeRS5100ScannerManager(loggerFactory.CreateLogger<ZebraDataWedgeRS5100ScannerManager>(), activity, scannerUserNotification, restarter, scannerInit),
+                // No setting names a tag filter: the reader keeps every decoded tag.
+                ScannerType.ZEBRA_RFD2000 => new ZebraRFD2000ScannerManager(loggerFactory.CreateLogger<ZebraRFD2000ScannerManager>(), activity, scannerInit, scannerUserNotification, ".*"),
                 ScannerType.Datalogic => new DataLogic.DataLogicScannerManager(loggerFactory.CreateLogger<DataLogic.DataLogicScannerManager>(), activity, scannerUserNotification),
                 ScannerType.Urovo => new UrovoScannerManager(loggerFactory.CreateLogger<UrovoScannerManager>(), activity, scannerUserNotification),
                 _ => throw new NotSupportedException($"No scan engine {type} on this device.")

@@ -7,8 +7,6 @@ using Android.App;
 using Android.Content;
 using Android.Content.Res;
 using Android.Graphics;
-using Evribex.Tracking.Logistic.Mobile.Annotations;
-using Evribex.Tracking.Logistic.Mobile.CraddleStatus.RD51xx;
 using Evribex.Tracking.Logistic.Mobile.Enums;
 using Evribex.Zebra.MXDevice;
 using Microsoft.Extensions.Logging;
@@ -16,7 +14,6 @@ using Xamarin.Forms;
 using System.Diagnostics.CodeAnalysis;
 using Evribex.Tracking.Logistic.Mobile.Scanner;
 using Evribex.Tracking.Logistic.Mobile.Scanner.Cognex;
-using Evribex.Tracking.Logistic.Mobile.Scanner.MX;
 
 namespace Evribex.Tracking.Logistic.Mobile.Droid.Scanner.Cognex
 {

@@ -1,0 +1,7 @@
+// Stand-in for Mono.Android's Java.Lang.Object: the base of the classes that Java calls back.
+namespace Java.Lang
+{
+    public class Object
+    {
+    }
+}
