@@ -57,8 +57,8 @@ namespace Evribex.Library.Mobile.Scanner.Honeywell.Droid
 
         /// <summary>
         /// Connect returns without raising OnConnected when a call is already in progress or no
-        /// matching scanner is found. After an exception or a failed open it still falls through
-        /// and marks the device connected.
+        /// matching scanner is found; after an exception or a failed open it reports the error and
+        /// returns without marking the device connected.
         /// </summary>
         public async Task Connect()
         {
@@ -106,27 +106,26 @@ namespace Evribex.Library.Mobile.Scanner.Honeywell.Droid
 
                 barcodeReader = new BarcodeReader(scanner.ScannerName, context);
 
-                // A reader that is already open skips OpenAsync and so gets no BarcodeDataReady
-                // handler, which means its scans are never forwarded.
+                // The handler is attached whether the reader is opened here or was already open,
+                // and before the result is checked, so it is attached even when opening fails.
+                barcodeReader.BarcodeDataReady += MBarcodeReader_BarcodeDataReady;
                 if (!barcodeReader.IsReaderOpened)
                 {
                     var openResult = await barcodeReader.OpenAsync();
-
-                    // The handler is attached before the result is checked, so it is attached even
-                    // when opening fails.
-                    barcodeReader.BarcodeDataReady += MBarcodeReader_BarcodeDataReady;
 
                     // READER_ALREADY_OPENED is treated as success, because the reader can be used
                     // either way.
                     if (openResult.Code != BarcodeReader.Result.Codes.SUCCESS && openResult.Code != BarcodeReader.Result.Codes.READER_ALREADY_OPENED)
                     {
                         OnError?.Invoke(this, $"HoneywellDevice OpenAsync failed, Code: {openResult.Code} Message: {openResult.Message}", true);
+                        return;
                     }
                 }
             }
             catch (Exception ex)
             {
                 OnError?.Invoke(this, $"HoneywellDevice.Connect failed, Message: {ex.Message}", true);
+                return;
             }
             finally
             {
@@ -135,8 +134,8 @@ namespace Evribex.Library.Mobile.Scanner.Honeywell.Droid
                 isConnecting = false;
             }
 
-            // Reached after the catch block as well, so an exception inside the try still leaves
-            // the device marked connected and raises OnConnected with true.
+            // Reached only when the try block completed, with the reader found and opened or
+            // already open.
             isConnected = true;
             OnConnected?.Invoke(this, true, null);
         }
@@ -305,7 +304,7 @@ namespace Evribex.Library.Mobile.Scanner.Honeywell.Droid
                 var settings = ToSymbologyType(symbology.Key);
                 foreach (var setting in settings)
                 {
-                    properties.Add(setting, enabled);
+                    properties.Add(setting, enabled && symbology.Value);
                 }
             }
 
@@ -367,7 +366,7 @@ namespace Evribex.Library.Mobile.Scanner.Honeywell.Droid
                     try { symbologies.Add(barcodeReader.SettingKeys.Interleaved25Enabled); } catch { };
                     break;
                 case CodeType.EAN8:
-                    try { symbologies.Add(barcodeReader.SettingKeys.Ean13Enabled); } catch { };
+                    try { symbologies.Add(barcodeReader.SettingKeys.Ean8Enabled); } catch { };
                     break;
 
             }

@@ -264,7 +264,7 @@ namespace Evribex.Tracking.Logistic.Mobile.Droid.Scanner
         private async Task UpdateSymbologySettings()
         {
             // Order matters: everything is disabled first, so only entries in symbologyTypes end
-            // up enabled. The value stored in each entry is passed along with the true argument.
+            // up enabled. Each entry is sent with its stored on/off value.
             await this.honeywellInstance.DisableAllSymbologies();
             await this.honeywellInstance.SetSpecificSymbologyProperties();
             await this.honeywellInstance.SetSymbologiesTypeEnabled(this.symbologyTypes, true);
