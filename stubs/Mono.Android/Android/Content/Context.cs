@@ -10,6 +10,10 @@ namespace Android.Content
     {
         public Android.Content.Res.AssetManager Assets { get; } = new Android.Content.Res.AssetManager();
 
+        public Android.Content.PM.PackageManager PackageManager { get; } = new Android.Content.PM.PackageManager();
+
+        public Android.Content.PM.ContentResolver ContentResolver { get; } = new Android.Content.PM.ContentResolver();
+
         /// <summary>The app's package name; the host sets it.</summary>
         public string PackageName { get; set; }
 
