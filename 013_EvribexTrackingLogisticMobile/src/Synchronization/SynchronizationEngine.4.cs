@@ -375,21 +375,22 @@ namespace Evribex.Tracking.Logistic.Mobile.Synchronization
 
     public IEnumerable<Func<Task>> GetSequence(SynchronizationContext context)
     {
-      // The pull steps are inserted right after the first push step (tracking events), so local
-      // events are sent before reference data is refreshed.
+      // The pull steps are inserted right after the device properties push and each waits for it,
+      // because that step loads the sync dates the pulls resume from.
       var sequence = GetPushOnlySequence(context).ToArray();
+      var datesLoaded = new Lazy<Task>(sequence[1]);
       for (int i = 0; i < sequence.Length; ++i)
       {
-        yield return sequence[i];
-        if(i == 0)
+        yield return i == 1 ? () => datesLoaded.Value : sequence[i];
+        if(i == 1)
         {
-          yield return SyncStep(SynchronizationSteps.PullBusinessEntities, PullBusinessEntities, context);
-          yield return SyncStep(SynchronizationSteps.PullCodeFormats, PullCodeFormats, context);
-          yield return SyncStep(SynchronizationSteps.PullDescriptorTypes, PullDescriptorTypes, context);
-          yield return SyncStep(SynchronizationSteps.PullDeviceConfiguration, PullDeviceConfiguration, context);
-          yield return SyncStep(SynchronizationSteps.PullSsccCodes, PullSsccCodes, context);
-          yield return SyncStep(SynchronizationSteps.PullProducts, PullProducts, context);
-          yield return SyncStep(SynchronizationSteps.PullTrackingLocationUsers, PullTrackingLocationUsers, context);
+          yield return SyncStep(SynchronizationSteps.PullBusinessEntities, PullBusinessEntities, context, datesLoaded);
+          yield return SyncStep(SynchronizationSteps.PullCodeFormats, PullCodeFormats, context, datesLoaded);
+          yield return SyncStep(SynchronizationSteps.PullDescriptorTypes, PullDescriptorTypes, context, datesLoaded);
+          yield return SyncStep(SynchronizationSteps.PullDeviceConfiguration, PullDeviceConfiguration, context, datesLoaded);
+          yield return SyncStep(SynchronizationSteps.PullSsccCodes, PullSsccCodes, context, datesLoaded);
+          yield return SyncStep(SynchronizationSteps.PullProducts, PullProducts, context, datesLoaded);
+          yield return SyncStep(SynchronizationSteps.PullTrackingLocationUsers, PullTrackingLocationUsers, context, datesLoaded);
         }
       }
     }

@@ -27,6 +27,7 @@ namespace Evribex.Tests.Mobile
 
         public readonly ConcurrentDictionary<string, (int Status, string Body)> Answers = new();
         public HttpListenerRequest LastRequest;
+        public readonly ConcurrentQueue<string> Requests = new();
         public string LastBody;
         public readonly string BaseUrl;
 
@@ -56,6 +57,7 @@ namespace Evribex.Tests.Mobile
             if (context.Request.Headers["Content-Encoding"] == "gzip") body = new GZipStream(body, CompressionMode.Decompress);
             LastBody = new StreamReader(body).ReadToEnd();
             LastRequest = context.Request;
+            Requests.Enqueue(context.Request.Url.PathAndQuery);
             var (status, text) = Answers.TryGetValue(context.Request.Url.AbsolutePath, out var answer) ? answer : (404, "");
             context.Response.StatusCode = status;
             var bytes = Encoding.UTF8.GetBytes(text);

@@ -55,6 +55,22 @@ namespace Evribex.Tests.Mobile
         }
 
         [Fact]
+        public async Task ASecondSyncAsksOnlyForWhatChangedSinceTheStoredDates()
+        {
+            var products = PathOf(ServiceTypes.Messages, "GetDeviceProductsV2");
+            server.Answers[products] = (200, "{\"Products\":[{\"ProductId\":1,\"ProductCode\":\"P1\",\"NbUnits\":1,\"LastUpdateDate\":\"2026-12-01T10:00:00Z\"}],\"Mappings\":[]}");
+            server.Answers[PathOf(ServiceTypes.Messages, "StoreDeviceProperties")] = (200, "{}");
+            await SynchronizeFromTheMenu();
+            while (server.Requests.TryDequeue(out _))
+            {
+            }
+
+            await SynchronizeFromTheMenu();
+
+            Assert.Contains(server.Requests, r => r.StartsWith(products + "?lastSyncDate=2026-12-01", System.StringComparison.Ordinal));
+        }
+
+        [Fact]
         public async Task AnUnauthorizedServerAsksForEnrollmentAgain()
         {
             foreach (var method in new[] { "GetConfig", "GetCodeFormats", "GetDeviceBusinessEntities", "GetTrackingLocationUsers" })
