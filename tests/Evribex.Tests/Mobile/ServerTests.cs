@@ -28,6 +28,7 @@ namespace Evribex.Tests.Mobile
         public readonly ConcurrentDictionary<string, (int Status, string Body)> Answers = new();
         public HttpListenerRequest LastRequest;
         public readonly ConcurrentQueue<string> Requests = new();
+        public readonly ConcurrentDictionary<string, string> Bodies = new();
         public string LastBody;
         public readonly string BaseUrl;
 
@@ -58,6 +59,7 @@ namespace Evribex.Tests.Mobile
             LastBody = new StreamReader(body).ReadToEnd();
             LastRequest = context.Request;
             Requests.Enqueue(context.Request.Url.PathAndQuery);
+            Bodies[context.Request.Url.AbsolutePath] = LastBody;
             var (status, text) = Answers.TryGetValue(context.Request.Url.AbsolutePath, out var answer) ? answer : (404, "");
             context.Response.StatusCode = status;
             var bytes = Encoding.UTF8.GetBytes(text);

@@ -71,6 +71,33 @@ namespace Evribex.Tests.Mobile
         }
 
         [Fact]
+        public async Task AFinalizedEventIsPushedAndMarkedSynchronized()
+        {
+            using (var realm = gate.GetInstance())
+            {
+                realm.Write(() =>
+                {
+                    realm.All<RDevice>().Single().TrackingLocation = new RBusinessEntity { Id = 5, Code = "TL1", SystemCode = "BRIVERIA", BusinessEntityTypeId = 1, Name = "Warehouse", IsoCountryCode = "FR" };
+                    var evt = realm.Add(new REvent
+                    {
+                        EventUid = "E1", EventType = "Receipt", Finalized = true, EventDateTimeUtc = System.DateTimeOffset.UtcNow,
+                        Document = new RDocument { DocumentType = "BriveriaDocument", DocumentNumber = "D1", SystemCode = "BRIVERIA" }
+                    });
+                    evt.Items.Add(new RItem { ItemCode = "010950600013435221ABC123", ItemTypeId = (byte)ItemType.Gtin2DTrackedItem, ProductCode = "P1" });
+                });
+            }
+
+            var storeEvent = PathOf(ServiceTypes.Transmission, "StoreEvent");
+            server.Answers[storeEvent] = (200, "{\"Status\":\"Successful\"}");
+
+            await SynchronizeFromTheMenu();
+
+            using var after = gate.GetInstance();
+            Assert.Equal(1, after.Find<REvent>("E1").SyncState);
+            Assert.Contains("010950600013435221ABC123", server.Bodies[storeEvent]);
+        }
+
+        [Fact]
         public async Task AnUnauthorizedServerAsksForEnrollmentAgain()
         {
             foreach (var method in new[] { "GetConfig", "GetCodeFormats", "GetDeviceBusinessEntities", "GetTrackingLocationUsers" })
