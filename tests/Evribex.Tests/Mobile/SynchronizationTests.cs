@@ -5,6 +5,10 @@ using Evribex.Tracking.Logistic.Mobile.Application;
 using Evribex.Tracking.Logistic.Mobile.Enums;
 using Evribex.Tracking.Logistic.Mobile.Model;
 using Evribex.Tracking.Logistic.Mobile.Synchronization;
+using BusinessEntity = Evribex.Tracking.Logistic.Mobile.Model.BusinessEntity;
+using Document = Evribex.Tracking.Logistic.Mobile.Model.Document;
+using Event = Evribex.Tracking.Logistic.Mobile.Model.Event;
+using Item = Evribex.Tracking.Logistic.Mobile.Model.Item;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
 using Xunit;
@@ -95,6 +99,36 @@ namespace Evribex.Tests.Mobile
             using var after = gate.GetInstance();
             Assert.Equal(1, after.Find<REvent>("E1").SyncState);
             Assert.Contains("010950600013435221ABC123", server.Bodies[storeEvent]);
+        }
+
+        [Fact]
+        [System.Obsolete("Writes a legacy SQLite database")]
+        public async Task TheFirstSyncPushesTheUnsentEventsOfALegacyDatabase()
+        {
+            var legacy = new LocalStorageManager(NullLogger<LocalStorageManager>.Instance, Storage);
+            legacy.InstantiateDatabase();
+            using (var db = new SQLite.SQLiteConnection(Storage.GetDbPath()))
+            {
+                db.Insert(new BusinessEntity { Id = 5, Code = "TL1", SystemCode = "BRIVERIA", BusinessEntityTypeId = 1, IsoCountryCode = "FR" });
+                var document = new Document { DocumentNumber = "D1", DocumentType = "BriveriaDocument", SystemCode = "BRIVERIA" };
+                db.Insert(document);
+                var item = new Item { ItemCode = "010950600013435221ABC123", ItemTypeId = (byte)ItemType.Gtin2DTrackedItem, Quantity = 1, ProductCode = "P1" };
+                db.Insert(item);
+                var evt = new Event { EventUid = "OLD1", EventType = "Receipt", DocumentId = document.Id, EventDateTimeUtc = System.DateTimeOffset.UtcNow };
+                db.Insert(evt);
+                db.Insert(new ItemToEvent { EventId = evt.Id, ItemId = item.Id });
+            }
+
+            legacy.LocalStorage.Dispose();
+            var storeEvent = PathOf(ServiceTypes.Transmission, "StoreEvent");
+            server.Answers[storeEvent] = (200, "{\"Status\":\"Successful\"}");
+            var firstSync = new FirstSyncEngine(NullLogger<FirstSyncEngine>.Instance, context, facade, new TestDevice(), Storage, null,
+                () => new LocalStorageManager(NullLogger<LocalStorageManager>.Instance, Storage));
+
+            await Xamarin.Forms.Device.InvokeOnMainThreadAsync(() => firstSync.GoSynchronize(true));
+
+            Assert.Contains("010950600013435221ABC123", server.Bodies[storeEvent]);
+            Assert.False(System.IO.File.Exists(Storage.GetDbPath()));
         }
 
         [Fact]
