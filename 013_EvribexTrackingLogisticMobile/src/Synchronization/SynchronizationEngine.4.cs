@@ -376,9 +376,11 @@ namespace Evribex.Tracking.Logistic.Mobile.Synchronization
     public IEnumerable<Func<Task>> GetSequence(SynchronizationContext context)
     {
       // The pull steps are inserted right after the device properties push and each waits for it,
-      // because that step loads the sync dates the pulls resume from.
+      // because that step loads the sync dates the pulls resume from. The SSCC pull also waits for
+      // the device configuration, which holds the SSCC settings it compares.
       var sequence = GetPushOnlySequence(context).ToArray();
       var datesLoaded = new Lazy<Task>(sequence[1]);
+      var configurationPulled = new Lazy<Task>(SyncStep(SynchronizationSteps.PullDeviceConfiguration, PullDeviceConfiguration, context, datesLoaded));
       for (int i = 0; i < sequence.Length; ++i)
       {
         yield return i == 1 ? () => datesLoaded.Value : sequence[i];
@@ -387,8 +389,8 @@ namespace Evribex.Tracking.Logistic.Mobile.Synchronization
           yield return SyncStep(SynchronizationSteps.PullBusinessEntities, PullBusinessEntities, context, datesLoaded);
           yield return SyncStep(SynchronizationSteps.PullCodeFormats, PullCodeFormats, context, datesLoaded);
           yield return SyncStep(SynchronizationSteps.PullDescriptorTypes, PullDescriptorTypes, context, datesLoaded);
-          yield return SyncStep(SynchronizationSteps.PullDeviceConfiguration, PullDeviceConfiguration, context, datesLoaded);
-          yield return SyncStep(SynchronizationSteps.PullSsccCodes, PullSsccCodes, context, datesLoaded);
+          yield return () => configurationPulled.Value;
+          yield return SyncStep(SynchronizationSteps.PullSsccCodes, PullSsccCodes, context, configurationPulled);
           yield return SyncStep(SynchronizationSteps.PullProducts, PullProducts, context, datesLoaded);
           yield return SyncStep(SynchronizationSteps.PullTrackingLocationUsers, PullTrackingLocationUsers, context, datesLoaded);
         }

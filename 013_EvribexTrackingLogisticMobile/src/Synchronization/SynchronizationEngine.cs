@@ -531,6 +531,7 @@ public partial class SynchronizationEngine
                 var device = realm.All<RDevice>().FirstOrDefault() ?? realm.Add(new RDevice());
                 EntityMapper.Map(rd, device, realm);
                 device.LastServerConfigDate = rd.CurrentServerDateTime;
+                appContext.AuthorizationProvider.RefreshCache(device.Roles);
 
                 realm.RemoveAll<RTemplate>();
                 foreach (var t in rd.Templates ?? new List<Evribex.Tracking.Repository.Transmission.Interfaces.Messages.Template>())

@@ -45,13 +45,14 @@ namespace Evribex.Tests.Mobile
         {
             server.Answers[PathOf(ServiceTypes.Messages, "GetConfig")] = (200,
                 "{\"Id\":7,\"Name\":\"Scanner 7\",\"Code\":\"D7\",\"Status\":2,\"CurrentServerDateTime\":\"2026-12-14T08:00:00Z\"," +
-                "\"DeviceSettings\":[{\"Name\":\"TrackedDataRetentionPeriod\",\"Value\":\"30\"}],\"Templates\":[{\"Id\":1,\"Name\":\"Pallet label\",\"TemplateType\":1,\"IsDeleted\":false,\"RecordDate\":\"2026-12-01T00:00:00Z\",\"LastUpdateDate\":\"2026-12-01T00:00:00Z\"}]}");
+                "\"Roles\":[{\"Id\":1,\"Name\":\"SSCC\",\"Application\":\"Mobile\"}],\"DeviceSettings\":[{\"Name\":\"TrackedDataRetentionPeriod\",\"Value\":\"30\"},{\"Name\":\"SsccManagementEnable\",\"Value\":\"True\"}],\"Templates\":[{\"Id\":1,\"Name\":\"Pallet label\",\"TemplateType\":1,\"IsDeleted\":false,\"RecordDate\":\"2026-12-01T00:00:00Z\",\"LastUpdateDate\":\"2026-12-01T00:00:00Z\"}]}");
             server.Answers[PathOf(ServiceTypes.Messages, "GetCodeFormats")] = (200, "[{\"CodeFormatId\":3,\"IsoCountryCode\":\"FR\",\"RegularExpression\":\"^A\"}]");
             server.Answers[PathOf(ServiceTypes.Messages, "GetTrackingLocationUsers")] = (200, "[{\"Id\":4,\"LoginName\":\"ana\",\"PINCode\":\"1234\",\"RoleId\":1}]");
             server.Answers[PathOf(ServiceTypes.Messages, "GetDeviceProductsV2")] = (200, "{\"Products\":[{\"ProductId\":1,\"ProductCode\":\"P1\",\"NbUnits\":10,\"LastUpdateDate\":\"2026-12-01T10:00:00Z\"}],\"Mappings\":[]}");
             server.Answers[PathOf(ServiceTypes.Messages, "GetBusinessEntitiesWithTags")] = (200,
                 "{\"BusinessEntities\":[{\"Id\":12,\"BusinessEntityTypeId\":5,\"Code\":\"SHOP1\",\"Name\":\"Shop\",\"Country\":\"FR\",\"LastUpdateDate\":\"2026-12-01T10:00:00Z\"}]}");
             server.Answers[PathOf(ServiceTypes.Messages, "GetBusinessEntityLinks")] = (200, "[]");
+            server.Answers[PathOf(ServiceTypes.Messages, "GetSsccCodesV2")] = (200, "{\"IsSuccess\":true,\"Codes\":[{\"Code\":\"00106141411234567897\",\"HumanCode\":\"(00)106141411234567897\"}]}");
             server.Answers[PathOf(ServiceTypes.Messages, "GetDeviceTypeDescriptorsV2")] = (200,
                 "{\"ItemTypes\":[{\"ItemTypeId\":2,\"Name\":\"Sscc\",\"Priority\":2}],\"EventTypes\":[{\"EventTypeId\":9,\"Name\":\"Receipt\"}]}");
 
@@ -68,6 +69,7 @@ namespace Evribex.Tests.Mobile
             Assert.Equal("P1", realm.All<RProduct>().Single().ProductCode);
             Assert.Equal("Sscc", realm.All<RItemTypeDescriptor>().Single().Name);
             Assert.Equal("Receipt", realm.All<REventTypeDescriptor>().Single().Name);
+            Assert.Equal("00106141411234567897", realm.All<RSsccCode>().Single().Code);
         }
 
         [Fact]
