@@ -120,6 +120,20 @@ namespace Evribex.Tests.Mobile
         }
 
         [Fact]
+        public void ACleanUpAskedDuringASyncDoesNotBlockTheNextOne()
+        {
+            var gate = NewGate();
+            var context = new ApplicationContext(() => null, gate, NullLogger<ApplicationContext>.Instance);
+            var cleanUp = new DatabaseCleanUpService(NullLogger<DatabaseCleanUpService>.Instance, context, gate,
+                new RealmStockGate(Storage, NullLogger<RealmStockGate>.Instance, new TestDevice()));
+
+            context.SyncOnGoing = true;
+            cleanUp.CleanUpData(UserDialogs.Instance.Progress(new ProgressDialogConfig()));
+
+            Assert.False(cleanUp.IsRunning);
+        }
+
+        [Fact]
         [Obsolete("Reads the legacy SQLite store")]
         public void LegacyStoreReadsADocumentWithItsEvents()
         {

@@ -47,14 +47,17 @@ namespace Evribex.Tracking.Logistic.Mobile
 		public bool IsRunning => runs != 0;        
 		public void CleanUpData(IProgressDialog dlg, bool fullCleanUp = false)
 		{
+			// Nothing runs while a sync is ongoing; the flag is left as it is.
+			if (appContext.SyncOnGoing)
+			{
+				return;
+			}
+
 			// Exchange sets the flag and returns the old value in one atomic step, so only the
 			// caller that saw 0 goes on; any other caller returns without touching the flag the
 			// first run owns.
 			int status = Interlocked.Exchange(ref runs, 1);
-
-			// Also returns while a sync is ongoing, but the flag was already set to 1 and this
-			// early return skips the finally block, so IsRunning stays true after it.
-			if (appContext.SyncOnGoing || status != 0)
+			if (status != 0)
 			{
 				return;
 			}
