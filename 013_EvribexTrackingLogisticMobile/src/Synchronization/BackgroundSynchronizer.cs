@@ -95,14 +95,11 @@ namespace Evribex.Tracking.Logistic.Mobile.Synchronization
 
         async Task Run(Action action, TimeSpan period, CancellationToken cancellationToken)
         {
-            if (isSynchronizing) return;
+            // Nothing starts while a run is going or synchronizing is not allowed.
+            if (isSynchronizing || !CanSynchronize) return;
 
             isSynchronizing = true;
             MessagingCenter.Send(this, "LiveNotificationSynchronizing", isSynchronizing);
-
-            // Returning here leaves isSynchronizing true and no stop message is sent, so later
-            // StartSync calls do nothing.
-            if (!CanSynchronize) return;
 
             while (!cancellationToken.IsCancellationRequested)
             {
