@@ -17,27 +17,34 @@ using Xunit;
 
 namespace Evribex.Tests.Mobile
 {
-    /// <summary>The app enrolled with, and synchronized from, the server stand-in of stubs/Server.</summary>
-    public class ServerStandInTests : AppDataTest, IDisposable
+    /// <summary>
+    /// The server stand-in of stubs/Server, started once for the test run on a free port. The app reads its server
+    /// settings once per process, so every test's settings name it (ServerSetting_L).
+    /// </summary>
+    public static class StandInServer
     {
-        private readonly Process server;
-        private readonly string baseUrl;
+        private static readonly Lazy<string> baseUrl = new Lazy<string>(Start);
 
-        public ServerStandInTests()
+        public static string BaseUrl => baseUrl.Value;
+
+        public static string Setting => $"{BaseUrl}Certificate/;{BaseUrl}Device/;{BaseUrl}DeviceTransmission/v1/;{BaseUrl}Transactional/v1/;Local server";
+
+        private static string Start()
         {
             var probe = new TcpListener(System.Net.IPAddress.Loopback, 0);
             probe.Start();
             var port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            baseUrl = $"http://127.0.0.1:{port}/";
+            var url = $"http://127.0.0.1:{port}/";
             var dll = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/Server/bin/Debug/net10.0/Evribex.Server.dll"));
-            server = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --Server:Port={port}") { WorkingDirectory = Path.GetDirectoryName(dll), RedirectStandardOutput = true });
+            var server = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --Server:Port={port}") { WorkingDirectory = Path.GetDirectoryName(dll), RedirectStandardOutput = true });
+            AppDomain.CurrentDomain.ProcessExit += (_, _) => server.Kill();
             using var http = new HttpClient();
             for (var i = 0; i < 100; i++)
             {
                 try
                 {
-                    http.GetAsync(baseUrl + "stored").Wait();
+                    http.GetAsync(url + "stored").Wait();
                     break;
                 }
                 catch (AggregateException)
@@ -45,15 +52,17 @@ namespace Evribex.Tests.Mobile
                     Task.Delay(100).Wait();
                 }
             }
+
+            return url;
         }
+    }
 
-        public void Dispose() => server.Kill();
-
+    /// <summary>The app enrolled with, and synchronized from, the server stand-in.</summary>
+    public class ServerStandInTests : ServerTest
+    {
         [Fact]
         public async Task AnEnrolledDeviceSynchronizesTheServersMasterData()
         {
-            var settings = new AppSettingsManager(Storage);
-            settings.AddOrUpdateSetting("ServerSetting_L", $"{baseUrl}Certificate/;{baseUrl}Device/;{baseUrl}DeviceTransmission/v1/;{baseUrl}Transactional/v1/;Local server");
             settings.AddOrUpdateSetting("CommSettingsIdentifier", "L");
             FacadeService facade = null;
             var tokens = new AccessTokenHolder(new RealmTokenGate(Storage, NullLogger<RealmTokenGate>.Instance, new TestDevice()), () => facade, NullLogger<AccessTokenHolder>.Instance);

@@ -78,9 +78,12 @@ namespace Evribex.Tests.Mobile
 
         protected ServerTest()
         {
+            // Each test sets the answers it needs.
+            server.Answers.Clear();
             settings = new AppSettingsManager(Storage);
             var b = server.BaseUrl;
             settings.AddOrUpdateSetting("ServerSetting_T", $"{b}Certificate/;{b}Device/v1/;{b}Transmission/v1/;{b}External/v1/;Test server");
+            settings.AddOrUpdateSetting("ServerSetting_L", StandInServer.Setting);
             settings.AddOrUpdateSetting("CommSettingsIdentifier", "T");
             tokens = new AccessTokenHolder(new RealmTokenGate(Storage, NullLogger<RealmTokenGate>.Instance, new TestDevice()), () => facade, NullLogger<AccessTokenHolder>.Instance);
             tokens.Set("refresh-1", "access-1", 3600);
