@@ -417,7 +417,7 @@ namespace Evribex.Tracking.Logistic.Mobile
             }, update: false);
         }
 
-        private void CreateVirtualRoute(Realm realm)
+        internal static void CreateVirtualRoute(Realm realm)
         {
             // Fixed id 9 catch-all route meaning every destination; same insert-only rule as the
             // dummy device.

@@ -1,7 +1,6 @@
 using System.Linq;
 using System.Threading.Tasks;
 using Evribex.Tracking.Logistic.Mobile.Model;
-using Evribex.Tracking.Logistic.Mobile.Properties;
 using Realms;
 
 namespace Evribex.Tracking.Logistic.Mobile.Storage
@@ -22,15 +21,7 @@ namespace Evribex.Tracking.Logistic.Mobile.Storage
                 return 0;
             }
 
-            await realm.WriteEx(() => realm.Add(new RBusinessEntity
-            {
-                Id = 9,
-                Code = "ALL_DESTINATIONS",
-                Name = Resources.AllDestinationsRouteName,
-                SystemCode = "BRIVERIA",
-                BusinessEntityTypeId = 9,
-                IsActive = true,
-            }));
+            await realm.WriteEx(() => RealmGate.CreateVirtualRoute(realm));
             return 1;
         }
     }
