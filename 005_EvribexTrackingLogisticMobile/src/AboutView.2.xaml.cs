@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Evribex.Tracking.Logistic.Mobile
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class AboutView : BaseContentPage
 	{
 		/// <summary>
@@ -263,7 +262,7 @@ namespace Evribex.Tracking.Logistic.Mobile
 				return value;
 			}
 
-			return Application.Current.Resources[key];
+			return Xamarin.Forms.Application.Current.Resources[key];
 		}
 	}
 }

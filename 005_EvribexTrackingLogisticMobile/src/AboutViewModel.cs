@@ -262,7 +262,7 @@ namespace Evribex.Tracking.Logistic.Mobile
             // Keeps the screen on while the report uploads; if SendCrashDump throws, the reset
             // below is skipped and the screen stays on.
             DeviceDisplay.KeepScreenOn = true;
-            await this.crashDumpService.SendCrashDump(fastReport: false);
+            await this.crashDumpService.SendCrashDump(includeDatabases: false);
             DeviceDisplay.KeepScreenOn = false;
         }
 
@@ -271,7 +271,7 @@ namespace Evribex.Tracking.Logistic.Mobile
             DeviceDisplay.KeepScreenOn = true;
             // The full report button passes fastReport: true and the plain feedback button passes
             // false.
-            await this.crashDumpService.SendCrashDump(fastReport: true);
+            await this.crashDumpService.SendCrashDump(includeDatabases: true);
             DeviceDisplay.KeepScreenOn = false;
         }
 

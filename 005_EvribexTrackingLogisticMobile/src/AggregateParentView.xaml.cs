@@ -15,7 +15,7 @@ namespace Evribex.Tracking.Logistic.Mobile
         {
             InitializeComponent();
             // Keeps content inside the iOS safe area; other platforms ignore this.
-            Page.SetUseSafeArea(On<Xamarin.Forms.PlatformConfiguration.iOS>(), true);
+            Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.SetUseSafeArea(On<Xamarin.Forms.PlatformConfiguration.iOS>(), true);
         }
 
         protected override GoBackBehaviour GoBackBehaviour => GoBackBehaviour.AlwaysPrompt;

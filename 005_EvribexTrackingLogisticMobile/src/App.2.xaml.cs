@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using Evribex.Tracking.Logistic.Mobile.Helpers;
+using Evribex.Tracking.Logistic.Mobile.Model;
 using Microsoft.Extensions.Logging;
 using Xamarin.Forms;
 using Evribex.Tracking.Logistic.Mobile.Controls;
@@ -12,7 +13,7 @@ using AppResources = Evribex.Tracking.Logistic.Mobile.Properties.Resources;
 
 namespace Evribex.Tracking.Logistic.Mobile
 {
-    public partial class App : Application
+    public partial class App : Xamarin.Forms.Application
     {
         private void InitializeMainPage(Page mainPage)
         {

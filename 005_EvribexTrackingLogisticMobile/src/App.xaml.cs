@@ -20,6 +20,7 @@ using Evribex.Tracking.Logistic.Mobile.UI;
 using Evribex.Tracking.Logistic.Mobile.Common;
 using Evribex.Tracking.Logistic.Mobile.Services;
 using Evribex.Tracking.Logistic.Mobile.Enums;
+using Evribex.Tracking.Logistic.Mobile.Extensions;
 using Evribex.Tracking.Logistic.Mobile.Helpers;
 using Evribex.Tracking.Logistic.Mobile.Geolocation;
 using Evribex.Tracking.Logistic.Mobile.Application;
@@ -90,7 +91,7 @@ namespace Evribex.Tracking.Logistic.Mobile
                         {
                             Xamarin.Forms.Device.BeginInvokeOnMainThread(async () =>
                             {
-                                await NavigationService.MessageBox(Properties.Resources.MessageBox_WarningTitle, Properties.Resources.RootedDevice_Alert, Properties.Resources.Button_Confirm);
+                                await NavigationService.MessageBox(Evribex.Tracking.Logistic.Mobile.Properties.Resources.MessageBox_WarningTitle, Evribex.Tracking.Logistic.Mobile.Properties.Resources.RootedDevice_Alert, Evribex.Tracking.Logistic.Mobile.Properties.Resources.Button_Confirm);
 
                                 rootDetectionService.CloseApp();
                             });
@@ -273,13 +274,13 @@ namespace Evribex.Tracking.Logistic.Mobile
                     }
                     if (appStarted == true && this.NavigationService.CurrentPage is MenuView == false)
                     {
-                        this.DisplayWarning(Properties.Resources.AppToApp_OperationInProgress, operation, p, true);
+                        this.DisplayWarning(Evribex.Tracking.Logistic.Mobile.Properties.Resources.AppToApp_OperationInProgress, operation, p, true);
                         return;
                     }
                     if (appStarted == true && this.NavigationService.CurrentPage is MenuView mv && mv is MenuView && mv.BindingContext is MenuViewModel mvm && mvm is MenuViewModel &&
                         mvm.MenuOperationMode == MenuViewModel.OperationModeEnum.MustSynchronize)
                     {
-                        this.DisplayWarning(Properties.Resources.AppToApp_SynchronizationRequired, operation, p, true);
+                        this.DisplayWarning(Evribex.Tracking.Logistic.Mobile.Properties.Resources.AppToApp_SynchronizationRequired, operation, p, true);
                         return;
                     }
                     appLink = new BriveriaLink(operation, p);
@@ -300,8 +301,8 @@ namespace Evribex.Tracking.Logistic.Mobile
         {
             Acr.UserDialogs.AlertConfig config = new Acr.UserDialogs.AlertConfig()
             {
-                OkText = Properties.Resources.Button_Close,
-                Title = Properties.Resources.MessageBox_WarningTitle,
+                OkText = Evribex.Tracking.Logistic.Mobile.Properties.Resources.Button_Close,
+                Title = Evribex.Tracking.Logistic.Mobile.Properties.Resources.MessageBox_WarningTitle,
                 Message = message
             };
             if (sendCancelStatus == true)
@@ -310,41 +311,6 @@ namespace Evribex.Tracking.Logistic.Mobile
                 {
                     switch (operation)
                     {
-                        case ScanModes.ConsumerIn:
-                        case ScanModes.ConsumerInCamera:
-                            {
-                                ConsumerInResultViewModel ciVm = this.NavigationService.GetPageByViewModel<ConsumerInResultViewModel>().BindingContext as ConsumerInResultViewModel;
-                                ciVm.ConfirmAsyncCommand.Execute(ApiEvents.Cancellation);
-                            }
-                            break;
-                        case ScanModes.CollectIn:
-                        case ScanModes.CollectInCamera:
-                            {
-                                CollectInResultViewModel ciVm = this.NavigationService.GetPageByViewModel<CollectInResultViewModel>().BindingContext as CollectInResultViewModel;
-                                ciVm.ConfirmAsyncCommand.Execute(ApiEvents.Cancellation);
-                            }
-                            break;
-                        case ScanModes.NesteInnIn:
-                        case ScanModes.NesteInnCamera:
-                            {
-                                NesteInResultViewModel ciVm = this.NavigationService.GetPageByViewModel<NesteInResultViewModel>().BindingContext as NesteInResultViewModel;
-                                ciVm.ConfirmAsyncCommand.Execute(ApiEvents.Cancellation);
-                            }
-                            break;
-                        case ScanModes.NesteInnOut:
-                        case ScanModes.NesteInnOutCamera:
-                            {
-                                NesteInOutResultViewModel ciVm = this.NavigationService.GetPageByViewModel<NesteInOutResultViewModel>().BindingContext as NesteInOutResultViewModel;
-                                ciVm.ConfirmAsyncCommand.Execute(ApiEvents.Cancellation);
-                            }
-                            break;
-                        case ScanModes.NesteOutOut:
-                        case ScanModes.NesteOutOutCamera:
-                            {
-                                NesteOutResultViewModel ciVm = this.NavigationService.GetPageByViewModel<NesteOutResultViewModel>().BindingContext as NesteOutResultViewModel;
-                                ciVm.ConfirmAsyncCommand.Execute(ApiEvents.Cancellation);
-                            }
-                            break;
                     }
                 };
             }
@@ -362,7 +328,7 @@ namespace Evribex.Tracking.Logistic.Mobile
 
                 DynamicPropertiesViewModel vm = DependencyService.Resolve<DynamicPropertiesViewModel>(DependencyFetchTarget.GlobalInstance).InScanMode(operation, payload);
                 DynamicPropertiesOperation.OperationStatus operationStatus = vm.InitializeOperation();
-                if (operationStatus == DynamicPropertiesOperation.OperationStatus.Success)
+                if (operationStatus == DynamicPropertiesOperation.OperationStatus.Ok)
                 {
                     Logger.LogDebug("ProcessApplink:OnAppLinkRequestReceived prep screen ok");
                     vm.BeginOperationTransaction();
@@ -371,9 +337,9 @@ namespace Evribex.Tracking.Logistic.Mobile
                 else
                 {
                     Logger.LogDebug("ProcessApplink:OnAppLinkRequestReceived prep screen KO");
-                    FormsInteractionService.MessageBox(Properties.Resources.MessageBox_WarningTitle,
+                    FormsInteractionService.MessageBox(Evribex.Tracking.Logistic.Mobile.Properties.Resources.MessageBox_WarningTitle,
                         DynamicPropertyOperationManager.GetMasterDataMissingMessage(operationStatus, DynamicPropertyOperationManager.IntermediateElementLoadingError),
-                        Properties.Resources.Button_Close);
+                        Evribex.Tracking.Logistic.Mobile.Properties.Resources.Button_Close);
                 }
             }
         }

@@ -264,7 +264,7 @@ namespace Evribex.Tracking.Logistic.Mobile
             int countListMessagesToSynchronize()
             {
                 return AppContext.Realm.All<REvent>().Count(e => (e.SyncState == SyncState.NotSynced || e.SyncState == SyncState.Exporting) && e.Finalized && !e.EventPreparation)
-                    + AppContext.Realm.All<RDocument>().ToListHackP1().Count(d => d.CreatedOnMobile && !d.IsSynchronized && (d.DocumentType == DocumentTypes.DeliveryNote || d.DocumentType == DocumentTypes.Invoice || d.DocumentType == DocumentTypes.PaymentReceipt));
+                    + AppContext.Realm.All<RDocument>().ToListHackP1().Count(d => d.CreatedOnMobile && !d.IsSynchronized && (d.DocumentType == DocumentTypes.DeliveryNote.ToString() || d.DocumentType == DocumentTypes.Invoice.ToString() || d.DocumentType == DocumentTypes.PaymentReceipt.ToString()));
             }
 
             var infoTransmissionDataToSend = string.Empty;

@@ -181,7 +181,7 @@ namespace Evribex.Tracking.Logistic.Mobile
                     group.OrderedItems = items;
                 }
 
-                UpdateSimpleTotals();
+                UpdateSimpleTotals(0);
             }
             // Add every scanned product that has not already been included in the main data grid (because the customer could not provide a file containing IGTIN)
             foreach (var item in trackedItems.EmptyIfNull())

@@ -61,7 +61,7 @@ namespace Evribex.Tracking.Logistic.Mobile
                 .GroupJoin(
                  productsInfo,
                  op => new { op.ProductBarcode, op.ProductUnitType },
-                 pr => new { pr.BarcodeNumber, pr.UnitTypeName },
+                 pr => new { ProductBarcode = pr.BarcodeNumber, ProductUnitType = pr.UnitTypeName },
                  (op, lgjpr) => new { op, lgjpr })
                 .SelectMany(
                     a => a.lgjpr.DefaultIfEmpty(),
@@ -352,11 +352,11 @@ namespace Evribex.Tracking.Logistic.Mobile
                         // by product code and unit type.
                         if (this.Document.TrackingType == DocumentTrackingType2.Gtin)
                         {
-                            this.AdjustTrackedUnitsGtin(ditem.RItem.ProductBarcode, validity.ScannedQuantity);
+                            this.AdjustTrackedUnitsGtin(ditem.RItem.ProductBarcode, validity.ScannedQuantity, false);
                         }
                         else
                         {
-                            this.AdjustTrackedUnits(ditem.RItem.ProductCode, ditem.RItem.ProductUnitType, validity.ScannedQuantity);
+                            this.AdjustTrackedUnits(ditem.RItem.ProductCode, ditem.RItem.ProductUnitType, validity.ScannedQuantity, false);
                         }
                     }
 

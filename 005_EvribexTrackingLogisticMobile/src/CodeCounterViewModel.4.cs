@@ -48,7 +48,7 @@ namespace Evribex.Tracking.Logistic.Mobile
             {
                 // Skipped during initialization, so codes restored from storage are not checked
                 // again against the order.
-                await CanExecute(codeValidity.CodeItems, scannedQuantity);
+                await Count(codeValidity.CodeItems, scannedQuantity);
             }
 
             if (codeValidity.CodeItems.DisplayItems.Any(d => d.Status == DisplayStatus.Error))
@@ -119,7 +119,7 @@ namespace Evribex.Tracking.Logistic.Mobile
                             MergeChildGroup(productCode, productCodeDisplay, productNbUnits, item.Group);
                             // Shipping notices count units by GTIN with the raw quantity; other
                             // documents count by product code and unit type.
-                            if (Document.TrackingType == Enums.DocumentTrackingType.ShippingNotice)
+                            if (Document.TrackingType == DocumentTrackingType2.ShippingNotice)
                             {
                                 AdjustTrackedUnitsGtin(productBarcode, quantity, true);
                             }
@@ -303,9 +303,9 @@ namespace Evribex.Tracking.Logistic.Mobile
                 return result;
             }
 
-            if ((Document.TrackingType == Enums.DocumentTrackingType.Load // Event whitout config about ResolveConfig
-                || Document.TrackingType == Enums.DocumentTrackingType.ShippingNotice
-                || Document.TrackingType == Enums.DocumentTrackingType.UnLoading)
+            if ((Document.TrackingType == DocumentTrackingType2.Load // Event whitout config about ResolveConfig
+                || Document.TrackingType == DocumentTrackingType2.ShippingNotice
+                || Document.TrackingType == DocumentTrackingType2.UnLoading)
             || (AppContext.DeviceSettings.CodeSettings.PalletResolvingMode == ResolverSettings.PalletResolvingModes.Automatic
                 && Mode != Enums.ScanModes.Reception
                 && Mode != Enums.ScanModes.CloseLoad
@@ -411,7 +411,7 @@ namespace Evribex.Tracking.Logistic.Mobile
         /// </summary>
         private int? SplitParentGroup(RItem codeInfo)
         {
-            if (Document.TrackingType == Enums.DocumentTrackingType.ShippingNotice)
+            if (Document.TrackingType == DocumentTrackingType2.ShippingNotice)
             {
                 return null;
             }

@@ -162,7 +162,7 @@ namespace Evribex.Tracking.Logistic.Mobile
                                 // reference in both, not a new list.
                                 orderCountTracked = _orderedProductUnits.ToDictionary(entry => entry.Key, entry => new ProductQuantity { AlternateProductCodes = entry.Value.AlternateProductCodes, OrderedUnits = entry.Value.OrderedUnits, TrackedUnits = entry.Value.TrackedUnits });
                             }
-                            ValidateItemCodeForOrderInfo(orderCountTracked, vm.RItem, quantity, productCodeUnitType, out allowManual, out question);
+                            ValidateItemCodeForOrderInfo(orderCountTracked, vm.RItem, quantity, productCodeUnitType, ref allowManual, ref question);
                             break;
                         }
                     case DocumentTrackingType2.ProductOnlyNoCount:
@@ -171,7 +171,7 @@ namespace Evribex.Tracking.Logistic.Mobile
                             {
                                 orderCountTracked = _orderedProductUnits.ToDictionary(entry => entry.Key, entry => new ProductQuantity { AlternateProductCodes = entry.Value.AlternateProductCodes, OrderedUnits = entry.Value.OrderedUnits, TrackedUnits = entry.Value.TrackedUnits });
                             }
-                            ValidateItemCodeForOrderInfoGtin(orderCountTracked, vm.RItem, productCodeUnitType, out allowManual, out question);
+                            ValidateItemCodeForOrderInfoGtin(orderCountTracked, vm.RItem, productCodeUnitType, ref allowManual, ref question);
                             break;
                         }
                     case DocumentTrackingType2.All:

@@ -21,6 +21,8 @@ namespace Evribex.Tracking.Logistic.Mobile
     /// </summary>
     public class CodeGroup : ListViewGroup<CodeGroupItem>
     {
+        private Color CodeGroupUnknownColor, CodeGroupKnownOverscannedColor, CodeGroupKnownUnfinishedColor, CodeGroupKnownFinishedColor, CodeGroupCurrentColor;
+
         public CodeGroup(CodeCounterViewModel parent, int unitTypeNbUnits, string unitType, string unitTypeLocalized, int? limit = null)
         {
             // Creation ticks give a sort key, so groups order by when they were created or last

@@ -1,3 +1,4 @@
+using Device = Xamarin.Forms.Device;
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;

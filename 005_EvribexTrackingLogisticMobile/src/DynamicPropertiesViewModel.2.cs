@@ -11,7 +11,7 @@ using Evribex.Tracking.Logistic.Mobile.Helpers;
 using Evribex.Tracking.Logistic.Mobile.Model;
 using Evribex.Tracking.Logistic.Mobile.Properties;
 using DynamicBarcode = Evribex.Tracking.Logistic.Mobile.Model.DynamicBarcode;
-using MobileConstants = Evribex.Tracking.Logistic.Mobile.Common.Constants;
+using MobileConstants = Evribex.Tracking.Logistic.Mobile.Constants;
 using Newtonsoft.Json;
 using Microsoft.Extensions.Logging;
 using Evribex.Tracking.Logistic.Mobile.UI;
@@ -46,7 +46,7 @@ namespace Evribex.Tracking.Logistic.Mobile
 
             // A resolver result counts only when its item type is above zero, so a result with
             // type zero still falls through to barcode decoding.
-            var isKnownCode = (codeResolver != null) && ((ItemResolveType)codeResolver.ItemType > 0);
+            var isKnownCode = (codeResolver != null) && ((ItemType)codeResolver.ItemType > 0);
             var dynamicBarcodes = (List<Dictionary<string, string>>)null;
             // Holds the raw scan, because scannedCode may be replaced by its decoded form and the
             // customer formats must see the original input.

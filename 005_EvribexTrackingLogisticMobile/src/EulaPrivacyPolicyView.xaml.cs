@@ -13,7 +13,7 @@ namespace Evribex.Tracking.Logistic.Mobile
         {
             InitializeComponent();
 
-            On<iOS>().SetUseSafeArea(true);
+            On<Xamarin.Forms.PlatformConfiguration.iOS>().SetUseSafeArea(true);
         }
 
         protected override GoBackBehaviour GoBackBehaviour => GoBackBehaviour.PopThisView;
@@ -44,7 +44,7 @@ namespace Evribex.Tracking.Logistic.Mobile
         {
             // Content is bound from the view model, so the scroller is found by name at call time;
             // if there is no ScrollView named TextScroller, the request is ignored.
-            var customScroller = ((Element) Content).FindByName("TextScroller") as ScrollView;
+            var customScroller = ((Element) Content).FindByName("TextScroller") as Xamarin.Forms.ScrollView;
             customScroller?.ScrollToAsync(0, 0, false);
         }
     }

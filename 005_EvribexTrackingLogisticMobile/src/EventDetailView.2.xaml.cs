@@ -5,13 +5,8 @@ using Evribex.Tracking.Logistic.Mobile.Views;
 
 namespace Evribex.Tracking.Logistic.Mobile
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class EventDetailView : BaseContentPage
 	{
-		public EventDetailView()
-		{
-			InitializeComponent();
-		}
 
 		void List_OnItemTapped(object sender, ItemTappedEventArgs e)
 		{

@@ -13,8 +13,9 @@ namespace Evribex.Tracking.Logistic.Mobile
         public EventDetailView()
         {
             this.InitializeComponent();
+            Documents.ItemTemplate = DocumentTemplate;
             // Keeps page content inside the iOS safe area, clear of the notch and home indicator.
-            On<iOS>().SetUseSafeArea(true);
+            On<Xamarin.Forms.PlatformConfiguration.iOS>().SetUseSafeArea(true);
         }
 
         /// <summary>

@@ -305,6 +305,8 @@ namespace Evribex.Tracking.Logistic.Mobile
         /// </summary>
         public bool DisplayTransmissionStatusIcon => TransmissionStatus != null;
 
+        public Color BackgroundColor { get; set; }
+
         public string AppLinkCallback
         {
             get

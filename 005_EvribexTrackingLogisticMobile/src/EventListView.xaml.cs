@@ -41,7 +41,7 @@ namespace Evribex.Tracking.Logistic.Mobile
         {
             // SelectedItem is used rather than e.Item, and single selection means it holds the row
             // just tapped.
-            EventItem item = (EventItem)((ListView)sender).SelectedItem;
+            EventItem item = (EventItem)((Xamarin.Forms.ListView)sender).SelectedItem;
 
             if (this.BindingContext is EventListViewModel viewModel)
             {

@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Evribex.Tracking.Logistic.Mobile
 {
-    [XamlFilePath("Controls\\DynamicProperties\\InputDateTimeView.xaml")]
     public partial class InputDateTimeView : DynamicPropertyControl
     {
         public InputDateTimeView() : base()

@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Evribex.Tracking.Logistic.Mobile
 {
-    [XamlFilePath("Controls\\DynamicProperties\\InputEditorView.xaml")]
     public partial class InputEditorView : DynamicPropertyControl
     {
         public InputEditorView() : base()

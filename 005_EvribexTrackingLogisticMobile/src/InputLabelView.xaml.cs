@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 namespace Evribex.Tracking.Logistic.Mobile
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("Controls\\DynamicProperties\\InputLabelView.xaml")]
     public partial class InputLabelView : UserControl
     {
         /// <summary>

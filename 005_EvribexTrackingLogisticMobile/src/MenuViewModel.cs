@@ -1,3 +1,4 @@
+using Device = Xamarin.Forms.Device;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -906,7 +907,7 @@ namespace Evribex.Tracking.Logistic.Mobile
 
         void SwitchToImagerDecoder()
         {
-            var decoderType = EnumExtensions.ToEnum<ScannerType>(Settings.Value("ScannerDecoder"));
+            var decoderType = Extensions.EnumExtensions.ToEnum<ScannerType>(Settings.Value("ScannerDecoder"));
             // The scanner is switched to the configured decoder only when the current scanner is a
             // keyboard scanner and the configured type is a different one.
             if (Scanner.GetScannerType() == ScannerType.KeyboardScanner && decoderType != ScannerType.KeyboardScanner)
@@ -1315,7 +1316,7 @@ namespace Evribex.Tracking.Logistic.Mobile
                 {
                     // Only session log files whose names match the fixed date-time pattern are
                     // deleted. Other files in the logs folder stay.
-                    FileHelper.DeleteFiles(storageService.GetLogsFolderPath(), "Session ????-??-?? ??-??-??.txt");
+                    FileHelper.DeleteFiles(storageService.GetLogsFolderPath(), "Session ????-??-?? ??-??-??.txt", 0);
                 }
 
                 await PatchExpectedDate();
@@ -1751,40 +1752,28 @@ namespace Evribex.Tracking.Logistic.Mobile
                                     {
                                         var transactionalDoc = new RDocument
                                         {
-                                            Id = doc.Id,
+                                            DocumentUid = doc.DocumentUid ?? doc.Id.ToString(),
                                             CreationDateTimeUtc = doc.CreationDateTimeUtc,
                                             DocumentNumber = doc.DocumentNumber,
-                                            InstanceGuid = doc.InstanceGuid,
-                                            IsConfirmed = doc.IsConfirmed,
+                                            Reference = doc.Reference,
+                                            SystemCode = doc.SystemCode,
                                             IsSynchronized = doc.IsSynchronized,
-                                            WasSynchronized = doc.WasSynchronized,
-                                            OriginCode = doc.OriginCode,
-                                            DestinationCode = doc.DestinationCode,
-                                            SbdhGenerationError = doc.SbdhGenerationError,
                                             DocumentType = doc.DocumentType,
                                         };
 
-                                        if (doc is IProperties docProperties && transactionalDoc is IProperties transacitonalDocProperties)
+                                        foreach (var dp in doc.DocumentProperties?.ToList() ?? new())
                                         {
-                                            transacitonalDocProperties.Properties =
-                                                new LInversedCollection<RProperty>(docProperties.DocumentProperties?.Select(dp => new RProperty { Name = dp.Name, Value = dp.Value }));
+                                            transactionalDoc.Properties.Add(new RProperty { Name = dp.Name, Value = dp.Value });
                                         }
 
-                                        // FindBusinessEntity reads businessEntity.Id without a
-                                        // null check, so a document without a sender or receiver
-                                        // throws inside the write.
-                                        var sender = FindBusinessEntity(doc.Sender);
-
-                                        if (sender != null)
+                                        foreach (var businessEntity in doc.BusinessEntities?.ToList() ?? new())
                                         {
-                                            transactionalDoc.Sender = sender;
-                                        }
+                                            var entity = FindBusinessEntity(businessEntity);
 
-                                        var receiver = FindBusinessEntity(doc.Receiver);
-
-                                        if (receiver != null)
-                                        {
-                                            transactionalDoc.Receiver = receiver;
+                                            if (entity != null)
+                                            {
+                                                transactionalDoc.BusinessEntities.Add(entity);
+                                            }
                                         }
 
                                         // Add with update=true overwrites any existing document
@@ -1847,8 +1836,8 @@ namespace Evribex.Tracking.Logistic.Mobile
                                 // window are copied. For example, a period of 30 days keeps
                                 // documents created after UtcNow minus 30 days.
                                 var retentionDate = DateTimeOffset.UtcNow.AddDays(AppContext.DeviceSettings.TransactionalDataRetentionPeriod * (-1));
-                                var invoiceType = DocumentTypeEnum.Invoice.ToString();
-                                var paymentReceiptType = DocumentTypeEnum.PaymentReceipt.ToString();
+                                var invoiceType = DocumentTypes.Invoice.ToString();
+                                var paymentReceiptType = DocumentTypes.PaymentReceipt.ToString();
 
                                 var migratedDocs =
                                     backupRealm.All<RDocument>().Where(d =>
@@ -1885,6 +1874,44 @@ namespace Evribex.Tracking.Logistic.Mobile
             }
         }
 
+        /// <summary>
+        /// A copy of a backup's document for the current store: its fields, properties and quantities, and the business
+        /// entities the current store knows.
+        /// </summary>
+        RDocument ConvertToRDocument(RDocument document)
+        {
+            var copy = new RDocument
+            {
+                DocumentUid = document.DocumentUid,
+                DocumentNumber = document.DocumentNumber,
+                DocumentType = document.DocumentType,
+                Reference = document.Reference,
+                OverTracked = document.OverTracked,
+                FullyTracked = document.FullyTracked,
+                CreatedOnMobile = document.CreatedOnMobile,
+                EventPreparation = document.EventPreparation,
+                OrderInfoCancelled = document.OrderInfoCancelled,
+                DispatchAdviceTrack = document.DispatchAdviceTrack,
+                CreationDateTimeUtc = document.CreationDateTimeUtc,
+                SystemCode = document.SystemCode,
+                IsSynchronized = document.IsSynchronized,
+                EventPreparationDocumentUid = document.EventPreparationDocumentUid,
+                TrackingType = document.TrackingType,
+            };
+            foreach (var property in document.Properties)
+                copy.Properties.Add(new RProperty { Name = property.Name, Value = property.Value });
+            foreach (var quantity in document.Quantities)
+                copy.Quantities.Add(new RDocQuantity { ProductCode = quantity.ProductCode, OrderedQuantity = quantity.OrderedQuantity, TrackedQuantity = quantity.TrackedQuantity, Comment = quantity.Comment });
+            foreach (var businessEntity in document.BusinessEntities)
+            {
+                var entity = AppContext.Realm.Find<RBusinessEntity>(businessEntity.Id);
+                if (entity != null)
+                    copy.BusinessEntities.Add(entity);
+            }
+            return copy;
+        }
+
+        [Obsolete]
         RBusinessEntity FindBusinessEntity(BusinessEntity businessEntity) => AppContext.Realm.Find<RBusinessEntity>(businessEntity.Id);
     }
 }

@@ -5,11 +5,6 @@ namespace Evribex.Tracking.Logistic.Mobile
 {
 	public partial class ScanOperationView : BaseContentPage
 	{
-		public ScanOperationView()
-		{
-			InitializeComponent();
-		}
-
 		/// <summary>
 		/// Counter label paths resolve against CodeCounter, the counterLayout binding context.
 		/// </summary>

@@ -14,7 +14,7 @@ namespace Evribex.Tracking.Logistic.Mobile
             InitializeComponent();
             // Pads content into the iOS safe area so the bottom scan button stays clear of the
             // home indicator.
-            On<iOS>().SetUseSafeArea(true);
+            On<Xamarin.Forms.PlatformConfiguration.iOS>().SetUseSafeArea(true);
         }
 
         /// <summary>

@@ -83,7 +83,7 @@ namespace Evribex.Tracking.Logistic.Mobile
                 // another resolve and push a second page.
                 await Task.Run(() => { this.Scanner.StopScanning(); });
                 Logger.LogDebug($"SelectQuantitiesPreparationViewModel:Scanner_CodeScan" +
-                                $"Activity {BindingContextProperty.GetHashCode()}: Scanned (unlabelled) code \"{a.Code}\" of type \"{a.TypeData}\", Ok.");
+                                $"Activity {Xamarin.Forms.BindableObject.BindingContextProperty.GetHashCode()}: Scanned (unlabelled) code \"{a.Code}\" of type \"{a.TypeData}\", Ok.");
                 // Error scans are ignored silently; the scanner is already stopped.
                 if (a.Status != CodeScanCompletedStatus.Error)
                 {
@@ -141,20 +141,19 @@ namespace Evribex.Tracking.Logistic.Mobile
             }
             if (item == null)
             {
-                return await codeCounterViewModel.DisplayMessage(Resources.MessageBox_ErrorTitle, Resources.Scan_InvalidCodeBody, shouldUnprepareFirst: true);
+                return await codeCounterViewModel.DisplayMessage(Resources.MessageBox_ErrorTitle, Resources.Scan_InvalidCodeBody, block: true);
             }
             else if (AppContext.Realm.Find<Model.RItemTypeDescriptor>((long) item.ItemTypeId)?.IsUnlabelled == false)
             {
-                return await codeCounterViewModel.DisplayMessage(Resources.MessageBox_ErrorTitle, Resources.Scan_LabelledNotAllowBody, shouldUnprepareFirst: true);
+                return await codeCounterViewModel.DisplayMessage(Resources.MessageBox_ErrorTitle, Resources.Scan_LabelledNotAllowBody, block: true);
             }
-            else if (!NakedGtin.TryParse(item.ItemCode, ParseOptions.CheckDigit | ParseOptions.IsLegalInGS1Syntax |
-                                                        ParseOptions.IsLegalInGtinSyntax, out _))
+            else if (!NakedGtin.TryParse(item.ItemCode, ParseOptions.Default, out _))
             {
-                return await codeCounterViewModel.DisplayMessage(Resources.MessageBox_ErrorTitle, Resources.Scan_InvalidCodeBody, shouldUnprepareFirst: true);
+                return await codeCounterViewModel.DisplayMessage(Resources.MessageBox_ErrorTitle, Resources.Scan_InvalidCodeBody, block: true);
             }
             else if (!item.IsProductInSubscription(_appContext.DeviceSettings.CodeSettings.ProductScope, AppContext.Realm))
             {
-                return await codeCounterViewModel.DisplayMessage(Resources.MessageBox_ErrorTitle, Resources.Scan_CodeNotInSubscriptionBody + "\n" + item.DisplayItemCode, shouldUnprepareFirst: true);
+                return await codeCounterViewModel.DisplayMessage(Resources.MessageBox_ErrorTitle, Resources.Scan_CodeNotInSubscriptionBody + "\n" + item.DisplayItemCode, block: true);
             }
 
             return true;
@@ -170,7 +169,7 @@ namespace Evribex.Tracking.Logistic.Mobile
             try
             {
                 Logger.LogDebug($"SelectQuantitiesPreparationViewModel:DoScan" +
-                                $"Activity {BindingContextProperty.GetHashCode()}: DoScan (Unlabelled) operation invoked.");
+                                $"Activity {Xamarin.Forms.BindableObject.BindingContextProperty.GetHashCode()}: DoScan (Unlabelled) operation invoked.");
                 this.Scanner.StartScanning(ScannerMode.ContinousContinueDetecting);
             }
             catch (Exception e)

@@ -14,7 +14,7 @@ namespace Evribex.Tracking.Logistic.Mobile
             InitializeComponent();
             // Keeps the layout inside the iOS safe area so the notch and home indicator don't
             // cover the controls.
-            On<iOS>().SetUseSafeArea(true);
+            On<Xamarin.Forms.PlatformConfiguration.iOS>().SetUseSafeArea(true);
         }
 
         protected override GoBackBehaviour GoBackBehaviour {

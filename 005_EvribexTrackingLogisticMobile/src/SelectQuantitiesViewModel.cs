@@ -197,7 +197,7 @@ namespace Evribex.Tracking.Logistic.Mobile
                     {
                         // If the counter model rejects the change, the screen stays open so staff
                         // can adjust.
-                        if (await CodeCounterViewModel.DisplayCode(item, quantityChange) != DisplayCodeResult.Success)
+                        if (await CodeCounterViewModel.DisplayCode(item, quantityChange) != DisplayStatus.Success)
                             return;
                     }
                 } 
@@ -311,7 +311,7 @@ namespace Evribex.Tracking.Logistic.Mobile
                 else if (!string.Equals(trimmedCode, scannedCode, StringComparison.OrdinalIgnoreCase)
                     && CodeCounterViewModel != null)
                 {
-                    await CodeCounterViewModel.DisplayMessage(Resources.MessageBox_ErrorTitle, string.Format(Resources.Scan_UnLabelledFinishFirstBody, trimmedCode), shouldUnprepareFirst: true);
+                    await CodeCounterViewModel.DisplayMessage(Resources.MessageBox_ErrorTitle, string.Format(Resources.Scan_UnLabelledFinishFirstBody, trimmedCode), block: true);
                     return;
                 }
                 scannedCode = trimmedCode;
@@ -356,11 +356,10 @@ namespace Evribex.Tracking.Logistic.Mobile
                     // Unlike the first page, an unknown type descriptor is rejected here, because
                     // a null result is not true.
                     if (AppContext.Realm.Find<Model.RItemTypeDescriptor>((long) item.ItemTypeId)?.IsUnlabelled != true 
-                        || !NakedGtin.TryParse(item.ItemCode, ParseOptions.CheckDigit | ParseOptions.IsLegalInGS1Syntax |
-                                                              ParseOptions.IsLegalInGtinSyntax, out _))
+                        || !NakedGtin.TryParse(item.ItemCode, ParseOptions.Default, out _))
                     {
                         item = savedItem;
-                        await CodeCounterViewModel.DisplayMessage(Resources.MessageBox_ErrorTitle, Resources.Scan_LabelledNotAllowBody ?? "", shouldUnprepareFirst: true);
+                        await CodeCounterViewModel.DisplayMessage(Resources.MessageBox_ErrorTitle, Resources.Scan_LabelledNotAllowBody ?? "", block: true);
                         return;
                     }  
                 }
@@ -370,7 +369,7 @@ namespace Evribex.Tracking.Logistic.Mobile
                 if (item == null)
                 {
                     await CodeCounterViewModel.DisplayMessage(Resources.MessageBox_ErrorTitle,
-                        Resources.Scan_InvalidCodeBody + "\n" + trimmedCode, shouldUnprepareFirst: true);
+                        Resources.Scan_InvalidCodeBody + "\n" + trimmedCode, block: true);
                     return;
                 }
 

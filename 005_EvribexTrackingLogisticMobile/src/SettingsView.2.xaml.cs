@@ -1,3 +1,4 @@
+using Button = Xamarin.Forms.Button;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Evribex.Tracking.Logistic.Mobile.UI;
@@ -6,6 +7,10 @@ namespace Evribex.Tracking.Logistic.Mobile
 {
 	public partial class SettingsView : global::Evribex.Tracking.Logistic.Mobile.Views.BaseContentPage
 	{
+		private StackLayout PrinterSettings;
+		private Entry CameraNetworkAddressEntry;
+		private CheckBox cbDoubleScanNotif;
+
 		private void InitializeComponent()
 		{
 			Style = FindStyle("StandardPage");
@@ -335,7 +340,7 @@ namespace Evribex.Tracking.Logistic.Mobile
 			// the application dictionary is indexed.
 			if (Resources != null && Resources.TryGetValue(key, out var value))
 				return (Style)value;
-			return (Style)Application.Current.Resources[key];
+			return (Style)Xamarin.Forms.Application.Current.Resources[key];
 		}
 	}
 }

@@ -17,7 +17,7 @@ namespace Evribex.Tracking.Logistic.Mobile
         public SettingsView()
         {
             InitializeComponent();
-            this.On<iOS>().SetUseSafeArea(true);
+            this.On<Xamarin.Forms.PlatformConfiguration.iOS>().SetUseSafeArea(true);
         }
 
         protected override GoBackBehaviour GoBackBehaviour => GoBackBehaviour.OverrideBehaviour;

@@ -54,7 +54,10 @@ namespace Evribex.Tracking.Logistic.Mobile
         ProductOnlyNoCount,
         TrackOnBarCodes,
         TrackOnRegPoints,
-        Until
+        Until,
+        Load,
+        ShippingNotice,
+        UnLoading
     }
 
     /// <summary>

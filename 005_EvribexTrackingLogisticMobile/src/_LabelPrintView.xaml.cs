@@ -37,7 +37,7 @@ namespace Evribex.Tracking.Logistic.Mobile
 
         private void Picker_SelectedIndexChanged(object sender, System.EventArgs e)
         {
-            var picker = sender as Picker;
+            var picker = sender as Xamarin.Forms.Picker;
             if (picker == null) return;
 
             var value = picker.SelectedItem as int?;

@@ -7,6 +7,14 @@ namespace Evribex.Tracking.Logistic.Mobile
 {
     public static class ItemExtensions
     {
+        /// <summary>
+        /// A code can be taken out of an operation when no other open (not finalized) event holds it.
+        /// </summary>
+        public static bool IsRemovable(this RItem item, REvent currentEvent)
+        {
+            return currentEvent == null || item.Events.ToList().All(e => e.Finalized || e.EventUid == currentEvent.EventUid);
+        }
+
         public static bool IsProductInSubscription(this RItem item, ResolverSettings.ProductScopes productScope, Realm realm)
         {
             if (productScope != ResolverSettings.ProductScopes.Any && !(realm.Find<RItemTypeDescriptor>(item.ItemTypeId)?.IsSSCC() ?? false)) // filter sscc
@@ -19,7 +27,7 @@ namespace Evribex.Tracking.Logistic.Mobile
             return true;
         }
 
-        public static bool IsPallet(string productUnitType)
+        public static bool IsPallet(this string productUnitType)
         {
             if (string.IsNullOrEmpty(productUnitType))
             {
@@ -43,7 +51,7 @@ namespace Evribex.Tracking.Logistic.Mobile
             return IsPallet(item.ProductUnitType);
         }
 
-        public static bool IsShippingCase(string productUnitType)
+        public static bool IsShippingCase(this string productUnitType)
         {
             if (string.IsNullOrEmpty(productUnitType))
             {
@@ -67,7 +75,7 @@ namespace Evribex.Tracking.Logistic.Mobile
             return IsShippingCase(item.ProductUnitType);
         }
         
-        public static bool IsBundle(string productUnitType)
+        public static bool IsBundle(this string productUnitType)
         {
             if (string.IsNullOrEmpty(productUnitType))
             {
@@ -91,7 +99,7 @@ namespace Evribex.Tracking.Logistic.Mobile
             return IsBundle(item.ProductUnitType);
         }
 
-        public static bool IsPack(string productUnitType)
+        public static bool IsPack(this string productUnitType)
         {
             if (string.IsNullOrEmpty(productUnitType))
             {

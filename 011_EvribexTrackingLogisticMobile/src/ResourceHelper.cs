@@ -267,7 +267,7 @@ namespace Evribex.Tracking.Logistic.Mobile
         /// Retrieves the localized unit type string for the unit type name provided
         /// </summary>
         /// <param name="unitTypeName">Unit type name</param>
-        public static string GetUnitTypeLocalized(string unitTypeName)
+        public static string GetUnitTypeLocalized(this string unitTypeName)
         {
             string specialUnitType = unitTypeName;
             // Null or empty names skip normalization and go straight to the lookup with the raw

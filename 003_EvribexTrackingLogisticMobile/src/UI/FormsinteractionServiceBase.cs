@@ -5,7 +5,7 @@ namespace Evribex.Tracking.Logistic.Mobile.UI
 {
     public abstract class FormsInteractionServiceBase : IFormsInteractionService
     {
-        public abstract void MessageBox(string title, string message, string button, int automaticCloseDelay = 3000);
+        public abstract void MessageBox(string title, string message, string buttonTitle, int stayVisible = 3000);
 
         /// <summary>
         /// Never throws: zero or negative durations are ignored, and unsupported or failing

@@ -10,6 +10,8 @@ namespace Evribex.Tracking.Logistic.Mobile.UI
     {
         Task<bool> Confirm(string title, string message, string accept, string cancel);
 
+        Task MessageBox(string title, string message, string cancel);
+
         void ExecuteRefreshTimerCallback();
 
         Page FirstPage { get; }

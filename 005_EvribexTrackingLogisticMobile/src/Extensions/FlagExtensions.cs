@@ -24,6 +24,6 @@ namespace Evribex.Tracking.Logistic.Mobile.Extensions
         /// <summary>
         /// The value of that name, ignoring case, or the enum's default value.
         /// </summary>
-        public static T ToEnum<T>(string value) where T : struct, Enum => Enum.TryParse<T>(value, true, out var result) ? result : default;
+        public static T ToEnum<T>(this string value) where T : struct, Enum => Enum.TryParse<T>(value, true, out var result) ? result : default;
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using Evribex.Tracking.Logistic.Mobile.Common;
+using Evribex.Tracking.Logistic.Mobile.Model;
 
 namespace Evribex.Tracking.Logistic.Mobile.Helpers
 {

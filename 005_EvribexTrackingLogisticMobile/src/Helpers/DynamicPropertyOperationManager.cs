@@ -2,7 +2,7 @@ namespace Evribex.Tracking.Logistic.Mobile.Helpers
 {
 	using Evribex.Tracking.Logistic.Mobile.Enums;
 	using Evribex.Tracking.Logistic.Mobile.Model;
-	using Evribex.Tracking.Logistic.Mobile.PayloadEntityType;
+	using static Evribex.Tracking.Logistic.Mobile.PayloadEntityType;
 	using Evribex.Tracking.Logistic.Mobile.Templates;
 	using Evribex.Tracking.Logistic.Mobile.ViewModels;
 	using Realms;
@@ -227,7 +227,7 @@ namespace Evribex.Tracking.Logistic.Mobile.Helpers
 						case EntityType.BusinessEntity:
 
 							List<RBusinessEntity> businessEntities = inpt.GetBusinessEntities();
-							if (businessEntities.Any() && inpt.PayloadEntityType.SubType == (int)BusinessEntityType.Location && inpt.SelfTransport && transportId.HasValue)
+							if (businessEntities.Any() && inpt.PayloadEntityType.SubType == (int)BusinessEntityTypes.Transport && inpt.SelfTransport && transportId.HasValue)
 							{
 								operation.Status = InitializesTransportSelectionInput(inpt, businessEntities, transportId.Value);
 							}

@@ -1,4 +1,5 @@
 #nullable enable
+using Button = Xamarin.Forms.Button;
 using System;
 using Evribex.Tracking.Logistic.Mobile.UI;
 using Evribex.Tracking.Logistic.Mobile.ViewModels;
@@ -8,7 +9,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Evribex.Tracking.Logistic.Mobile.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AddEditPrinterView : BaseContentPage
     {
         /// <summary>
@@ -285,9 +285,9 @@ namespace Evribex.Tracking.Logistic.Mobile.Views
             return content;
         }
 
-        private Button CreateDeleteButton()
+        private Xamarin.Forms.Button CreateDeleteButton()
         {
-            var deleteButton = new Button
+            var deleteButton = new Xamarin.Forms.Button
             {
                 Text = Translate("Button_Delete"),
                 BackgroundColor = Color.Red,
@@ -344,7 +344,7 @@ namespace Evribex.Tracking.Logistic.Mobile.Views
         {
             if (Resources != null && Resources.TryGetValue(key, out var resource))
                 return (Style)resource;
-            return (Style)Application.Current.Resources[key];
+            return (Style)Xamarin.Forms.Application.Current.Resources[key];
         }
     }
 }

@@ -1,3 +1,4 @@
+using Evribex.Tracking.Logistic.Mobile.Synchronization.RealTime;
 using System;
 using System.Threading.Tasks;
 using Evribex.Tracking.Logistic.Mobile.Application;

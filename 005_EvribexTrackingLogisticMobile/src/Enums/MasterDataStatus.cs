@@ -1,0 +1,7 @@
+namespace Evribex.Tracking.Logistic.Mobile.Enums
+{
+    public enum MasterDataStatus
+    {
+        Success,
+    }
+}
