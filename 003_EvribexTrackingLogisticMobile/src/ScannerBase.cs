@@ -30,7 +30,7 @@ namespace Evribex.Tracking.Logistic.Mobile
         public bool Enable1DSymbols { get; protected set; }
 
         public virtual bool IsCameraDevice => false;
-        public virtual bool MediaInitialized => false;
+        public virtual bool MediaInitialized => true;
 
         public abstract ScannerConnectionStatus ConnectionStatus { get; set; }
         public abstract int AntennaPower { get; }

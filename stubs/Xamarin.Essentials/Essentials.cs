@@ -187,4 +187,34 @@ namespace Xamarin.Essentials
             if (duration < TimeSpan.Zero) throw new ArgumentOutOfRangeException(nameof(duration));
         }
     }
+
+    public class Location
+    {
+        public Location(double latitude, double longitude, double? accuracy)
+        {
+            Latitude = latitude;
+            Longitude = longitude;
+            Accuracy = accuracy;
+        }
+
+        public double Latitude { get; }
+
+        public double Longitude { get; }
+
+        public double? Accuracy { get; }
+    }
+
+    /// <summary>
+    /// The device position: the host sets it (SetLocation); none set means no fix.
+    /// </summary>
+    public static class Geolocation
+    {
+        private static Location location;
+
+        public static void SetLocation(Location value) => location = value;
+
+        public static Task<Location> GetLastKnownLocationAsync() => Task.FromResult(location);
+
+        public static Task<Location> GetLocationAsync() => Task.FromResult(location);
+    }
 }

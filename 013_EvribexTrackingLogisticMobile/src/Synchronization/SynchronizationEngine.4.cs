@@ -391,6 +391,7 @@ namespace Evribex.Tracking.Logistic.Mobile.Synchronization
           yield return SyncStep(SynchronizationSteps.PullDescriptorTypes, PullDescriptorTypes, context, datesLoaded);
           yield return () => configurationPulled.Value;
           yield return SyncStep(SynchronizationSteps.PullSsccCodes, PullSsccCodes, context, configurationPulled);
+          yield return SyncStep(SynchronizationSteps.ReloadingTemplatesAndSettings, ReloadTemplatesAndSettings, context, configurationPulled);
           yield return SyncStep(SynchronizationSteps.PullProducts, PullProducts, context, datesLoaded);
           yield return SyncStep(SynchronizationSteps.PullTrackingLocationUsers, PullTrackingLocationUsers, context, datesLoaded);
         }

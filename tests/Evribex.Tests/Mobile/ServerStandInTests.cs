@@ -74,7 +74,7 @@ namespace Evribex.Tests.Mobile
             Xamarin.Forms.Internals.DependencyResolver.ResolveUsing(new ServiceCollection().AddSingleton(gate)
                 .AddSingleton(new SsccService(facade, gate, null, NullLogger<SsccService>.Instance)).AddResolverEngine().BuildServiceProvider().GetService);
 
-            var token = await facade.Enroll("ACT001L0001");
+            var token = await facade.Enroll("ACT002L002");
             tokens.Set(token.RefreshToken, token.AccessToken, token.ExpiresIn);
             await Xamarin.Forms.Device.InvokeOnMainThreadAsync(() => engine.GoSynchronize(SyncTypes.Full));
 

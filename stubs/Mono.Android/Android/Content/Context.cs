@@ -94,6 +94,7 @@ namespace Android.Content
     public class Intent
     {
         public const string ActionBatteryChanged = "android.intent.action.BATTERY_CHANGED";
+        public const string ActionView = "android.intent.action.VIEW";
         public const string CategoryDefault = "android.intent.category.DEFAULT";
 
         private readonly Dictionary<string, object> extras = new Dictionary<string, object>();

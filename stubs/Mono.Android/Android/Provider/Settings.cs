@@ -5,6 +5,8 @@ namespace Android.Provider
 {
     public static class Settings
     {
+        public const string ActionDateSettings = "android.settings.DATE_SETTINGS";
+
         public static class Secure
         {
             public const string AndroidId = "android_id";

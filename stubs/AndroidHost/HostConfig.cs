@@ -1,0 +1,16 @@
+// Stand-in for the Android device: what the device is and where the app keeps its data.
+using System.Collections.Generic;
+
+namespace Evribex.AndroidHost
+{
+    public class HostConfig
+    {
+        public string AppData { get; set; } = "androidhost-data";
+
+        public string Manufacturer { get; set; } = string.Empty;
+
+        public string Model { get; set; } = string.Empty;
+
+        public Dictionary<string, string> Settings { get; set; } = new Dictionary<string, string>();
+    }
+}

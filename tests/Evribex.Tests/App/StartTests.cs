@@ -1,0 +1,62 @@
+using System;
+using System.IO;
+using Evribex.AndroidHost;
+using Evribex.Tests.Mobile;
+using Xunit;
+
+namespace Evribex.Tests.App
+{
+    /// <summary>
+    /// The program started as AndroidHost starts it (a Honeywell CT60), on its own data folder, pointed at the
+    /// server stand-in.
+    /// </summary>
+    public abstract class AppStartTest : IDisposable
+    {
+        private static int nextActivationCode = 3;
+
+        protected readonly string AppData = Path.Combine(Path.GetTempPath(), "evribex-tests", Guid.NewGuid().ToString("N"));
+        protected DeviceHost Device;
+
+        protected DeviceHost Start()
+        {
+            Device?.Dispose();
+            Device = DeviceHost.Start(new HostConfig
+            {
+                AppData = AppData,
+                Manufacturer = "Honeywell",
+                Model = "CT60",
+                Settings = { ["ServerSetting_L"] = StandInServer.Setting },
+            });
+            return Device;
+        }
+
+        /// <summary>
+        /// A started device enrolled with one of the stand-in's activation codes (each is spent once), back on the menu.
+        /// </summary>
+        protected DeviceHost StartEnrolled()
+        {
+            Start();
+            int code = nextActivationCode++;
+            Device.Command($"type Key = ACT{code:000}L{code:000}");
+            Assert.Contains("SynchronizationResultView", Device.Command("tap Cmd enroll"));
+            Assert.Contains("MenuView", Device.Command("tap Cmd back to menu"));
+            return Device;
+        }
+
+        public void Dispose() => Device?.Dispose();
+    }
+
+    public class StartTests : AppStartTest
+    {
+        [Fact]
+        public void AFreshDeviceEnrollsAndAnEnrolledOneStartsOnTheMenu()
+        {
+            Assert.StartsWith("=== DeviceEnrollmentView", Start().Screen());
+
+            string menu = StartEnrolled().Screen();
+            Assert.Contains("- Scan in", menu);
+
+            Assert.StartsWith("=== MenuView", Start().Screen());
+        }
+    }
+}
