@@ -121,7 +121,7 @@ public class AggregateParentViewModel : BaseOperationViewModel
     /// <summary>
     /// The container becomes the parent item of the operation's event, then the items are scanned.
     /// </summary>
-    private async Task DoNextCommand()
+    private async void DoNextCommand()
     {
         if (parentScannedItem == null)
         {

@@ -383,7 +383,7 @@ namespace Evribex.Tracking.Logistic.Mobile
         /// <summary>
         /// Creates the working document from the fields, then opens the operation's next screen.
         /// </summary>
-        private async Task DoNextCommand()
+        private async void DoNextCommand()
         {
             if (!(InputsRootObject?.IsValid() ?? false))
             {

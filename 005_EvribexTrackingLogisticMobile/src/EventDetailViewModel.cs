@@ -52,7 +52,7 @@ namespace Evribex.Tracking.Logistic.Mobile
             RaisePropertyChanged(nameof(Events));
         }
 
-        private async Task ShowTransmission()
+        private async void ShowTransmission()
         {
             if (SelectedEvent == null)
                 return;

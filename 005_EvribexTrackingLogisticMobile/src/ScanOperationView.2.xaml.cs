@@ -108,9 +108,11 @@ namespace Evribex.Tracking.Logistic.Mobile
 			var scanToAddSwitch = new Switch { HorizontalOptions = LayoutOptions.Center };
 			scanToAddSwitch.SetBinding(Switch.IsToggledProperty, "ScanToAdd");
 
+			var codeList = new CodeCounterView();
+			codeList.SetBinding(BindableObject.BindingContextProperty, "CodeCounter");
 			Content = new StackLayout
 			{
-				Children = { documentNumberLabel, helpLabel, counterLayout, scanToAddSwitch }
+				Children = { documentNumberLabel, helpLabel, counterLayout, scanToAddSwitch, codeList }
 			};
 		}
 	}

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
@@ -100,8 +101,11 @@ public class ScanOperationViewModel : BaseOperationViewModel
         Mode = mode;
         RDocument document = AppContext.WorkingDocument;
         var trackedItems = document?.LocalEvents.ToList()
-            .FirstOrDefault(e => e.SyncState == SyncState.InProgress || e.SyncState == SyncState.Synchronizing)?.Items.ToList();
-        CodeCounter = new CodeCounterViewModel(document, mode, trackedItems, document?.Quantities, this, ScannerManager);
+            .FirstOrDefault(e => e.SyncState == SyncState.InProgress || e.SyncState == SyncState.Synchronizing)?.Items.ToList() ?? new List<RItem>();
+        // A document with ordered quantities counts against them; otherwise the codes are only counted.
+        CodeCounter = document?.Quantities.Any() ?? false
+            ? new CodeCounterViewModel(document, mode, trackedItems, document.Quantities, this, ScannerManager)
+            : new CodeCounterViewModel(document, mode, trackedItems, (List<RItem>)null, this, ScannerManager);
         RaisePropertyChanged(nameof(CodeCounter));
         RaisePropertyChanged(nameof(CurrentDocumentNumber));
         RaisePropertyChanged(nameof(ScanOperationHelp));
@@ -156,13 +160,13 @@ public class ScanOperationViewModel : BaseOperationViewModel
 
     public void CloseContextMenu() => CloseContextMenuSelected?.Invoke(this, null);
 
-    private async Task DoFinish()
+    private async void DoFinish()
     {
         Scanner.StopScanning();
         await FinalizeEvent(AppContext.WorkingDocument, CodeCounter?.CurrentEvent, Mode);
     }
 
-    private async Task DoCancel()
+    private async void DoCancel()
     {
         if (!await NavigationService.Confirm(Resources.MessageBox_ConfirmationTitle,
                 string.Format(Resources.DynamicProperty_CancelConfirmationBody, ResourceHelper.GetModeFromResources(Mode)), Resources.Yes, Resources.No))
@@ -175,7 +179,7 @@ public class ScanOperationViewModel : BaseOperationViewModel
         await NavigationService.PopToRoot();
     }
 
-    private async Task DoIntroduceCodeManually()
+    private async void DoIntroduceCodeManually()
     {
         string code = await Xamarin.Forms.Application.Current.MainPage.DisplayPromptAsync(ScreenName, Resources.Scan_ManualCodeBody,
             Resources.Button_Confirm, Resources.Button_Close);

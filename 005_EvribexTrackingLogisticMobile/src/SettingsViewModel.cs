@@ -54,7 +54,7 @@ namespace Evribex.Tracking.Logistic.Mobile
             DisableCleanupOnDockSetting = ApplicationContext.DisableCleanupOnDock;
             CancelCommand = new SimpleCommand(DoCancel);
             FinishCommand = new SimpleCommand(DoFinish);
-            AddPrinterCommand = new SimpleCommand(() => NavigationService.Push<PrinterViewModel>());
+            AddPrinterCommand = new SimpleCommand(DoAddPrinter);
             EditPrinterCommand = new Command<string>(id => NavigationService.Push<PrinterViewModel>(init: vm => vm.Initialize(id)));
             CleanUpDatabaseCommand = new SimpleCommand(DoCleanUpDatabase);
             ResetTransmissionDataCommand = new SimpleCommand(DoResetTransmissionData);
@@ -149,7 +149,7 @@ namespace Evribex.Tracking.Logistic.Mobile
             return NavigationService.Confirm(Resources.MessageBox_ConfirmationTitle, Resources.DynamicProperty_CancelConfirmationBody.Replace("{0}", Resources.Settings_Title), Resources.Yes, Resources.No);
         }
 
-        private async Task DoCancel()
+        private async void DoCancel()
         {
             if (await ConfirmUndoChanges())
                 await NavigationService.PopToRoot();
@@ -158,7 +158,7 @@ namespace Evribex.Tracking.Logistic.Mobile
         /// <summary>
         /// Saves every option to the settings file and puts it in force.
         /// </summary>
-        internal async Task DoFinish()
+        private async void DoFinish()
         {
             Settings.AddOrUpdateSetting("ScreenLanguageSetting", SelectedLanguage?.ToString());
             Settings.AddOrUpdateSetting("CameraNetworkAddress", CameraNetworkAddress ?? string.Empty);
@@ -187,7 +187,12 @@ namespace Evribex.Tracking.Logistic.Mobile
             await NavigationService.PopToRoot();
         }
 
-        private async Task DoCleanUpDatabase()
+        private async void DoAddPrinter()
+        {
+            await NavigationService.Push<PrinterViewModel>();
+        }
+
+        private async void DoCleanUpDatabase()
         {
             if (!await NavigationService.Confirm(Resources.MessageBox_ConfirmationTitle, Resources.Settings_CleanupButton, Resources.Yes, Resources.No))
                 return;
@@ -198,7 +203,7 @@ namespace Evribex.Tracking.Logistic.Mobile
         /// <summary>
         /// Every finalized event is sent to the server again at the next synchronization.
         /// </summary>
-        private async Task DoResetTransmissionData()
+        private async void DoResetTransmissionData()
         {
             if (!await NavigationService.Confirm(Resources.MessageBox_ConfirmationTitle, Resources.Settings_ResetTransmissionData, Resources.Yes, Resources.No))
                 return;
@@ -212,7 +217,7 @@ namespace Evribex.Tracking.Logistic.Mobile
         /// <summary>
         /// A copy of the database in the data folder (Briveria_&lt;date&gt;.realm, the file the menu's restore reads).
         /// </summary>
-        private async Task DoProcessDbBackup()
+        private async void DoProcessDbBackup()
         {
             string backup = Path.Combine(storageService.GetDataFolderPath(), $"Briveria_{DateTime.Now:yyyyMMddHHmmss}.realm");
             await FileHelper.CopyFileAsync(storageService.GetRealmPath(), backup);
@@ -222,7 +227,7 @@ namespace Evribex.Tracking.Logistic.Mobile
         /// <summary>
         /// Unregistering wipes the device's data: it needs the settings password.
         /// </summary>
-        private async Task DoUnregister()
+        private async void DoUnregister()
         {
             string password = await Xamarin.Forms.Application.Current.MainPage.DisplayPromptAsync(Resources.Settings_UnregisterDevice,
                 Resources.Enrollment_CancelConfirmationUnregister, Resources.Button_Confirm, Resources.Button_Close);

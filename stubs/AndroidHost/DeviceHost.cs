@@ -187,7 +187,7 @@ namespace Evribex.AndroidHost
             if (element is ListView list)
             {
                 foreach (var row in Rows(list))
-                    text.AppendLine(new string(' ', depth * 2) + "- " + row.Text);
+                    text.AppendLine(new string(' ', depth * 2) + (row.Index < 0 ? "# " : "- ") + row.Text);
                 return;
             }
             foreach (Element child in ((IElementController)element).LogicalChildren.ToList())
@@ -196,10 +196,25 @@ namespace Evribex.AndroidHost
 
         private static string ImageName(ImageSource source)
         {
-            string name = source?.GetType().GetProperty("ResourceName")?.GetValue(source) as string
-                ?? (source as FileImageSource)?.File ?? source?.ToString() ?? "image";
+            // An embedded image (ImageSource.FromResource) keeps its resource name in the stream's closures.
+            string name = ClosureText((source as StreamImageSource)?.Stream, 3) ?? (source as FileImageSource)?.File ?? "image";
             string[] parts = name.Split('.');
             return parts.Length > 1 ? parts[^2] : name;
+        }
+
+        private static string ClosureText(Delegate function, int depth)
+        {
+            object target = function?.Target;
+            if (target == null || depth == 0)
+                return null;
+            foreach (var value in target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Select(f => f.GetValue(target)))
+            {
+                if (value is string text)
+                    return text;
+                if (value is Delegate inner && ClosureText(inner, depth - 1) is string found)
+                    return found;
+            }
+            return null;
         }
 
         private sealed class Row
@@ -223,21 +238,28 @@ namespace Evribex.AndroidHost
             for (int g = 0; g < groups.Count; g++)
             {
                 int index = 0;
+                if (list.IsGroupingEnabled && list.GroupHeaderTemplate != null)
+                    rows.Add(MakeRow(list, list.GroupHeaderTemplate, groups[g], g, -1));
                 foreach (object item in (IEnumerable)groups[g])
                 {
                     DataTemplate template = list.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, list) : list.ItemTemplate;
-                    Cell cell = template?.CreateContent() as Cell ?? new TextCell { Text = item?.ToString() };
-                    cell.BindingContext = item;
-                    cell.Parent = list;
-                    var text = new StringBuilder();
-                    if (cell is TextCell textCell)
-                        text.Append(textCell.Text + (string.IsNullOrEmpty(textCell.Detail) ? "" : " " + textCell.Detail));
-                    else if (cell is ViewCell viewCell)
-                        Describe(viewCell.View, text, 0);
-                    rows.Add(new Row { Group = g, Index = index++, Item = item, Cell = cell, Text = string.Join(" | ", text.ToString().Split('\n').Select(l => l.Trim()).Where(l => l.Length > 0)) });
+                    rows.Add(MakeRow(list, template, item, g, index++));
                 }
             }
             return rows;
+        }
+
+        private static Row MakeRow(ListView list, DataTemplate template, object item, int group, int index)
+        {
+            Cell cell = template?.CreateContent() as Cell ?? new TextCell { Text = item?.ToString() };
+            cell.BindingContext = item;
+            cell.Parent = list;
+            var text = new StringBuilder();
+            if (cell is TextCell textCell)
+                text.Append(textCell.Text + (string.IsNullOrEmpty(textCell.Detail) ? "" : " " + textCell.Detail));
+            else if (cell is ViewCell viewCell)
+                Describe(viewCell.View, text, 0);
+            return new Row { Group = group, Index = index, Item = item, Cell = cell, Text = string.Join(" | ", text.ToString().Split('\n').Select(l => l.Trim()).Where(l => l.Length > 0)) };
         }
 
         private static IEnumerable<Element> Elements(Element root)

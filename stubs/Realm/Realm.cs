@@ -91,6 +91,11 @@ namespace Realms
     {
         private readonly RealmStore store;
 
+        /// <summary>
+        /// The thread that opened the instance.
+        /// </summary>
+        internal int ThreadId { get; } = Environment.CurrentManagedThreadId;
+
         internal Realm(RealmStore store, RealmConfigurationBase config)
         {
             this.store = store;

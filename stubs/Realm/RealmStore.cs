@@ -141,9 +141,11 @@ namespace Realms
 
         /// <summary>
         /// A write belongs to the code flow that began it and to the Realm instance it was begun on, as a Realm
-        /// instance holds its transaction whatever awaits happen between its calls.
+        /// instance holds its transaction whatever awaits happen between its calls; the instances one thread opens
+        /// on a file share that thread's transaction.
         /// </summary>
-        public bool IsInTransactionFor(Realm realm) => IsInTransaction || (current != null && ReferenceEquals(owner, realm));
+        public bool IsInTransactionFor(Realm realm) => IsInTransaction || (current != null && (ReferenceEquals(owner, realm)
+            || (owner.ThreadId == realm.ThreadId && Environment.CurrentManagedThreadId == realm.ThreadId)));
 
         public Transaction Begin(Realm realm)
         {

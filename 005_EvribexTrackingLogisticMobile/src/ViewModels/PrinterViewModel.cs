@@ -37,7 +37,7 @@ namespace Evribex.Tracking.Logistic.Mobile.ViewModels
         {
             this.printerSettingsService = printerSettingsService;
             this.printerService = printerService;
-            CancelCommand = new SimpleCommand(() => NavigationService.Pop());
+            CancelCommand = new SimpleCommand(DoCancel);
             SaveCommand = new SimpleCommand(DoSave);
             DeleteCommand = new SimpleCommand(DoDelete);
             BluetoothSelectedCommand = new SimpleCommand(() => PrinterType = PrinterType.Bluetooth);
@@ -173,7 +173,7 @@ namespace Evribex.Tracking.Logistic.Mobile.ViewModels
             printerManager.FindBluetoothPrinters(new DiscoveryHandlerImplementation(this));
         }
 
-        private async Task DoSave()
+        private async void DoSave()
         {
             IPrinter printer = PrinterType == PrinterType.Tcp
                 ? new TcpPrinter { Address = Address, Port = Port }
@@ -187,7 +187,12 @@ namespace Evribex.Tracking.Logistic.Mobile.ViewModels
                 await NavigationService.Pop();
         }
 
-        private async Task DoDelete()
+        private async void DoCancel()
+        {
+            await NavigationService.Pop();
+        }
+
+        private async void DoDelete()
         {
             printerSettingsService.DeletePrinter(printerId);
             await NavigationService.Pop();

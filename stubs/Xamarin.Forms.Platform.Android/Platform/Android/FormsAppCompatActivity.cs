@@ -1,4 +1,5 @@
 // Stand-in for Xamarin.Forms.Platform.Android's FormsAppCompatActivity: the activity that hosts a Forms application.
+using System.Linq;
 using Android.App;
 
 namespace Xamarin.Forms.Platform.Android
@@ -11,8 +12,69 @@ namespace Xamarin.Forms.Platform.Android
         protected void LoadApplication(Application application)
         {
             Application.SetCurrentApplication(application);
+            application.PropertyChanging += (s, e) =>
+            {
+                if (e.PropertyName == nameof(Application.MainPage))
+                    application.MainPage?.SendDisappearing();
+            };
+            application.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName == nameof(Application.MainPage))
+                    Show(application.MainPage);
+            };
+            application.ModalPushed += (s, e) =>
+            {
+                Hide(Below(application, 1));
+                Show(e.Modal);
+            };
+            application.ModalPopped += (s, e) =>
+            {
+                e.Modal.SendDisappearing();
+                Show(Below(application, 0));
+            };
             application.SendStart();
-            application.MainPage?.SendAppearing();
+            Show(application.MainPage);
         }
+
+        /// <summary>
+        /// What the renderers do when a page comes on screen: it appears, and its navigation tells the pages it
+        /// shows and hides.
+        /// </summary>
+        private static void Show(Page page)
+        {
+            if (page is NavigationPage navigation && !navigation.IsSet(WatchedProperty))
+            {
+                navigation.SetValue(WatchedProperty, true);
+                navigation.Pushed += (s, e) =>
+                {
+                    navigation.Navigation.NavigationStack.Reverse().Skip(1).FirstOrDefault()?.SendDisappearing();
+                    e.Page.SendAppearing();
+                };
+                navigation.Popped += (s, e) =>
+                {
+                    e.Page.SendDisappearing();
+                    navigation.CurrentPage?.SendAppearing();
+                };
+                navigation.PoppedToRoot += (s, e) =>
+                {
+                    (e as PoppedToRootEventArgs)?.PoppedPages.LastOrDefault()?.SendDisappearing();
+                    navigation.CurrentPage?.SendAppearing();
+                };
+            }
+            page?.SendAppearing();
+        }
+
+        private static void Hide(Page page) => page?.SendDisappearing();
+
+        /// <summary>
+        /// The page shown under the top modals: the main page, or the modal at that depth.
+        /// </summary>
+        private static Page Below(Application application, int depth)
+        {
+            var modals = application.MainPage?.Navigation.ModalStack;
+            return modals == null || modals.Count <= depth ? application.MainPage : modals[modals.Count - 1 - depth];
+        }
+
+        private static readonly BindableProperty WatchedProperty = BindableProperty.CreateAttached("Watched", typeof(bool), typeof(FormsAppCompatActivity), false);
     }
 }
