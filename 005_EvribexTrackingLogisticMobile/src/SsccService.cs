@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Evribex.Tracking.Logistic.Mobile.Model;
@@ -62,12 +63,13 @@ namespace Evribex.Tracking.Logistic.Mobile
         }
 
         /// <summary>
-        /// Reserves up to count free codes of the range.
+        /// Reserves up to count free codes of the range; inside an operation's write (label printing) the reservation
+        /// joins it.
         /// </summary>
         public async Task<ISscc[]> GetReservedSsccCodes(int count)
         {
             using var realm = await realmGate.GetInstanceAsync();
-            var codes = await realm.WriteAsync(() =>
+            List<string> Reserve()
             {
                 var free = realm.All<RSsccCode>().Where(c => !c.Reserved).OrderBy(c => c.Code).Take(count).ToList();
                 foreach (var code in free)
@@ -76,7 +78,8 @@ namespace Evribex.Tracking.Logistic.Mobile
                     code.ReservedDate = DateTimeOffset.UtcNow;
                 }
                 return free.Select(c => c.Code).ToList();
-            });
+            }
+            var codes = realm.IsInTransaction ? Reserve() : await realm.WriteAsync(Reserve);
             return codes.Select(code => (ISscc)new ReservedSscc(realmGate, code)).ToArray();
         }
 

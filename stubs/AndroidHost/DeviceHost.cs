@@ -177,7 +177,7 @@ namespace Evribex.AndroidHost
                 Xamarin.Forms.ImageButton imageButton => $"[{ImageName(imageButton.Source)}]",
                 Switch toggle => $"({(toggle.IsToggled ? "on" : "off")})",
                 CheckBox check => $"({(check.IsChecked ? "on" : "off")})",
-                Picker picker => $"{{{picker.Title}: {picker.SelectedItem}}}",
+                Picker picker => $"{{{picker.Title}: {(picker.SelectedIndex >= 0 && picker.SelectedIndex < picker.Items.Count ? picker.Items[picker.SelectedIndex] : picker.SelectedItem)}}}",
                 DatePicker date => $"{{{date.Date:d}}}",
                 TimePicker time => $"{{{time.Time}}}",
                 _ => null,
