@@ -143,8 +143,19 @@ namespace Evribex.AndroidHost
             }
         }
 
+        /// <summary>
+        /// Closes the app as the system does when the device turns it off: its page goes away, its background
+        /// services stop, and Xamarin.Forms no longer resolves from its services.
+        /// </summary>
         public void Dispose()
         {
+            OnMain(() => Xamarin.Forms.Application.Current?.MainPage?.SendDisappearing());
+            OnMain(() =>
+            {
+                foreach (var hostedService in Services.GetServices<Microsoft.Extensions.Hosting.IHostedService>())
+                    hostedService.StopAsync(CancellationToken.None).GetAwaiter().GetResult();
+            });
+            DependencyResolver.ResolveUsing((Func<Type, object[], object>)null);
             MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
             MessagingCenter.Unsubscribe<Page, PromptArguments>(this, Page.PromptSignalName);
             MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName);
