@@ -13,7 +13,7 @@ namespace Evribex.Tracking.Logistic.Mobile
         public EventDetailView()
         {
             this.InitializeComponent();
-            Documents.ItemTemplate = DocumentTemplate;
+            BindableLayout.SetItemTemplate(Documents, DocumentTemplate);
             // Keeps page content inside the iOS safe area, clear of the notch and home indicator.
             On<Xamarin.Forms.PlatformConfiguration.iOS>().SetUseSafeArea(true);
         }

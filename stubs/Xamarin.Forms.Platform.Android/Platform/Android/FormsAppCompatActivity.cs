@@ -1,5 +1,6 @@
 // Stand-in for Xamarin.Forms.Platform.Android's FormsAppCompatActivity: the activity that hosts a Forms application.
 using System.Linq;
+using System.Reflection;
 using Android.App;
 
 namespace Xamarin.Forms.Platform.Android
@@ -27,6 +28,11 @@ namespace Xamarin.Forms.Platform.Android
                 Hide(Below(application, 1));
                 Show(e.Modal);
             };
+            application.DescendantAdded += (s, e) =>
+            {
+                if (e.Element is Page page)
+                    Attach(page);
+            };
             application.ModalPopped += (s, e) =>
             {
                 e.Modal.SendDisappearing();
@@ -40,13 +46,24 @@ namespace Xamarin.Forms.Platform.Android
         /// What the renderers do when a page comes on screen: it appears, and its navigation tells the pages it
         /// shows and hides.
         /// </summary>
+        /// <summary>
+        /// A page gets its renderer: from then on it can show alerts.
+        /// </summary>
+        private static void Attach(Page page) =>
+            typeof(VisualElement).GetProperty("IsPlatformEnabled", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(page, true);
+
         private static void Show(Page page)
         {
+            if (page != null)
+                Attach(page);
+            foreach (Page shown in (page as NavigationPage)?.Navigation.NavigationStack ?? new Page[0])
+                Attach(shown);
             if (page is NavigationPage navigation && !navigation.IsSet(WatchedProperty))
             {
                 navigation.SetValue(WatchedProperty, true);
                 navigation.Pushed += (s, e) =>
                 {
+                    Attach(e.Page);
                     navigation.Navigation.NavigationStack.Reverse().Skip(1).FirstOrDefault()?.SendDisappearing();
                     e.Page.SendAppearing();
                 };

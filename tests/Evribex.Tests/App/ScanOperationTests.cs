@@ -1,0 +1,67 @@
+using System.Linq;
+using Evribex.Tracking.Logistic.Mobile;
+using Evribex.Tracking.Logistic.Mobile.Model;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace Evribex.Tests.App
+{
+    /// <summary>
+    /// A scan operation from the menu: the preparation screen, the scanning screen, Finish or Cancel.
+    /// </summary>
+    public class ScanOperationTests : AppStartTest
+    {
+        private const string Pack1 = "010950600013435221ABC123";
+        private const string Pack2 = "010950600013435221ABC124";
+        private const string Sscc = "00106141411234567897";
+
+        private REvent[] Events()
+        {
+            using var realm = Device.Services.GetRequiredService<RealmGate>().GetInstance();
+            return realm.All<REvent>().ToList().Where(e => e.EventType == "Receipt").ToArray();
+        }
+
+        private void OpenScanIn(string document)
+        {
+            StartEnrolled();
+            Assert.Contains("=== DynamicPropertiesView", Device.Command("tap Scan in"));
+            Device.Command($"type Document = {document}");
+            Assert.Contains("=== ScanOperationView", Device.Command("tap Next"));
+        }
+
+        [Fact]
+        public void ScannedCodesAreCountedOnceAndFinishStoresOneFinalizedEvent()
+        {
+            OpenScanIn("DN-7");
+            Device.Command($"scan {Pack1}");
+            Device.Command($"scan {Pack2}");
+            string screen = Device.Command($"scan {Pack1}");
+            Assert.Contains("Product one | P1 | 09506000134352 | Unit type pack | 2", screen);
+            Device.Command($"scan {Sscc}");
+
+            Assert.StartsWith("=== MenuView", Device.Command("tap CheckTick"));
+            var receipt = Assert.Single(Events());
+            Assert.True(receipt.Finalized);
+            Assert.Equal("DN-7", receipt.Document.DocumentNumber);
+            // The SSCC is kept without its application identifier.
+            Assert.Equal(new[] { Sscc.Substring(2), Pack1, Pack2 }.OrderBy(c => c), receipt.Items.ToList().Select(i => i.ItemCode).OrderBy(c => c));
+        }
+
+        [Fact]
+        public void AnUnknownCodeIsRefusedWithItsMessage()
+        {
+            OpenScanIn("DN-8");
+            Assert.Contains("*** Error title: Invalid code body\nNOT-A-CODE", Device.Command("scan NOT-A-CODE"));
+        }
+
+        [Fact]
+        public void CancelLeavesNoEvent()
+        {
+            OpenScanIn("DN-9");
+            Device.Command($"scan {Pack1}");
+            Device.Command("tap Close");
+            Assert.StartsWith("=== MenuView", Device.Command("answer Yes"));
+            Assert.Empty(Events());
+        }
+    }
+}
