@@ -351,7 +351,8 @@ namespace Evribex.AndroidHost
         }
 
         /// <summary>
-        /// What names a view on the screen: its text, its placeholder, or the label just before it.
+        /// What names a view on the screen: its text, its placeholder, or the label just before it (just after it
+        /// for a check box or switch that has none before).
         /// </summary>
         private static string Label(View view)
         {
@@ -367,6 +368,8 @@ namespace Evribex.AndroidHost
                 int index = layout.Children.IndexOf(view);
                 if (index > 0 && layout.Children[index - 1] is Label before)
                     return before.Text;
+                if (index + 1 < layout.Children.Count && layout.Children[index + 1] is Label after)
+                    return after.Text;
             }
             return null;
         }
