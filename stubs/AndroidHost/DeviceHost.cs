@@ -182,7 +182,7 @@ namespace Evribex.AndroidHost
             string line = element switch
             {
                 Label label => label.FormattedText?.ToString() ?? label.Text,
-                Button button => $"[{button.Text}]",
+                Button button => $"[{button.Text}]" + (button.IsEnabled ? "" : " (disabled)"),
                 Entry entry => $"<{entry.Placeholder}: {entry.Text}>",
                 Editor editor => $"<{editor.Placeholder}: {editor.Text}>",
                 Xamarin.Forms.ImageButton imageButton => $"[{ImageName(imageButton.Source)}]",

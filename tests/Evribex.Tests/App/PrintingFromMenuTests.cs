@@ -1,0 +1,57 @@
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Evribex.PrinterStandIn;
+using Evribex.Tracking.Logistic.Mobile.Model;
+using Microsoft.Extensions.DependencyInjection;
+using Evribex.Tracking.Logistic.Mobile;
+using Xunit;
+
+namespace Evribex.Tests.App
+{
+    /// <summary>
+    /// A network printer added in the settings, and an SSCC label printed from the menu to the printer stand-in.
+    /// </summary>
+    public class PrintingFromMenuTests : AppStartTest
+    {
+        [Fact]
+        public void APrinterAddedInTheSettingsPrintsAnSsccLabelOfTheDevicesRange()
+        {
+            string labels = Path.Combine(AppData, "labels");
+            using var printer = new PrinterDevice(0, labels);
+            printer.Start();
+            StartEnrolled();
+            Device.Command("tap Settings");
+            Device.Command("tap Add printer");
+            Device.Command("tap Tcp");
+            Device.Command("type Name = Dock printer");
+            Device.Command("type Ip address = 127.0.0.1");
+            Device.Command($"type Port address = {printer.Port}");
+            Device.Command("tap CheckTick");
+            Device.Command("tap CheckTick");
+
+            Start();
+            Assert.Contains("Dock printer", Device.Command("tap Settings"));
+            Device.Command("back");
+            Device.Command("answer Yes");
+
+            Device.Command("tap Label print");
+            Assert.Contains("{Printer: Dock printer (TCP)}", Device.Command("tap Label print sscc"));
+            Device.Command("tap Request print label");
+            for (int i = 0; i < 50 && !Directory.Exists(labels); i++) Thread.Sleep(100);
+
+            using var realm = Device.Services.GetRequiredService<RealmGate>().GetInstance();
+            var used = realm.All<RSsccCode>().ToList().Where(c => c.Reserved).Select(c => c.Code).ToList();
+            Assert.Single(used);
+            Assert.Contains($"^FD{used[0]}^FS", File.ReadAllText(Directory.EnumerateFiles(labels).Single()));
+        }
+
+        [Fact]
+        public void WithoutAPrinterTheLabelCannotBePrinted()
+        {
+            StartEnrolled();
+            Device.Command("tap Label print");
+            Assert.Contains("[Request print label] (disabled)", Device.Command("tap Label print sscc"));
+        }
+    }
+}
