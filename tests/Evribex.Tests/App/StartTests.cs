@@ -25,7 +25,8 @@ namespace Evribex.Tests.App
                 AppData = AppData,
                 Manufacturer = "Honeywell",
                 Model = "CT60",
-                Settings = { ["ServerSetting_L"] = StandInServer.Setting },
+                // The app reads its server list once per process: the loopback server of the server tests is named too.
+                Settings = { ["ServerSetting_L"] = StandInServer.Setting, ["ServerSetting_T"] = ServerTest.TestServerSetting },
             });
             return Device;
         }

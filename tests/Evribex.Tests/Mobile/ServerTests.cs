@@ -76,13 +76,21 @@ namespace Evribex.Tests.Mobile
         protected readonly FacadeService facade;
         protected readonly AppSettingsManager settings;
 
+        public static string TestServerSetting
+        {
+            get
+            {
+                var b = LoopbackServer.Instance.BaseUrl;
+                return $"{b}Certificate/;{b}Device/v1/;{b}Transmission/v1/;{b}External/v1/;Test server";
+            }
+        }
+
         protected ServerTest()
         {
             // Each test sets the answers it needs.
             server.Answers.Clear();
             settings = new AppSettingsManager(Storage);
-            var b = server.BaseUrl;
-            settings.AddOrUpdateSetting("ServerSetting_T", $"{b}Certificate/;{b}Device/v1/;{b}Transmission/v1/;{b}External/v1/;Test server");
+            settings.AddOrUpdateSetting("ServerSetting_T", TestServerSetting);
             settings.AddOrUpdateSetting("ServerSetting_L", StandInServer.Setting);
             settings.AddOrUpdateSetting("CommSettingsIdentifier", "T");
             tokens = new AccessTokenHolder(new RealmTokenGate(Storage, NullLogger<RealmTokenGate>.Instance, new TestDevice()), () => facade, NullLogger<AccessTokenHolder>.Instance);
