@@ -407,7 +407,7 @@ namespace Evribex.Tracking.Logistic.Mobile
             if (ScanMode.IsOneClickOperation())
                 await FinalizeEvent(document, null, ScanMode);
             else if (ScanMode == ScanModes.PartialDisaggregation)
-                await NavigationService.Push<PartialDisaggregationViewModel>(init: vm => vm.Initialize(ScreenName, ScanMode));
+                await NavigationService.Push<PartialDisaggregationViewModel>(init: vm => vm.Initialize(ScreenName, ScanModes.PartialDisaggregationScan));
             else if (ScanMode == ScanModes.Aggregate)
                 await NavigationService.Push<AggregateParentViewModel>(init: vm => vm.Initialize(ScreenName, ScanMode));
             else if (ScanMode.IsGenerateLabelOperation())

@@ -57,9 +57,11 @@ namespace Evribex.Tracking.Logistic.Mobile
             ScanModes.CreateDeliveryNote or ScanModes.AddDocumentDeliveryNote => DocumentTypes.DeliveryNote,
             ScanModes.CreateInvoice or ScanModes.AddDocumentInvoice => DocumentTypes.Invoice,
             ScanModes.CreatePaymentReceipt or ScanModes.AddDocumentPaymentReceipt => DocumentTypes.PaymentReceipt,
+            // A partial disaggregation keeps the container's remaining children on a new Dispatch document, which
+            // must come with its event (AggregationExtensions.ProcessPartialDisaggregation).
             ScanModes.CreateAggregationContainer or ScanModes.CreateCarton or ScanModes.CreateMasterCase or ScanModes.CloneMasterCase
-                => DocumentTypes.PreparedPackaging,
-            ScanModes.PreDeterminedSalesViaTransport or ScanModes.PreDeterminedSalesViaPostalConsigment or ScanModes.Dispatch
+                or ScanModes.Dispatch => DocumentTypes.PreparedPackaging,
+            ScanModes.PreDeterminedSalesViaTransport or ScanModes.PreDeterminedSalesViaPostalConsigment
                 => DocumentTypes.DispatchDocument,
             _ => DocumentTypes.BriveriaDocument
         };

@@ -1,7 +1,7 @@
 namespace Evribex.Tracking.Logistic.Mobile
 {
     /// <summary>
-    /// The synchronization state of an event (REvent.SyncState): 0 not yet sent, 1 sent, 2 being sent, 3 recalled by
+    /// The synchronization state of an event (REvent.SyncState): 0 not yet sent (an operation in progress too), 1 sent, 2 being sent, 3 recalled by
     /// the server, 4 a draft kept on the device. The screens name the states in several ways.
     /// </summary>
     public static class SyncState
@@ -13,7 +13,7 @@ namespace Evribex.Tracking.Logistic.Mobile
         public const byte Synchronized = 1;
         public const byte Transmitting = 2;
         public const byte Exporting = Transmitting;
-        public const byte InProgress = Transmitting;
+        public const byte InProgress = NotSynced;
         public const byte Synchronizing = Transmitting;
         public const byte Recalled = 3;
         public const byte LocallyTracked = 4;

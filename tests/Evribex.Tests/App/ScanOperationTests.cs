@@ -63,5 +63,32 @@ namespace Evribex.Tests.App
             Assert.StartsWith("=== MenuView", Device.Command("answer Yes"));
             Assert.Empty(Events());
         }
+    
+        private RItem Item(string code)
+        {
+            using var realm = Device.Services.GetRequiredService<RealmGate>().GetInstance();
+            return realm.Find<RItem>(code);
+        }
+
+        private void Operation(string mode, string document, params string[] codes)
+        {
+            Device.Command($"tap {mode}");
+            Device.Command($"type Document = {document}");
+            Device.Command("tap Next");
+            foreach (string code in codes)
+                Device.Command(code == "Next" ? "tap Next" : $"scan {code}");
+            Assert.StartsWith("=== MenuView", Device.Command("tap CheckTick"));
+        }
+
+        [Fact]
+        public void AnAggregationPutsTheScannedItemsInTheContainerAndAPartialDisaggregationTakesTheScannedOnesOut()
+        {
+            StartEnrolled();
+            Operation("Aggregate", "AG-1", Sscc, "Next", Pack1, Pack2);
+            Assert.Equal(new[] { Pack1, Pack2 }, Item(Sscc.Substring(2)).AggregatedChildren.ToList().Select(c => c.ItemCode).OrderBy(c => c));
+
+            Operation("Partial disaggregation", "PD-1", Sscc, "Next", Pack1);
+            Assert.Equal(new[] { Pack2 }, Item(Sscc.Substring(2)).AggregatedChildren.ToList().Select(c => c.ItemCode));
+        }
     }
 }
