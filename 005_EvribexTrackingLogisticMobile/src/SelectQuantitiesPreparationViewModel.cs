@@ -147,7 +147,7 @@ namespace Evribex.Tracking.Logistic.Mobile
             {
                 return await codeCounterViewModel.DisplayMessage(Resources.MessageBox_ErrorTitle, Resources.Scan_LabelledNotAllowBody, block: true);
             }
-            else if (!NakedGtin.TryParse(item.ItemCode, ParseOptions.Default, out _))
+            else if (!NakedGtin.TryParse(item.ItemCode, ParseOptions.Default | ParseOptions.AllowMissingGS1Prefix, out _))
             {
                 return await codeCounterViewModel.DisplayMessage(Resources.MessageBox_ErrorTitle, Resources.Scan_InvalidCodeBody, block: true);
             }

@@ -356,7 +356,7 @@ namespace Evribex.Tracking.Logistic.Mobile
                     // Unlike the first page, an unknown type descriptor is rejected here, because
                     // a null result is not true.
                     if (AppContext.Realm.Find<Model.RItemTypeDescriptor>((long) item.ItemTypeId)?.IsUnlabelled != true 
-                        || !NakedGtin.TryParse(item.ItemCode, ParseOptions.Default, out _))
+                        || !NakedGtin.TryParse(item.ItemCode, ParseOptions.Default | ParseOptions.AllowMissingGS1Prefix, out _))
                     {
                         item = savedItem;
                         await CodeCounterViewModel.DisplayMessage(Resources.MessageBox_ErrorTitle, Resources.Scan_LabelledNotAllowBody ?? "", block: true);

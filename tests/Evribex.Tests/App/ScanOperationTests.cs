@@ -90,5 +90,21 @@ namespace Evribex.Tests.App
             Operation("Partial disaggregation", "PD-1", Sscc, "Next", Pack1);
             Assert.Equal(new[] { Pack2 }, Item(Sscc.Substring(2)).AggregatedChildren.ToList().Select(c => c.ItemCode));
         }
+    
+        [Fact]
+        public void AnUnlabelledProductIsCountedWithTheQuantityChosen()
+        {
+            OpenScanIn("DN-10");
+            Assert.StartsWith("=== SelectQuantitiesPreparationView", Device.Command("scan 09506000134352"));
+            Assert.StartsWith("=== SelectQuantitiesView", Device.Command("scan 09506000134352"));
+            Device.Command("tap +10");
+            Device.Command("tap +1");
+            Assert.StartsWith("=== ScanOperationView", Device.Command("tap CheckTick"));
+            Device.Command("tap CheckTick");
+
+            var item = Assert.Single(Assert.Single(Events()).Items.ToList());
+            Assert.Equal("09506000134352", item.ProductBarcode);
+            Assert.Equal(12, item.Quantity);
+        }
     }
 }
