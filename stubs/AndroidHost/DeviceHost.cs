@@ -46,6 +46,8 @@ namespace Evribex.AndroidHost
             foreach (var setting in config.Settings)
                 settings.AddOrUpdateSetting(setting.Key, setting.Value);
             settings.SaveSettings();
+            global::Zebra.Sdk.Printer.Discovery.BluetoothDiscoverer.HostPrinters.Clear();
+            global::Zebra.Sdk.Printer.Discovery.BluetoothDiscoverer.HostPrinters.AddRange(config.BluetoothPrinters);
 
             var host = new DeviceHost();
             UserDialogs.Instance = host;
@@ -332,15 +334,18 @@ namespace Evribex.AndroidHost
                     case View view when Label(view) is string label && Matches(label, wanted):
                         if (view is Switch toggle) { toggle.IsToggled = !toggle.IsToggled; return; }
                         if (view is CheckBox check) { check.IsChecked = !check.IsChecked; return; }
-                        var gesture = view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault()
-                            ?? (view.Parent as View)?.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
+                        // The tap action is on the view or on one of the layouts around it.
+                        View tapped = view;
+                        while (tapped != null && !tapped.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
+                            tapped = tapped.Parent as View;
+                        var gesture = tapped?.GestureRecognizers.OfType<TapGestureRecognizer>().First();
                         if (gesture != null)
                         {
                             typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-                                .Invoke(gesture, new object[] { view });
+                                .Invoke(gesture, new object[] { tapped });
                             return;
                         }
-                        if (view is Entry || view is Editor)
+                        if (view is Entry || view is Editor || view is Picker)
                         {
                             Focus((VisualElement)view);
                             return;
@@ -371,6 +376,10 @@ namespace Evribex.AndroidHost
                     return before.Text;
                 if (index + 1 < layout.Children.Count && layout.Children[index + 1] is Label after)
                     return after.Text;
+                // A field in a row of its own (with its buttons) is named by the label before the row.
+                if (index == 0 && !(view is Label) && layout.Parent is Layout<View> outer && outer.Children.IndexOf(layout) is int row && row > 0
+                    && outer.Children[row - 1] is Label rowLabel)
+                    return rowLabel.Text;
             }
             return null;
         }

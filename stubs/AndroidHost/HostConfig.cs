@@ -12,5 +12,10 @@ namespace Evribex.AndroidHost
         public string Model { get; set; } = string.Empty;
 
         public Dictionary<string, string> Settings { get; set; } = new Dictionary<string, string>();
+
+        /// <summary>
+        /// The Bluetooth printers in range: their address, name, and the network endpoint that plays the printer.
+        /// </summary>
+        public List<global::Zebra.Sdk.Printer.Discovery.BluetoothDiscoverer.HostPrinter> BluetoothPrinters { get; set; } = new();
     }
 }

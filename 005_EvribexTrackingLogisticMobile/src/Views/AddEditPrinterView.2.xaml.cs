@@ -192,6 +192,7 @@ namespace Evribex.Tracking.Logistic.Mobile.Views
             };
             printerPicker.SetBinding(Picker.ItemsSourceProperty, new Binding("AvailableBluetoothPrinters", BindingMode.TwoWay));
             printerPicker.SetBinding(Picker.SelectedItemProperty, "SelectedBluetoothPrinter");
+            printerPicker.Focused += Picker_Focused;
             discoveryLayout.Children.Add(printerPicker);
 
             var discoveryButton = new IconButton

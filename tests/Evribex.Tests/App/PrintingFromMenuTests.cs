@@ -47,6 +47,21 @@ namespace Evribex.Tests.App
         }
 
         [Fact]
+        public void ABluetoothPrinterIsFoundByDiscoveryAndAdded()
+        {
+            Config.BluetoothPrinters.Add(new("AC:3F:A4:00:00:01", "Truck printer", "127.0.0.1", 6101));
+            StartEnrolled();
+            Device.Command("tap Settings");
+            Device.Command("tap Add printer");
+            Device.Command("tap Bluetooth");
+            Device.Command("tap Select printer");
+            Device.Command("type Select printer = Truck printer");
+            string settings = Device.Command("tap CheckTick");
+            Assert.Contains("Truck printer", settings);
+            Assert.Contains("AC:3F:A4:00:00:01", settings);
+        }
+
+        [Fact]
         public void WithoutAPrinterTheLabelCannotBePrinted()
         {
             StartEnrolled();

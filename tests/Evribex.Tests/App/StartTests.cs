@@ -17,17 +17,27 @@ namespace Evribex.Tests.App
         protected readonly string AppData = Path.Combine(Path.GetTempPath(), "evribex-tests", Guid.NewGuid().ToString("N"));
         protected DeviceHost Device;
 
-        protected DeviceHost Start()
+        /// <summary>
+        /// What the device is; a test may change it before it starts the device.
+        /// </summary>
+        protected readonly HostConfig Config;
+
+        protected AppStartTest()
         {
-            Device?.Dispose();
-            Device = DeviceHost.Start(new HostConfig
+            Config = new HostConfig
             {
                 AppData = AppData,
                 Manufacturer = "Honeywell",
                 Model = "CT60",
                 // The app reads its server list once per process: the loopback server of the server tests is named too.
                 Settings = { ["ServerSetting_L"] = StandInServer.Setting, ["ServerSetting_T"] = ServerTest.TestServerSetting },
-            });
+            };
+        }
+
+        protected DeviceHost Start()
+        {
+            Device?.Dispose();
+            Device = DeviceHost.Start(Config);
             return Device;
         }
 
