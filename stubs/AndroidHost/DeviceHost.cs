@@ -87,9 +87,10 @@ namespace Evribex.AndroidHost
                         var values = argument.Split(' ').Select(v => double.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
                         Xamarin.Essentials.Geolocation.SetLocation(new Xamarin.Essentials.Location(values[0], values[1], values.Length > 2 ? values[2] : null));
                         break;
+                    case "link": OnMain(() => Xamarin.Forms.Application.Current.SendOnAppLinkRequestReceived(new Uri(argument))); break;
                     case "show": break;
                     default:
-                        return "commands: tap <text>, type <label or placeholder> = <text>, answer <button or text>, back, scan <code>, location <lat> <lon> [accuracy], show, quit";
+                        return "commands: tap <text>, type <label or placeholder> = <text>, answer <button or text>, back, scan <code>, location <lat> <lon> [accuracy], link <uri>, show, quit";
                 }
             }
             catch (Exception e)
@@ -147,7 +148,7 @@ namespace Evribex.AndroidHost
 
         /// <summary>
         /// Closes the app as the system does when the device turns it off: its page goes away, its background
-        /// services stop, and Xamarin.Forms no longer resolves from its services.
+        /// services stop, Xamarin.Forms no longer resolves from its services, and they are disposed.
         /// </summary>
         public void Dispose()
         {
@@ -158,6 +159,8 @@ namespace Evribex.AndroidHost
                     hostedService.StopAsync(CancellationToken.None).GetAwaiter().GetResult();
             });
             DependencyResolver.ResolveUsing((Func<Type, object[], object>)null);
+            // The app's singletons (the menu with its message subscriptions, the gates) go with it.
+            OnMain(() => Activity.Services.Dispose());
             MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
             MessagingCenter.Unsubscribe<Page, PromptArguments>(this, Page.PromptSignalName);
             MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName);

@@ -80,5 +80,31 @@ namespace Evribex.Tests.App
             Assert.Contains("1.0.0 (1)", about);
             Assert.Contains("D001", about);
         }
+    
+        [Fact]
+        public void AnAppLinkOpensItsOperationAndTheMenuSynchronizes()
+        {
+            StartEnrolled();
+            string synchronized = Device.Command("tap Synchronization");
+            Assert.StartsWith("=== SynchronizationResultView", synchronized);
+            Assert.Contains("Success nothing synchronized", synchronized);
+            Device.Command("tap Cmd back to menu");
+
+            string preparation = Device.Command("link inxtd://open?op=ScanIn&pl=");
+            Assert.StartsWith("=== DynamicPropertiesView", preparation);
+            Assert.Contains("Scan in", preparation);
+        }
+
+        [Fact]
+        public void UnregisteringNeedsTheSettingsPassword()
+        {
+            StartEnrolled();
+            Device.Command("tap Settings");
+            Assert.Contains("*** Unregister device", Device.Command("tap Unregister device"));
+            Assert.Contains("*** Error title: Unregister device", Device.Command("answer not-the-password"));
+
+            Start();
+            Assert.StartsWith("=== MenuView", Device.Screen());
+        }
     }
 }
