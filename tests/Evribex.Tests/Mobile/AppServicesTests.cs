@@ -10,6 +10,21 @@ namespace Evribex.Tests.Mobile
 {
     public class AppServicesTests : AppDataTest
     {
+        [Theory]
+        [InlineData(Evribex.Tracking.Logistic.Mobile.Enums.ScanModes.CreateMasterCase)]
+        [InlineData(Evribex.Tracking.Logistic.Mobile.Enums.ScanModes.CloneMasterCase)]
+        [InlineData(Evribex.Tracking.Logistic.Mobile.Enums.ScanModes.CreateCarton)]
+        [InlineData(Evribex.Tracking.Logistic.Mobile.Enums.ScanModes.CreateAggregationContainer)]
+        [InlineData(Evribex.Tracking.Logistic.Mobile.Enums.ScanModes.EditDispatch)]
+        [InlineData(Evribex.Tracking.Logistic.Mobile.Enums.ScanModes.ProductSelection)]
+        [InlineData(Evribex.Tracking.Logistic.Mobile.Enums.ScanModes.ProductSelectionOptional)]
+        public void EachEmbeddedOperationTemplateLoadsWithItsFields(Evribex.Tracking.Logistic.Mobile.Enums.ScanModes mode)
+        {
+            var template = RootObject.GetInputsFromJsonPayload(Evribex.Tracking.Logistic.Mobile.Helpers.DynamicPropertyOperationManager.LoadTemplateFromResource(mode));
+            Assert.Equal("1.1", template.Configuration.Version);
+            Assert.NotEmpty(template.GetRenderableInputs());
+        }
+
         [Fact]
         public void ASavedSettingIsReadBackAfterARestart()
         {
