@@ -55,6 +55,8 @@ namespace Evribex.Tracking.Logistic.Mobile
         /// Gets or sets the command that executes the callback that switches the operation of the ViewModel.
         public Command SwitchEulaPrivacyCommand { get; set; }
 
+        public Command GoBackCommand => new Command(async () => await NavigationService.Pop());
+
         /// Gets or sets the page display text.
         public string DisplayText
         {

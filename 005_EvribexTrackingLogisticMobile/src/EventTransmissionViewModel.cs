@@ -34,6 +34,8 @@ namespace Evribex.Tracking.Logistic.Mobile
 
         public string TransmissionStatusText => transmissionDetail.TransmissionStatusText;
 
+        public bool DisplayTransmissionStatusIcon => !string.IsNullOrEmpty(transmissionDetail.TransmissionStatusIcon);
+
         /// <summary>
         /// A missing server response shows as blank text rather than null.
         /// </summary>
