@@ -63,8 +63,7 @@ namespace Evribex.Tracking.Logistic.Mobile
         }
 
         /// <summary>
-        /// Reserves up to count free codes of the range; inside an operation's write (label printing) the reservation
-        /// joins it.
+        /// Reserves up to count free codes of the range.
         /// </summary>
         public async Task<ISscc[]> GetReservedSsccCodes(int count)
         {
@@ -79,7 +78,8 @@ namespace Evribex.Tracking.Logistic.Mobile
                 }
                 return free.Select(c => c.Code).ToList();
             }
-            var codes = realm.IsInTransaction ? Reserve() : await realm.WriteAsync(Reserve);
+            var codes = new List<string>();
+            await Write(realm, () => codes = Reserve());
             return codes.Select(code => (ISscc)new ReservedSscc(realmGate, code)).ToArray();
         }
 
@@ -99,7 +99,7 @@ namespace Evribex.Tracking.Logistic.Mobile
                 }
 
                 using var realm = await realmGate.GetInstanceAsync();
-                await realm.WriteAsync(() =>
+                await Write(realm, () =>
                 {
                     foreach (var code in response.Codes)
                         realm.Add(new RSsccCode { Code = code.Code, HumanCode = code.HumanCode }, update: true);
@@ -112,6 +112,17 @@ namespace Evribex.Tracking.Logistic.Mobile
                 formsInteractionService.MessageBox(Properties.Resources.MessageBox_WarningTitle, e.Message, Properties.Resources.Button_Close);
                 return false;
             }
+        }
+
+        /// <summary>
+        /// A write of the SSCC codes; inside an operation's write (label printing) it joins it.
+        /// </summary>
+        private static async Task Write(Realms.Realm realm, Action action)
+        {
+            if (realm.IsInTransaction)
+                action();
+            else
+                await realm.WriteAsync(action);
         }
 
         private sealed class ReservedSscc : ISscc
@@ -134,7 +145,7 @@ namespace Evribex.Tracking.Logistic.Mobile
             public async Task Consume()
             {
                 using var realm = await realmGate.GetInstanceAsync();
-                await realm.WriteAsync(() =>
+                await Write(realm, () =>
                 {
                     if (realm.Find<RSsccCode>(Code) is { } code) realm.Remove(code);
                 });
@@ -144,10 +155,10 @@ namespace Evribex.Tracking.Logistic.Mobile
             public void Release()
             {
                 using var realm = realmGate.GetInstance();
-                realm.Write(() =>
+                Write(realm, () =>
                 {
                     if (realm.Find<RSsccCode>(Code) is { } code) code.Reserved = false;
-                });
+                }).GetAwaiter().GetResult();
                 done = true;
             }
 

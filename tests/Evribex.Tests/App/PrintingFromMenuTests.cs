@@ -40,10 +40,12 @@ namespace Evribex.Tests.App
             Device.Command("tap Request print label");
             for (int i = 0; i < 50 && !Directory.Exists(labels); i++) Thread.Sleep(100);
 
+            // The label holds one of the device's SSCC codes, and that code is used up.
+            string printed = System.Text.RegularExpressions.Regex.Match(File.ReadAllText(Directory.EnumerateFiles(labels).Single()), @"\^FD(\d{18})\^FS").Groups[1].Value;
             using var realm = Device.Services.GetRequiredService<RealmGate>().GetInstance();
-            var used = realm.All<RSsccCode>().ToList().Where(c => c.Reserved).Select(c => c.Code).ToList();
-            Assert.Single(used);
-            Assert.Contains($"^FD{used[0]}^FS", File.ReadAllText(Directory.EnumerateFiles(labels).Single()));
+            Assert.StartsWith("10614141", printed);
+            Assert.Null(realm.Find<RSsccCode>(printed));
+            Assert.Equal(4, realm.All<RSsccCode>().Count());
         }
 
         [Fact]
