@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Evribex.Tracking.Logistic.Mobile.Model;
-using Evribex.Tracking.Logistic.Mobile.Properties;
 using Evribex.Tracking.Logistic.Mobile.Services;
 using Evribex.Tracking.Logistic.Mobile.Synchronization;
 using Evribex.Tracking.Logistic.Mobile.UI;
@@ -20,7 +19,7 @@ namespace Evribex.Tracking.Logistic.Mobile
     public class LogInOutViewModel : BasePageViewModel
     {
         private readonly IPinService pinService;
-        private readonly Func<SynchronizationEngine> syncEngineFactory;
+        private readonly MenuViewModel menu;
         private readonly UserSelectionView userSelectionView = new UserSelectionView();
         private readonly PinView pinView = new PinView();
         private View contentView;
@@ -28,10 +27,10 @@ namespace Evribex.Tracking.Logistic.Mobile
         private string enteredPin = string.Empty;
 
         public LogInOutViewModel(ILogger<LogInOutViewModel> logger, IPinService pinService, Func<SynchronizationEngine> syncEngineFactory,
-            AppFooterViewModel appFooter) : base(logger)
+            AppFooterViewModel appFooter, MenuViewModel menu) : base(logger)
         {
             this.pinService = pinService;
-            this.syncEngineFactory = syncEngineFactory;
+            this.menu = menu;
             AppFooter = appFooter;
             SelectedUserCommand = new Command<ItemTappedEventArgs>(e => SelectUser(e?.Item as RUser));
             PinButtonCommand = new Command<string>(async key => await PinButton(key));
@@ -59,17 +58,18 @@ namespace Evribex.Tracking.Logistic.Mobile
 
         public AppFooterViewModel AppFooter { get; }
 
-        public string TLCode => Helper.FormatTrackingLocationCode(AppContext.TrackingLocation?.Code, Resources.TLCode_NotDefined);
+        // The brand block shows what the menu shows.
+        public string TLCode => menu.TLCode;
 
-        public string DeviceCode => AppContext.DeviceCode;
+        public string DeviceCode => menu.DeviceCode;
 
         public string UserName => selectedUser?.FullName;
 
-        public string TransportBrandCode => null;
+        public string TransportBrandCode => menu.TransportBrandCode;
 
-        public string EnforceSyncModeLabel => null;
+        public string EnforceSyncModeLabel => menu.EnforceSyncModeLabel;
 
-        public string TrackingLocationBrandIcon => "fas-warehouse";
+        public string TrackingLocationBrandIcon => menu.TrackingLocationBrandIcon;
 
         public int EnteredPinLength => enteredPin.Length;
 

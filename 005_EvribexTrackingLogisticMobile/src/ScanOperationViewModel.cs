@@ -131,7 +131,7 @@ public class ScanOperationViewModel : BaseOperationViewModel
     /// Resolves the code and counts (or, with ScanToAdd off, takes out) each item it stands for; an unlabelled
     /// product goes to the quantities screen.
     /// </summary>
-    internal async Task<ScannerNotificationType> ProcessCode(string code)
+    private async Task<ScannerNotificationType> ProcessCode(string code)
     {
         var items = (await resolver.ResolveCode(code, Mode, AppContext.DeviceSettings.CodeSettings)).Items.ToList();
         if (!items.Any())

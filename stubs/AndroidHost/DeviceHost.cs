@@ -182,9 +182,8 @@ namespace Evribex.AndroidHost
 
         private static void Describe(Element element, StringBuilder text, int depth)
         {
-            if (element is VisualElement visual && !visual.IsVisible && Environment.GetEnvironmentVariable("HOSTDEBUG") == null)
+            if (element is VisualElement visual && !visual.IsVisible)
                 return;
-            if (Environment.GetEnvironmentVariable("HOSTDEBUG") != null) text.AppendLine(new string(' ', depth * 2) + "~" + element.GetType().Name + ((element as VisualElement)?.IsVisible == false ? " hidden" : ""));
             string line = element switch
             {
                 Label label => label.FormattedText?.ToString() ?? label.Text,

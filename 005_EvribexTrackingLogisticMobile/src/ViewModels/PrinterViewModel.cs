@@ -161,14 +161,20 @@ namespace Evribex.Tracking.Logistic.Mobile.ViewModels
         }
 
         /// <summary>
-        /// Lists the paired Bluetooth printers of the chosen protocol, then discovers the ones around.
+        /// Lists the Bluetooth printers around: Bluetooth Low Energy ones as the manager lists them, the others as
+        /// discovery finds them.
         /// </summary>
         public void DiscoverPrinters()
         {
             if (!(printerService is BasePrinterManager printerManager))
                 return;
             FilterChanged = false;
-            AvailableBluetoothPrinters = new ObservableCollection<BluetoothPrinter>(printerManager.GetPrintersList(UseBluetoothLowEnergy));
+            if (UseBluetoothLowEnergy)
+            {
+                AvailableBluetoothPrinters = new ObservableCollection<BluetoothPrinter>(printerManager.GetPrintersList(true));
+                return;
+            }
+            AvailableBluetoothPrinters = new ObservableCollection<BluetoothPrinter>();
             DiscoveringPrinter = true;
             printerManager.FindBluetoothPrinters(new DiscoveryHandlerImplementation(this));
         }
