@@ -40,7 +40,7 @@ namespace Realms
         public static IQueryable<T> Filter<T>(this IQueryable<T> query, string predicate, params RealmValue[] arguments)
         {
             var parsed = new RqlParser(predicate, arguments.Select(a => a.Value).ToArray()).ParseQuery();
-            return new Deferred<T>(() => parsed.Apply(query.AsEnumerable().Cast<object>()).Cast<T>(), query).AsQueryable();
+            return RealmQuery<T>.Of(new Deferred<T>(() => parsed.Apply(query.AsEnumerable().Cast<object>()).Cast<T>(), query));
         }
 
         private sealed class Deferred<T> : IEnumerable<T>

@@ -150,7 +150,7 @@ namespace Realms
 
         public Dynamic DynamicApi => new Dynamic(this);
 
-        public IQueryable<T> All<T>() where T : IRealmObjectBase => new Live<T>(store).AsQueryable();
+        public IQueryable<T> All<T>() where T : IRealmObjectBase => RealmQuery<T>.Of(new Live<T>(store));
 
         public T Find<T>(string primaryKey) where T : IRealmObject => (T)(object)store.Find(typeof(T), primaryKey);
 

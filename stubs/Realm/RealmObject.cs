@@ -43,9 +43,7 @@ namespace Realms
             foreach (var (field, source, property) in info.Backlinks)
             {
                 var backlinks = Activator.CreateInstance(typeof(Backlinks<>).MakeGenericType(source), this, property);
-                field.SetValue(this, typeof(Queryable).GetMethods()
-                    .First(m => m.Name == nameof(Queryable.AsQueryable) && m.IsGenericMethod)
-                    .MakeGenericMethod(source).Invoke(null, new[] { backlinks }));
+                field.SetValue(this, typeof(RealmQuery<>).MakeGenericType(source).GetMethod(nameof(RealmQuery<object>.Of)).Invoke(null, new[] { backlinks }));
             }
         }
 

@@ -62,6 +62,18 @@ namespace Evribex.Tests.Mobile
         }
 
         [Fact]
+        public async Task AProductWithoutVariantIsNotFoundForACodeWithOne()
+        {
+            using (var realm = NewGate().GetInstance())
+                realm.Write(() => realm.Add(new RProduct { ProductId = 1, ProductCode = "P1", BarcodeNumber = "09506000134352", BarcodeVariant = null, Description = "Product one" }));
+
+            var result = await engine.ResolveCode("0109506000134352200121ABC009", ScanModes.Commissioning, Settings());
+
+            // As in Realm, the product's null variant matches no variant: the item is of an unknown product.
+            Assert.Equal("Unknown", result.Items.Single().ProductCode);
+        }
+
+        [Fact]
         public async Task AnUnknownCodeGivesNoItem()
         {
             var result = await engine.ResolveCode("not a code", ScanModes.Commissioning, Settings());
