@@ -54,9 +54,9 @@ namespace Evribex.Tracking.Logistic.Mobile
         /// </summary>
         public static DocumentTypes DetermineDocumentType(this ScanModes mode) => mode switch
         {
-            ScanModes.CreateDeliveryNote or ScanModes.AddDocumentDeliveryNote => DocumentTypes.DeliveryNote,
-            ScanModes.CreateInvoice or ScanModes.AddDocumentInvoice => DocumentTypes.Invoice,
-            ScanModes.CreatePaymentReceipt or ScanModes.AddDocumentPaymentReceipt => DocumentTypes.PaymentReceipt,
+            ScanModes.AddDocumentDeliveryNote => DocumentTypes.DeliveryNote,
+            ScanModes.AddDocumentInvoice => DocumentTypes.Invoice,
+            ScanModes.AddDocumentPaymentReceipt => DocumentTypes.PaymentReceipt,
             // A partial disaggregation keeps the container's remaining children on a new Dispatch document, which
             // must come with its event (AggregationExtensions.ProcessPartialDisaggregation).
             ScanModes.CreateAggregationContainer or ScanModes.CreateCarton or ScanModes.CreateMasterCase or ScanModes.CloneMasterCase
@@ -113,8 +113,7 @@ namespace Evribex.Tracking.Logistic.Mobile
                 or ScanModes.GenerateSscc or ScanModes.GenerateLabelText or ScanModes.GenerateLabelGLN;
 
         public static bool IsDocumentCreateOnlyOperation(this ScanModes mode) =>
-            mode is ScanModes.CreateDeliveryNote or ScanModes.CreateInvoice or ScanModes.CreatePaymentReceipt
-                or ScanModes.AddDocumentDeliveryNote or ScanModes.AddDocumentInvoice or ScanModes.AddDocumentPaymentReceipt;
+            mode is ScanModes.AddDocumentDeliveryNote or ScanModes.AddDocumentInvoice or ScanModes.AddDocumentPaymentReceipt;
 
         public static PrinterTemplateCategories GetPrinterTemplateCategory(this ScanModes mode) => mode switch
         {

@@ -87,9 +87,6 @@ namespace Evribex.Tracking.Logistic.Mobile.Enums
         AddDocumentDeliveryNote,
         AddDocumentInvoice,
         AddDocumentPaymentReceipt,
-        CreateDeliveryNote,
-        CreateInvoice,
-        CreatePaymentReceipt,
         ProductSelection,
         ProductSelectionOptional,
         ProductSelectionPickOnly,
@@ -147,6 +144,9 @@ namespace Evribex.Tracking.Logistic.Mobile.Enums
         AddDeliveryNote = AddDocumentDeliveryNote,
         AddInvoice = AddDocumentInvoice,
         AddPaymentReceipt = AddDocumentPaymentReceipt,
+        CreateDeliveryNote = AddDocumentDeliveryNote,
+        CreateInvoice = AddDocumentInvoice,
+        CreatePaymentReceipt = AddDocumentPaymentReceipt,
         Events = EventList,
         Synchronize = Synchronization
     }

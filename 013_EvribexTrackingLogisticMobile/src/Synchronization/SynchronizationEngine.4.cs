@@ -353,6 +353,7 @@ namespace Evribex.Tracking.Logistic.Mobile.Synchronization
     {
       yield return SyncStep(SynchronizationSteps.PushTrackingEvents, (ctx) => PushTrackingEvents(ctx, appContext.Realm), context);
       yield return SyncStep(SynchronizationSteps.PushDeviceProperties, PushDeviceProperties, context);
+      yield return SyncStep(SynchronizationSteps.SendingCreatedDocuments, PushCreatedDocuments, context);
       yield return SyncStep(SynchronizationSteps.PushNotifications, PushNotifications, context);
       // Runs inside the timed wrapper so its failure lands in the error summary and its duration
       // is logged like any other step.

@@ -63,7 +63,56 @@ namespace Evribex.Tests.App
             Assert.StartsWith("=== MenuView", Device.Command("answer Yes"));
             Assert.Empty(Events());
         }
-    
+
+        [Fact]
+        public void EveryOperationOfTheMenuOpensItsFormAndAScanOperationAndADocumentFinishAndAreSent()
+        {
+            StartEnrolled();
+            foreach (string operation in new[] { "Code activation", "Scan in", "Scan return", "Return by delivery note", "Pre determined sales via transport",
+                "Pre determined sales via postal consignment", "Direct sale trip", "Vending machine trip", "Direct sale", "Transloading",
+                "Transloading by delivery note", "Aggregate", "Disaggregate", "Pallet rework", "Partial disaggregation", "Scan open", "Scan damaged",
+                "Import", "Finished goods", "Return edit re dispatch", "Inventory", "Scan generic" })
+            {
+                Assert.StartsWith("=== DynamicPropertiesView", Device.Command($"tap {operation}"));
+                Device.Command("back");
+            }
+
+            Device.Command("tap Return by delivery note");
+            Device.Command("type Document = RDN-1");
+            Device.Command("tap Next");
+            Device.Command("scan 010950600013435221RDN001");
+            Assert.Contains("| Unit type pack | 2", Device.Command("scan 010950600013435221RDN002"));
+            Assert.StartsWith("=== MenuView", Device.Command("tap CheckTick"));
+            foreach (string document in new[] { "Add delivery note", "Add invoice", "Add payment receipt" })
+            {
+                Device.Command("tap Create documents");
+                Assert.StartsWith("=== DynamicPropertiesView", Device.Command($"tap {document}"));
+                Device.Command($"type Document = {document.Replace(' ', '-')}-1");
+                Assert.StartsWith("=== MenuView", Device.Command("tap Confirm"));
+            }
+            Assert.Contains("Summary created documents out: 3", Device.Command("tap Synchronization"));
+
+            string stored = Stored();
+            Assert.Contains("010950600013435221RDN002", stored);
+            foreach (string document in new[] { "Add-delivery-note-1", "Add-invoice-1", "Add-payment-receipt-1" })
+                Assert.Contains($"\"key\":\"{document}\"", stored);
+        }
+
+        [Fact]
+        public void AnAppLinksDynamicBarcodeFillsTheOperationsField()
+        {
+            StartEnrolled();
+            // The payload as a dynamic barcode carries it: a list of field values, gzipped and in base64.
+            using var zipped = new System.IO.MemoryStream();
+            using (var gzip = new System.IO.Compression.GZipStream(zipped, System.IO.Compression.CompressionLevel.Optimal))
+                gzip.Write(System.Text.Encoding.UTF8.GetBytes("[{\"document\":\"AG-5\"}]"));
+
+            string screen = Device.Command($"link inxtd://open?op=Aggregate&pl={System.Convert.ToBase64String(zipped.ToArray())}");
+
+            Assert.StartsWith("=== DynamicPropertiesView", screen);
+            Assert.Contains("<Document: AG-5>", screen);
+        }
+
         private RItem Item(string code)
         {
             using var realm = Device.Services.GetRequiredService<RealmGate>().GetInstance();

@@ -54,6 +54,11 @@ namespace Evribex.Tests.App
             return Device;
         }
 
+        /// <summary>
+        /// What the app has sent to the server stand-in (its GET /stored), as JSON.
+        /// </summary>
+        protected static string Stored() => new System.Net.Http.HttpClient().GetStringAsync(StandInServer.BaseUrl + "stored").Result;
+
         public void Dispose() => Device?.Dispose();
     }
 
