@@ -51,9 +51,10 @@ namespace Evribex.Tracking.Logistic.Mobile
             if (aggregationEvent)
             {
                 var parentItem = Realm.Find<RItem>(currentCodes.StorageItem.ItemCode);
-                // For aggregation the duplicate check looks at the "ParentToBeDefined" entry in
-                // the stored item's AggregationParent list, not at the item's own events.
-                if (parentItem?.AggregationParent.FirstOrDefault(i => i.ItemCode == "ParentToBeDefined")?.Events.Any(e => e.EventUid == CurrentEvent.EventUid) ?? false)
+                string eventParentCode = CurrentEvent.Items.FirstOrDefault()?.ItemCode;
+                // For aggregation the duplicate check looks at the event's parent (its first item: the container, or the
+                // "ParentToBeDefined" placeholder) in the stored item's AggregationParent list, not at the item's own events.
+                if (parentItem?.AggregationParent.FirstOrDefault(i => i.ItemCode == eventParentCode)?.Events.Any(e => e.EventUid == CurrentEvent.EventUid) ?? false)
                 {
                     itemAlreadyScan = parentItem;
                 }
@@ -100,9 +101,9 @@ namespace Evribex.Tracking.Logistic.Mobile
                 //specifically for aggregation events, get the children, and set the count to these children
                 //to validate against a limit
                 RItem parentToBeDefined =
-                    CurrentEvent.Items.FirstOrDefault(i => i.ItemCode == "ParentToBeDefined");
-                // Aggregation counts the children already attached to the placeholder parent.
-                // Without that parent the count starts at zero.
+                    CurrentEvent.Items.FirstOrDefault();
+                // Aggregation counts the children already attached to the event's parent (the container or the
+                // placeholder). Without that parent the count starts at zero.
                 parentCount = parentToBeDefined?.AggregatedChildren.Count ?? 0;
             }
             else

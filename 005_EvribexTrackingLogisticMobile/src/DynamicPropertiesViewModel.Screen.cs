@@ -408,7 +408,7 @@ namespace Evribex.Tracking.Logistic.Mobile
                 await FinalizeEvent(document, null, ScanMode);
             else if (ScanMode == ScanModes.PartialDisaggregation)
                 await NavigationService.Push<PartialDisaggregationViewModel>(init: vm => vm.Initialize(ScreenName, ScanModes.PartialDisaggregationScan));
-            else if (ScanMode == ScanModes.Aggregate)
+            else if (ScanMode == ScanModes.Aggregate || ScanMode == ScanModes.PalletRework)
                 await NavigationService.Push<AggregateParentViewModel>(init: vm => vm.Initialize(ScreenName, ScanMode));
             else if (ScanMode.IsGenerateLabelOperation())
                 await NavigationService.Push<LabelPrintViewModel>(init: vm => vm.Initialize(ScanMode));

@@ -30,7 +30,7 @@ namespace Evribex.Tracking.Logistic.Mobile
                 or ScanModes.CreateAggregationContainer or ScanModes.CreateCarton or ScanModes.CreateMasterCase or ScanModes.CloneMasterCase
                 or ScanModes.LabelPrintCarton or ScanModes.LabelPrintMasterCase or ScanModes.LabelReprintMasterCase or ScanModes.LabelPrintPallet
                 => EventTypes.Aggregation,
-            ScanModes.Disaggregate or ScanModes.PartialDisagregation or ScanModes.PartialDisaggregationScan or ScanModes.OutboundDisaggregation
+            ScanModes.Disaggregate or ScanModes.PartialDisagregation or ScanModes.OutboundDisaggregation
                 or ScanModes.InboundDisaggregation or ScanModes.UnPallet or ScanModes.UnRepacking => EventTypes.Disaggregation,
             ScanModes.ScanOpen => EventTypes.Open,
             ScanModes.ScanDamaged => EventTypes.Destruction,

@@ -130,16 +130,36 @@ namespace Evribex.Tests.App
         }
 
         [Fact]
-        public void AnAggregationPutsTheScannedItemsInTheContainerAndAPartialDisaggregationTakesTheScannedOnesOut()
+        public void AnAggregationPutsTheScannedItemsInTheContainerOnceAndAPartialDisaggregationTakesOnlyItsChildrenOut()
         {
             StartEnrolled();
-            Operation("Aggregate", "AG-1", Sscc, "Next", Pack1, Pack2);
+            Operation("Aggregate", "AG-1", Sscc, "Next", Pack1, Pack2, Pack1);
             Assert.Equal(new[] { Pack1, Pack2 }, Item(Sscc.Substring(2)).AggregatedChildren.ToList().Select(c => c.ItemCode).OrderBy(c => c));
 
-            Operation("Partial disaggregation", "PD-1", Sscc, "Next", Pack1);
+            Device.Command("tap Partial disaggregation");
+            Device.Command("type Document = PD-1");
+            Device.Command("tap Next");
+            Device.Command($"scan {Sscc}");
+            Assert.Equal("Partial disaggregation", Device.Command("tap Next").Split('\n')[1].Trim());
+            Assert.Contains("*** Error title: Partial disaggregation wrong child", Device.Command("scan 010950600013435221ABC099"));
+            Device.Command("answer Close");
+            Device.Command($"scan {Pack1}");
+            Assert.StartsWith("=== MenuView", Device.Command("tap CheckTick"));
             Assert.Equal(new[] { Pack2 }, Item(Sscc.Substring(2)).AggregatedChildren.ToList().Select(c => c.ItemCode));
         }
-    
+
+        [Fact]
+        public void APalletReworkRecordsTheScannedContainerAsItsParent()
+        {
+            StartEnrolled();
+            Operation("Pallet rework", "PR-1", Sscc, "Next", Pack1);
+
+            using var realm = Device.Services.GetRequiredService<RealmGate>().GetInstance();
+            RItem parent = realm.All<REvent>().ToList().Single(e => e.Document?.DocumentNumber == "PR-1").Items.First();
+            Assert.Equal(Sscc.Substring(2), parent.ItemCode);
+            Assert.Equal(new[] { Pack1 }, parent.AggregatedChildren.ToList().Select(c => c.ItemCode));
+        }
+
         [Fact]
         public void AnUnlabelledProductIsCountedWithTheQuantityChosen()
         {
