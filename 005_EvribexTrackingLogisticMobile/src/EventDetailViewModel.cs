@@ -15,11 +15,15 @@ namespace Evribex.Tracking.Logistic.Mobile
     /// </summary>
     public class EventDetailViewModel : BasePageViewModel
     {
+        private readonly IFacadeService facade;
+        private readonly Services.ITransmissionStatusUpdater transmissionStatusUpdater;
         private EventListViewModel parent;
         private EventItem selectedEvent;
 
-        public EventDetailViewModel(ILogger<EventDetailViewModel> logger) : base(logger)
+        public EventDetailViewModel(ILogger<EventDetailViewModel> logger, IFacadeService facade, Services.ITransmissionStatusUpdater transmissionStatusUpdater) : base(logger)
         {
+            this.facade = facade;
+            this.transmissionStatusUpdater = transmissionStatusUpdater;
             TransmissionCommand = new SimpleCommand(ShowTransmission);
         }
 
@@ -67,6 +71,15 @@ namespace Evribex.Tracking.Logistic.Mobile
                 TransmissionStatusText = SelectedEvent.TransmissionStatusText,
                 MobileTransmissionDetail = new HMobileTransmissionDetail { AcknowledgmentStatus = SelectedEvent.TransmissionStatus?.AcknowledgeCode },
             };
+            try
+            {
+                // The server's response to the event's transmission; without the server the page shows the list's status.
+                detail.MobileTransmissionDetail = await facade.GetEventTransmissionDetails(SelectedEvent.EventUid, transmissionStatusUpdater.DetermineActiveTargetType()) ?? detail.MobileTransmissionDetail;
+            }
+            catch (System.Exception e)
+            {
+                Logger.LogWarning(e, "EventDetailViewModel:ShowTransmission the transmission details could not be read");
+            }
             await NavigationService.Push<EventTransmissionViewModel>(TransitionType.SlideFromRight, vm => vm.Initialize(detail));
         }
     }

@@ -737,7 +737,8 @@ namespace Evribex.Tracking.Logistic.Mobile
         /// </summary>
         public void Dispose()
         {
-            if (cancellationToken != null)
+            // The navigation and the service container both dispose the view model: the second call finds it cancelled.
+            if (!cancellationToken.IsCancellationRequested)
             {
                 cancellationToken.Cancel();
                 cancellationToken.Dispose();

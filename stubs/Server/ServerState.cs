@@ -260,7 +260,7 @@ namespace Evribex.Server
         /// <summary>A generic event, checked as the contract's validator checks it.</summary>
         public IResult StoreGeneric(string trackingLocationCode, string body)
         {
-            var request = Newtonsoft.Json.JsonConvert.DeserializeObject<Evribex.Tracking.Contract.Event.StoreGenericEventRequest>(body);
+            var request = Newtonsoft.Json.JsonConvert.DeserializeObject<Evribex.Tracking.Contract.Event.StoreGenericEventRequest>(body, new ItemByFields());
             var result = new Evribex.Tracking.Contract.Event.StoreGenericEventRequest.StoreGenericEventRequestValidator().Validate(request);
             if (!result.IsValid)
             {
@@ -271,22 +271,49 @@ namespace Evribex.Server
             return Store("GenericEvent:" + trackingLocationCode, JsonNode.Parse(body));
         }
 
+        /// <summary>
+        /// A generic event's items carry no kind: a code with a product is a commissioning item, a code alone a
+        /// serialized item, a product with a quantity a quantity item (the contract's three item classes).
+        /// </summary>
+        private sealed class ItemByFields : Newtonsoft.Json.JsonConverter<Evribex.Tracking.Contract.ComplexType.Item>
+        {
+            public override bool CanWrite => false;
+
+            public override Evribex.Tracking.Contract.ComplexType.Item ReadJson(Newtonsoft.Json.JsonReader reader, Type objectType,
+                Evribex.Tracking.Contract.ComplexType.Item existingValue, bool hasExistingValue, Newtonsoft.Json.JsonSerializer serializer)
+            {
+                var fields = Newtonsoft.Json.Linq.JObject.Load(reader);
+                Evribex.Tracking.Contract.ComplexType.Item item = fields["machineReadableCode"] == null ? new Evribex.Tracking.Contract.ComplexType.QuantityItem()
+                    : fields["productCode"] == null ? new Evribex.Tracking.Contract.ComplexType.SerializedItem() : new Evribex.Tracking.Contract.ComplexType.CommissioningItem();
+                serializer.Populate(fields.CreateReader(), item);
+                return item;
+            }
+
+            public override void WriteJson(Newtonsoft.Json.JsonWriter writer, Evribex.Tracking.Contract.ComplexType.Item value, Newtonsoft.Json.JsonSerializer serializer) =>
+                throw new NotSupportedException();
+        }
+
+        /// <summary>The events received: an event message's event uid, or a generic event's key.</summary>
+        private List<(string EventUid, JsonNode Received)> ReceivedEvents() =>
+            stored.Values.SelectMany(list => list).Where(e => e["Body"] is JsonObject).Select(e => ((string)e["Body"]["event"]?["eventUid"] ?? (string)e["Body"]["key"], e))
+                .Where(e => e.Item1 != null).ToList();
+
         /// <summary>The status of each asked event that was received.</summary>
         public JsonArray TransmissionStatus(JsonNode request)
         {
-            var asked = (request?["Events"]?.AsArray() ?? new JsonArray()).Select(e => (string)e["EventUid"]).Where(u => u != null).ToHashSet();
+            var asked = (request?["events"]?.AsArray() ?? new JsonArray()).Select(e => (string)e["eventUid"]).Where(u => u != null).ToHashSet();
             lock (sync)
             {
-                var received = stored.TryGetValue("StoreEvent", out var events) ? events : new JsonArray();
-                return new JsonArray(received
-                    .Where(e => asked.Contains((string)e["Body"]?["Event"]?["EventUid"]))
+                return new JsonArray(ReceivedEvents()
+                    .Where(e => asked.Contains(e.EventUid))
                     .Select(e => (JsonNode)new JsonObject
                     {
-                        ["EventUid"] = (string)e["Body"]["Event"]["EventUid"],
+                        ["EventUid"] = e.EventUid,
                         ["TransmissionId"] = Guid.NewGuid(),
-                        ["RecordDate"] = (string)e["ReceivedAt"],
-                        ["LastUpdateDate"] = (string)e["ReceivedAt"],
-                        ["Status"] = 1,
+                        ["TransmissionTargetId"] = new Guid((int?)request["TargetType"] ?? 0, 0, 0, new byte[8]),
+                        ["RecordDate"] = (string)e.Received["ReceivedAt"],
+                        ["LastUpdateDate"] = (string)e.Received["ReceivedAt"],
+                        ["Status"] = 4,
                         ["ResponseStatus"] = 200
                     }).ToArray());
             }
@@ -294,11 +321,13 @@ namespace Evribex.Server
 
         public JsonObject TransmissionDetail(string eventUid)
         {
-            var status = TransmissionStatus(new JsonObject { ["Events"] = new JsonArray(new JsonObject { ["EventUid"] = eventUid }) });
+            JsonNode received;
+            lock (sync) received = ReceivedEvents().LastOrDefault(e => e.EventUid == eventUid).Received;
             return new JsonObject
             {
-                ["ResponseMessage"] = status.Count > 0 ? "Received" : "Not received",
-                ["AcknowledgmentStatus"] = status.Count > 0 ? "Successful" : "Unknown"
+                ["ResponseMessage"] = received != null ? $"Received {(string)received["ReceivedAt"]}" : "Not received",
+                ["AcknowledgmentStatus"] = received != null ? "Successful" : "Unknown",
+                ["AcknowledgmentTransmissionStatus"] = received != null ? 4 : 0
             };
         }
 

@@ -73,6 +73,35 @@ namespace Evribex.Tests.App
         }
 
         [Fact]
+        public void AGenericEventIsSentOnceAndTheEventListShowsItsTransmissionStatusAndResponse()
+        {
+            StartEnrolled();
+            Device.Command("tap Scan generic");
+            Device.Command("type Document = GEN-1");
+            Device.Command("tap Next");
+            Device.Command("scan 010950600013435221GENT01");
+            Device.Command("scan 010950600013435221GENT02");
+            Device.Command("tap CheckTick");
+            Assert.Contains("Summary tracking by event: Generic, 2, 1", Device.Command("tap Synchronization"));
+            Device.Command("tap Cmd back to menu");
+            Assert.Contains("Success nothing synchronized", Device.Command("tap Synchronization"));
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(Stored(), "010950600013435221GENT01"));
+            Device.Command("tap Cmd back to menu");
+
+            Device.Command("tap Event list");
+            Assert.Contains("- GEN-1 | ", Device.Command("tap fas-sync").Split('\n').Single(l => l.Contains("| Generic | Transmission status success |")));
+            Device.Command("tap GEN-1");
+            Assert.Contains("Received ", Device.Command("tap Transmission status success"));
+
+            // The list left and opened again; the device then closes cleanly (each view model disposed once).
+            Device.Command("back");
+            Device.Command("back");
+            Device.Command("back");
+            Assert.StartsWith("=== EventListView", Device.Command("tap Event list"));
+            Device.Command("back");
+        }
+
+        [Fact]
         public void TheAboutScreenShowsTheAppVersionAndTheDevice()
         {
             StartEnrolled();
