@@ -2,24 +2,27 @@ namespace Evribex.Tracking.Logistic.Mobile
 {
     /// <summary>
     /// Kinds of codes, named as the server's item type descriptors name them (parsed ignoring case); a descriptor's id
-    /// is the value. The order of the values is the resolvers' priority.
+    /// is the value, as MinimalSerializedCode.KnownItemTypes numbers the server's types. The order of the values is the
+    /// resolvers' priority.
     /// </summary>
     public enum ItemType : byte
     {
         Unknown = 0,
-        Sgtin,
+        Sgtin = 2,
         Sscc,
         Regex,
         TpdPack,
         JalvevoPallet,
-        JALVEVOMasterCase,
+        JALVEVOMasterCase = 11,
         JALVEVOCarton,
         Gtin,
-        DorveraCard,
-        DigitalLink,
+        DorveraCard = 15,
+        DigitalLink = 19,
         JalberexSparePart,
-        Supi12,
+        Supi12 = 23,
         LORVARENMasterCase,
+        TpxGtin,
+        SolvatiaOldMasterCase,
         CCTMasterCase,
         CCTBundle,
         CNMasterCase,
@@ -29,9 +32,6 @@ namespace Evribex.Tracking.Logistic.Mobile
         CNCarton,
         CNMasterPack,
         DorveraCardV1,
-        GSCode,
-        Gtin1DTrackedItem,
-        Gtin2DTrackedItem,
         BatchNok,
         JalvevoCodePallet,
         SOLVATIAPallet,
@@ -42,8 +42,14 @@ namespace Evribex.Tracking.Logistic.Mobile
         /// </summary>
         Undefined = byte.MaxValue,
 
-        // Other spellings of the same types.
+        // Other spellings of the same types: the server's names, and the kinds the resolvers give the items of a
+        // descriptor's type (an item's type id is its descriptor's id).
         Unidentified = Unknown,
-        JALVEVOPallet = JalvevoPallet
+        JALVEVOPallet = JalvevoPallet,
+        SGTINItems = Sgtin,
+        Gtin2DTrackedItem = Sgtin,
+        GSCode = Sscc,
+        Gtin1DTrackedItem = Regex,
+        DigitalLinkSgtin = DigitalLink
     }
 }

@@ -51,7 +51,7 @@ namespace Evribex.Tracking.Logistic.Mobile
         /// A pallet code (SSCC) is a valid container only when scanning in pallet mode; other codes always are.
         /// </summary>
         public bool ValidateAggregationCodes(ResolverSettings settings, ResolverResult result) =>
-            result.ItemType is not (ItemType.Sscc or ItemType.GSCode or ItemType.JalvevoPallet or ItemType.JalvevoCodePallet)
+            result.ItemType is not (ItemType.Sscc or ItemType.JalvevoPallet or ItemType.JalvevoCodePallet)
             || settings.AggregationScanMode == ResolverSettings.AggregationScanModes.PalletMode;
 
         public Task<AggregationContentResponse> ResolveSscc(string sscc) => facade.ResolveSscc(sscc);

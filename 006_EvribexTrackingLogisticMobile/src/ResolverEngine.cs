@@ -262,9 +262,9 @@ public partial class ResolverEngine : IResolverEngine, IDisposable
 
     public ResolverResult ResolveCode(ItemType itemType, string code)
     {
-        // Descriptors are matched by name. If no descriptor has that name, itd is null and the
-        // next line throws.
-        var itd = ItemTypeDescriptors.FirstOrDefault(itd => itd._Name == itemType.ToString());
+        // Descriptors are matched by the type their name parses to (a type has several spellings). If no
+        // descriptor has that type, itd is null and the next line throws.
+        var itd = ItemTypeDescriptors.AsEnumerable().FirstOrDefault(itd => itd.ItemType == itemType);
         // Always uses the default map, whatever the accepted code settings are.
         var resolver = GetResolver(itd.ItemType);
         var result = resolver.Resolve(itd, code);
@@ -280,7 +280,7 @@ public partial class ResolverEngine : IResolverEngine, IDisposable
         // is enabled, and the event restriction either is None or is Aggregation while the scan
         // mode is Pallet. In addition, the item must not be stored with a known product, and the
         // mode must not be one that only consumes stored content.
-        bool resolvingRequiredDownload = result.ItemType is ItemType.Sscc or ItemType.GSCode
+        bool resolvingRequiredDownload = result.ItemType == ItemType.Sscc
             && resolverSettings.PalletResolvingMode != ResolverSettings.PalletResolvingModes.None
             && !(resolverSettings.PalletResolvingForEvent != ResolverSettings.PalletResolvingForEvents.None
             && !(

@@ -48,6 +48,17 @@ namespace Evribex.Tests.App
         }
 
         [Fact]
+        public void AnSgtinsElementStringAndItsDigitalLinkAreOneItem()
+        {
+            OpenScanIn("DN-11");
+            Device.Command($"scan {Pack1}");
+            Assert.Contains("Product one | P1 | 09506000134352 | Unit type pack | 1", Device.Command("scan https://id.gs1.org/01/09506000134352/21/ABC123"));
+
+            Device.Command("tap CheckTick");
+            Assert.Equal(new[] { Pack1 }, Assert.Single(Events()).Items.ToList().Select(i => i.ItemCode));
+        }
+
+        [Fact]
         public void AnUnknownCodeIsRefusedWithItsMessage()
         {
             OpenScanIn("DN-8");

@@ -86,7 +86,7 @@ namespace Evribex.Tests.Mobile
         {
             server.Answers[PathOf(ServiceTypes.Aggregation, "Content")] = (200,
                 "{\"Found\":true,\"AggEvent\":{\"IsAggregation\":true,\"EventDateTimeUtc\":\"2026-12-01T10:00:00Z\"," +
-                "\"Parent\":{\"ItemCode\":\"00106141411234567897\",\"ItemTypeId\":2},\"Children\":[{\"ItemCode\":\"010950600013435221ABC123\",\"ItemTypeId\":1}]}}");
+                "\"Parent\":{\"ItemCode\":\"00106141411234567897\",\"ItemTypeId\":3},\"Children\":[{\"ItemCode\":\"010950600013435221ABC123\",\"ItemTypeId\":2}]}}");
             using var realm = NewGate().GetInstance();
 
             var result = await engine.ResolveCode("00106141411234567897", ScanModes.Commissioning, Settings(ResolverSettings.PalletResolvingModes.Automatic));

@@ -54,7 +54,7 @@ namespace Evribex.Tests.Mobile
             server.Answers[PathOf(ServiceTypes.Messages, "GetBusinessEntityLinks")] = (200, "[]");
             server.Answers[PathOf(ServiceTypes.Messages, "GetSsccCodesV2")] = (200, "{\"IsSuccess\":true,\"Codes\":[{\"Code\":\"00106141411234567897\",\"HumanCode\":\"(00)106141411234567897\"}]}");
             server.Answers[PathOf(ServiceTypes.Messages, "GetDeviceTypeDescriptorsV2")] = (200,
-                "{\"ItemTypes\":[{\"ItemTypeId\":2,\"Name\":\"Sscc\",\"Priority\":2}],\"EventTypes\":[{\"EventTypeId\":9,\"Name\":\"Receipt\"}]}");
+                "{\"ItemTypes\":[{\"ItemTypeId\":3,\"Name\":\"Sscc\",\"Priority\":3}],\"EventTypes\":[{\"EventTypeId\":9,\"Name\":\"Receipt\"}]}");
 
             await SynchronizeFromTheMenu();
 
