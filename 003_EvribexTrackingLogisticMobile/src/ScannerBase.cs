@@ -29,7 +29,10 @@ namespace Evribex.Tracking.Logistic.Mobile
         /// </summary>
         public bool Enable1DSymbols { get; protected set; }
 
-        public virtual bool IsCameraDevice => false;
+        /// <summary>
+        /// A scanner of the camera family reads on a screen of its own, over the operation's screen.
+        /// </summary>
+        public virtual bool IsCameraDevice => GetScannerType().GetFamily() == ScannerFamily.Camera;
         public virtual bool MediaInitialized => true;
 
         public abstract ScannerConnectionStatus ConnectionStatus { get; set; }

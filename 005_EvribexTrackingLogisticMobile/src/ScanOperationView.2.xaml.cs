@@ -30,6 +30,11 @@ namespace Evribex.Tracking.Logistic.Mobile
 			FinishButton.SetBinding(ImageButton.CommandProperty, "FinishCommand");
 			FinishButton.SetBinding(ImageButton.SourceProperty, "CheckImage");
 
+			var scanButton = new ImageButton { BackgroundColor = Color.Transparent };
+			scanButton.SetBinding(ImageButton.CommandProperty, "ScanCommand");
+			scanButton.SetBinding(ImageButton.SourceProperty, "ScanImage");
+			scanButton.SetBinding(VisualElement.IsVisibleProperty, "IsScanButtonVisible");
+
 			DeleteButton = new ImageButton { BackgroundColor = Color.Transparent };
 			DeleteButton.SetBinding(ImageButton.CommandProperty, "ToolbarDeleteCommand");
 			DeleteButton.SetBinding(ImageButton.SourceProperty, "DeleteImage");
@@ -37,7 +42,7 @@ namespace Evribex.Tracking.Logistic.Mobile
 			var titleView = new StackLayout
 			{
 				Orientation = StackOrientation.Horizontal,
-				Children = { screenNameLabel, KeyboardButton, CancelButton, FinishButton, DeleteButton }
+				Children = { screenNameLabel, scanButton, KeyboardButton, CancelButton, FinishButton, DeleteButton }
 			};
 			NavigationPage.SetTitleView(this, titleView);
 

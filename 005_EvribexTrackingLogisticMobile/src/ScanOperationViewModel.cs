@@ -26,6 +26,7 @@ public class ScanOperationViewModel : BaseOperationViewModel
     private readonly ResolverEngine resolver;
     private string screenName;
     private bool scanToAdd = true;
+    private bool scanStarted;
 
     public ScanOperationViewModel(
         ILogger<ScanOperationViewModel> logger,
@@ -41,11 +42,13 @@ public class ScanOperationViewModel : BaseOperationViewModel
         FinishCommand = new SimpleCommand(DoFinish);
         CancelCommand = new SimpleCommand(DoCancel);
         IntroduceCodeManuallyCommand = new SimpleCommand(DoIntroduceCodeManually);
+        ScanCommand = new SimpleCommand(DoScan);
         ToolbarDeleteCommand = new Command<RItem>(DoDelete);
         KeyboardImage = CachedImageSource.GetCachedImageSource(ImageConstants.KeyboardImage);
         CloseImage = CachedImageSource.GetCachedImageSource(ImageConstants.CloseImage);
         CheckImage = CachedImageSource.GetCachedImageSource(ImageConstants.CheckImage);
         DeleteImage = CachedImageSource.GetCachedImageSource(ImageConstants.DeleteImage);
+        ScanImage = CachedImageSource.GetCachedImageSource(ImageConstants.ScanImage);
     }
 
     public event EventHandler<RItem> OpenPopupMenuSelected;
@@ -87,6 +90,15 @@ public class ScanOperationViewModel : BaseOperationViewModel
 
     public ICommand ToolbarDeleteCommand { get; }
 
+    /// <summary>
+    /// A scanner that reads through a screen of its own (the camera) is started by the scan button.
+    /// </summary>
+    public ICommand ScanCommand { get; }
+
+    public bool IsScanButtonVisible => ScanButtonVisible;
+
+    public ImageSource ScanImage { get; }
+
     public ImageSource KeyboardImage { get; }
 
     public ImageSource CloseImage { get; }
@@ -109,6 +121,22 @@ public class ScanOperationViewModel : BaseOperationViewModel
         RaisePropertyChanged(nameof(CodeCounter));
         RaisePropertyChanged(nameof(CurrentDocumentNumber));
         RaisePropertyChanged(nameof(ScanOperationHelp));
+    }
+
+    /// <summary>
+    /// A camera opens when the screen first shows, as the scan of the operation begins.
+    /// </summary>
+    public override void OnAppearing()
+    {
+        base.OnAppearing();
+        if (!scanStarted && Scanner.IsCameraDevice)
+            DoScan();
+    }
+
+    private void DoScan()
+    {
+        scanStarted = true;
+        Scanner.StartScanning(ScannerMode.ContinuousMode);
     }
 
     public override async void OnScanEvent(CodeScanCompletedEventArgs args)

@@ -46,11 +46,13 @@ namespace Evribex.Tracking.Logistic.Mobile.Droid
             services.AddSingleton<IScannerManager>(sp =>
             {
                 var manager = new AndroidScannerManager(sp.GetRequiredService<ILoggerFactory>(), this,
-                    sp.GetRequiredService<IScannerUserNotification>(), sp.GetRequiredService<IScannerInit>(), sp.GetRequiredService<IRestarter>());
+                    sp.GetRequiredService<IScannerUserNotification>(), sp.GetRequiredService<IScannerInit>(), sp.GetRequiredService<IRestarter>(),
+                    sp.GetRequiredService<INavigationService>());
                 // The scanner the settings name (the first engine the device offers until one is chosen).
                 string engine = sp.GetRequiredService<IAppSettingsManager>().Value("ScannerDecoder",
                     sp.GetRequiredService<IScannerInfo>().GetAvailableScanEngines().First().Key.ToString());
-                manager.InitializeScanner(engine.ToEnum<ScannerType>());
+                // Every symbology of the engine on, as the app does where it initializes a scanner.
+                manager.InitializeScanner(engine.ToEnum<ScannerType>()).SetAllSymbologiesEnabled(true);
                 return manager;
             });
             services.AddTransient(sp => sp.GetRequiredService<IScannerManager>().CurrentScanner);

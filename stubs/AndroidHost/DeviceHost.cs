@@ -82,7 +82,7 @@ namespace Evribex.AndroidHost
                     case "type": OnMain(() => Type(argument)); break;
                     case "answer": Answer(argument); break;
                     case "back": OnMain(() => CurrentPage().SendBackButtonPressed()); break;
-                    case "scan": OnMain(() => Services.GetRequiredService<IScannerManager>().CurrentScanner.SendSimulatorCode(argument)); break;
+                    case "scan": OnMain(() => Scan(argument)); break;
                     case "location":
                         var values = argument.Split(' ').Select(v => double.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
                         Xamarin.Essentials.Geolocation.SetLocation(new Xamarin.Essentials.Location(values[0], values[1], values.Length > 2 ? values[2] : null));
@@ -164,6 +164,17 @@ namespace Evribex.AndroidHost
             MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
             MessagingCenter.Unsubscribe<Page, PromptArguments>(this, Page.PromptSignalName);
             MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName);
+        }
+
+        /// <summary>
+        /// The scanner reads the code: the phone's camera when the app has it open, else the engine's simulator.
+        /// </summary>
+        private void Scan(string code)
+        {
+            if (Com.Cognex.Mobile.Barcode.Sdk.PhoneCamera.Opened is { IsConnected: true } camera)
+                camera.Read(code, "DATAMATRIX");
+            else
+                Services.GetRequiredService<IScannerManager>().CurrentScanner.SendSimulatorCode(code);
         }
 
         private static T OnMain<T>(Func<T> function) => Dispatcher.Main.Invoke(function).GetAwaiter().GetResult();

@@ -66,6 +66,28 @@ namespace Com.Cognex.Dataman.Sdk
 
 namespace Com.Cognex.Mobile.Barcode.Sdk
 {
+    /// <summary>
+    /// The phone's camera used as a reader: opened into the preview container the app gives it, it reads the code the
+    /// host shows it (Read) while it is connected.
+    /// </summary>
+    public class PhoneCamera : Com.Cognex.Dataman.Sdk.DataManSystem
+    {
+        private PhoneCamera(object previewContainer, string license) : base("Camera", null, null)
+        {
+            PreviewContainer = previewContainer;
+            License = license;
+        }
+
+        /// <summary>The camera last opened by the app, or null.</summary>
+        public static PhoneCamera Opened { get; private set; }
+
+        public object PreviewContainer { get; }
+
+        public string License { get; }
+
+        public static PhoneCamera Open(object previewContainer, string license) => Opened = new PhoneCamera(previewContainer, license);
+    }
+
     public sealed class Symbology
     {
         private readonly string name;

@@ -59,6 +59,21 @@ namespace Evribex.Tests.App
         }
 
         [Fact]
+        public void APhoneWithoutAVendorScannerScansThroughTheCamera()
+        {
+            Config.Manufacturer = "Samsung";
+            Config.Model = "SM-G991B";
+            StartEnrolled();
+            Device.Command("tap Scan in");
+            Device.Command("type Document = DN-12");
+
+            Assert.StartsWith("=== CameraScannerPage", Device.Command("tap Next"));
+            string screen = Device.Command($"scan {Pack1}");
+            Assert.StartsWith("=== ScanOperationView", screen);
+            Assert.Contains("Product one | P1 | 09506000134352 | Unit type pack | 1", screen);
+        }
+
+        [Fact]
         public void AnUnknownCodeIsRefusedWithItsMessage()
         {
             OpenScanIn("DN-8");

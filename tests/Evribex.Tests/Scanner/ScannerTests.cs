@@ -31,7 +31,7 @@ namespace Evribex.Tests.Scanner
         public ScannerTests()
         {
             settings = new AppSettingsManager(Storage);
-            manager = new AndroidScannerManager(NullLoggerFactory.Instance, new Android.App.Activity(), null, new ScannerInit(settings), new Restarter(restarts));
+            manager = new AndroidScannerManager(NullLoggerFactory.Instance, new Android.App.Activity(), null, new ScannerInit(settings), new Restarter(restarts), null);
         }
 
         public void Dispose()

@@ -50,7 +50,10 @@ namespace Evribex.Cognex.MXDevice
 
         public void Connect()
         {
-            system = DataManSystem.Attached;
+            // The phone's camera reads into the preview the app gives it; the other readers are the one attached.
+            system = Settings?.DeviceType == MXDeviceType.CameraDevice
+                ? Com.Cognex.Mobile.Barcode.Sdk.PhoneCamera.Open(Settings.DevicePreviewViewGroup, Settings.SDKLicense)
+                : DataManSystem.Attached;
             if (system == null)
             {
                 OnConnected?.Invoke(this, false, "No Cognex device found.");

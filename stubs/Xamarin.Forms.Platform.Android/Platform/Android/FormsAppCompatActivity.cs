@@ -32,6 +32,10 @@ namespace Xamarin.Forms.Platform.Android
             {
                 if (e.Element is Page page)
                     Attach(page);
+                // A view that hosts a native view (its ScannerLayout, where the camera preview is drawn) gets the
+                // native layout its renderer makes.
+                else if (e.Element.GetType().GetProperty("ScannerLayout") is { } layout && layout.GetValue(e.Element) == null)
+                    layout.SetValue(e.Element, new global::Android.Views.ViewGroup());
             };
             application.ModalPopped += (s, e) =>
             {

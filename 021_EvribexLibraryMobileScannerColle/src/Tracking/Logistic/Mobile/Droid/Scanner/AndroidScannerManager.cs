@@ -1,8 +1,10 @@
 using System;
 using Android.App;
 using Evribex.Tracking.Logistic.Mobile.Droid.Scanner.Cognex;
+using Evribex.Tracking.Logistic.Mobile.Droid.Scanner.Manatee;
 using Evribex.Tracking.Logistic.Mobile.Enums;
 using Evribex.Tracking.Logistic.Mobile.Scanner;
+using Evribex.Tracking.Logistic.Mobile.UI;
 using Microsoft.Extensions.Logging;
 
 namespace Evribex.Tracking.Logistic.Mobile.Droid.Scanner
@@ -18,11 +20,13 @@ namespace Evribex.Tracking.Logistic.Mobile.Droid.Scanner
         private readonly IScannerUserNotification scannerUserNotification;
         private readonly IScannerInit scannerInit;
         private readonly IRestarter restarter;
+        private readonly INavigationService navigationService;
 
         public AndroidScannerManager(ILoggerFactory loggerFactory, Activity activity, IScannerUserNotification scannerUserNotification, IScannerInit scannerInit,
-            IRestarter restarter)
+            IRestarter restarter, INavigationService navigationService)
         {
             this.restarter = restarter;
+            this.navigationService = navigationService;
             this.loggerFactory = loggerFactory;
             this.activity = activity;
             this.scannerUserNotification = scannerUserNotification;
@@ -41,6 +45,7 @@ namespace Evribex.Tracking.Logistic.Mobile.Droid.Scanner
 
             ScannerBase scanner = type switch
             {
+                ScannerType.Camera => new ManateeWorksScannerManager(loggerFactory.CreateLogger<ManateeWorksScannerManager>(), activity, navigationService, scannerUserNotification),
                 ScannerType.MockFile => new MockFileScannerManager(loggerFactory.CreateLogger<MockFileScannerManager>(), activity, scannerUserNotification),
                 ScannerType.Honeywell2D or ScannerType.Honeywell1D =>
                     new HoneywellScannerManager(loggerFactory.CreateLogger<HoneywellScannerManager>(), activity, scannerUserNotification, type),

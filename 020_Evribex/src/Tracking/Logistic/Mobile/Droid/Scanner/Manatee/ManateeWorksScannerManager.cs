@@ -4,7 +4,6 @@ using Android.App;
 using Android.Views;
 using Evribex.Cognex.MXDevice;
 using Evribex.Tracking.Logistic.Mobile.Enums;
-using Evribex.Tracking.Logistic.Mobile.Hardware;
 using Evribex.Tracking.Logistic.Mobile.Views;
 using Evribex.Tracking.Logistic.Mobile.UI;
 using Microsoft.Extensions.Logging;
