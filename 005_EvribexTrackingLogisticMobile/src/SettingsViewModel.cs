@@ -171,7 +171,7 @@ namespace Evribex.Tracking.Logistic.Mobile
             Settings.AddOrUpdateSetting("DisableCleanupOnDockSetting", DisableCleanupOnDockSetting.ToString());
             if (SelectedScanEngine is ScannerType engine && engine != ScannerManager.CurrentScanner.GetScannerType())
             {
-                ScannerManager.InitializeScanner(engine).SetAllSymbologiesEnabled(true);
+                ScannerManager.InitializeScanner(engine).Connect();
                 Settings.AddOrUpdateSetting("ScannerDecoder", engine.ToString());
                 Settings.AddOrUpdateSetting("ScanOperationScannerDecoder", engine.ToString());
             }

@@ -51,8 +51,8 @@ namespace Evribex.Tracking.Logistic.Mobile.Droid
                 // The scanner the settings name (the first engine the device offers until one is chosen).
                 string engine = sp.GetRequiredService<IAppSettingsManager>().Value("ScannerDecoder",
                     sp.GetRequiredService<IScannerInfo>().GetAvailableScanEngines().First().Key.ToString());
-                // Every symbology of the engine on, as the app does where it initializes a scanner.
-                manager.InitializeScanner(engine.ToEnum<ScannerType>()).SetAllSymbologiesEnabled(true);
+                // Connected as the app's own engine switch does (MenuViewModel.SwitchToImagerDecoder).
+                manager.InitializeScanner(engine.ToEnum<ScannerType>()).Connect();
                 return manager;
             });
             services.AddTransient(sp => sp.GetRequiredService<IScannerManager>().CurrentScanner);

@@ -13,6 +13,7 @@ using Acr.UserDialogs;
 using Evribex.Tracking.Logistic.Mobile;
 using Evribex.Tracking.Logistic.Mobile.Application;
 using Evribex.Tracking.Logistic.Mobile.Droid;
+using Evribex.Tracking.Logistic.Mobile.Enums;
 using Evribex.Tracking.Logistic.Mobile.Storage;
 using Microsoft.Extensions.DependencyInjection;
 using Xamarin.Forms;
@@ -25,6 +26,7 @@ namespace Evribex.AndroidHost
     {
         private readonly object sync = new object();
         private readonly List<Dialog> dialogs = new List<Dialog>();
+        private Com.Zebra.Rfid.Api3.RFIDReader sled;
 
         private DeviceHost()
         {
@@ -42,6 +44,14 @@ namespace Evribex.AndroidHost
             Environment.SetEnvironmentVariable("EVRIBEX_APP_DATA", Path.GetFullPath(config.AppData));
             if (!string.IsNullOrEmpty(config.Manufacturer)) Android.OS.Build.Manufacturer = config.Manufacturer;
             if (!string.IsNullOrEmpty(config.Model)) Android.OS.Build.Model = config.Model;
+            Android.Provider.Settings.Secure.Values[Android.Provider.Settings.Secure.AndroidId] = config.AndroidId;
+            var host = new DeviceHost();
+            // A Zebra device has DataWedge, and an RFD2000 sled on it.
+            if (Android.OS.Build.Manufacturer.Contains("Zebra", StringComparison.OrdinalIgnoreCase))
+            {
+                global::Zebra.DataWedge.DataWedgeService.Install();
+                Com.Zebra.Rfid.Api3.Readers.Attached.Add(host.sled = new Com.Zebra.Rfid.Api3.RFIDReader());
+            }
             var settings = new AppSettingsManager(new StorageService());
             foreach (var setting in config.Settings)
                 settings.AddOrUpdateSetting(setting.Key, setting.Value);
@@ -49,7 +59,6 @@ namespace Evribex.AndroidHost
             global::Zebra.Sdk.Printer.Discovery.BluetoothDiscoverer.HostPrinters.Clear();
             global::Zebra.Sdk.Printer.Discovery.BluetoothDiscoverer.HostPrinters.AddRange(config.BluetoothPrinters);
 
-            var host = new DeviceHost();
             UserDialogs.Instance = host;
             MessagingCenter.Subscribe<Page, AlertArguments>(host, Page.AlertSignalName, (page, args) =>
                 host.Open(new Dialog(args.Title, args.Message, new[] { args.Accept, args.Cancel }.Where(b => b != null).ToArray(),
@@ -83,6 +92,13 @@ namespace Evribex.AndroidHost
                     case "answer": Answer(argument); break;
                     case "back": OnMain(() => CurrentPage().SendBackButtonPressed()); break;
                     case "scan": OnMain(() => Scan(argument)); break;
+                    case "tag": Tag(argument); break;
+                    case "power":
+                        bool ac = argument.Equals("ac", StringComparison.OrdinalIgnoreCase);
+                        OnMain(() => Xamarin.Essentials.Battery.SetBatteryInfo(Xamarin.Essentials.Battery.ChargeLevel,
+                            ac ? Xamarin.Essentials.BatteryState.Charging : Xamarin.Essentials.BatteryState.Discharging,
+                            ac ? Xamarin.Essentials.BatteryPowerSource.AC : Xamarin.Essentials.BatteryPowerSource.Battery));
+                        break;
                     case "location":
                         var values = argument.Split(' ').Select(v => double.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
                         Xamarin.Essentials.Geolocation.SetLocation(new Xamarin.Essentials.Location(values[0], values[1], values.Length > 2 ? values[2] : null));
@@ -90,7 +106,7 @@ namespace Evribex.AndroidHost
                     case "link": OnMain(() => Xamarin.Forms.Application.Current.SendOnAppLinkRequestReceived(new Uri(argument))); break;
                     case "show": break;
                     default:
-                        return "commands: tap <text>, type <label or placeholder> = <text>, answer <button or text>, back, scan <code>, location <lat> <lon> [accuracy], link <uri>, show, quit";
+                        return "commands: tap <text>, type <label or placeholder> = <text>, answer <button or text>, back, scan <code> [symbology], tag <EPC hex>, power ac|battery, location <lat> <lon> [accuracy], link <uri>, show, quit";
                 }
             }
             catch (Exception e)
@@ -164,17 +180,60 @@ namespace Evribex.AndroidHost
             MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
             MessagingCenter.Unsubscribe<Page, PromptArguments>(this, Page.PromptSignalName);
             MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName);
+            Com.Zebra.Rfid.Api3.Readers.Attached.Remove(sled);
         }
 
         /// <summary>
-        /// The scanner reads the code: the phone's camera when the app has it open, else the engine's simulator.
+        /// "code [symbology]": the device behind the app's scanner reads the code, a Data Matrix unless the symbology
+        /// (in the device's own spelling) is given; the simulator engine is handed the code.
         /// </summary>
-        private void Scan(string code)
+        private void Scan(string argument)
         {
-            if (Com.Cognex.Mobile.Barcode.Sdk.PhoneCamera.Opened is { IsConnected: true } camera)
-                camera.Read(code, "DATAMATRIX");
-            else
-                Services.GetRequiredService<IScannerManager>().CurrentScanner.SendSimulatorCode(code);
+            string[] parts = argument.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+            string code = parts[0];
+            string symbology = parts.Length > 1 ? parts[1] : null;
+            IScanner scanner = Services.GetRequiredService<IScannerManager>().CurrentScanner;
+            switch (scanner.GetScannerType())
+            {
+                case ScannerType.Honeywell2D or ScannerType.Honeywell1D:
+                    Honeywell.AIDC.CrossPlatform.BarcodeReader.Simulate(Honeywell.AIDC.CrossPlatform.BarcodeReader.ConnectedReaders[0], code, symbology ?? "DataMatrix");
+                    break;
+                case ScannerType.INTERNAL_IMAGER or ScannerType.INTERNAL_CAMERA or ScannerType.Impl_ZebraDataWedge_RS5100:
+                    global::Zebra.DataWedge.DataWedgeService.Scan(code, symbology ?? "DATAMATRIX");
+                    break;
+                case ScannerType.Datalogic:
+                    Com.Datalogic.Decode.BarcodeManager.Simulate(code, (Com.Datalogic.Decode.Symbology)typeof(Com.Datalogic.Decode.Symbology)
+                        .GetField(symbology ?? "Datamatrix", BindingFlags.Public | BindingFlags.Static | BindingFlags.IgnoreCase).GetValue(null));
+                    break;
+                case ScannerType.Urovo:
+                    Android.Device.ScanEngine.Read(code, Enum.Parse<Android.Device.Scanner.Configuration.Symbology>(symbology ?? "Datamatrix", true));
+                    break;
+                case ScannerType.COGNEX_MXDEVICE or ScannerType.COGNEX_DATAMANDEVICE:
+                    Com.Cognex.Dataman.Sdk.DataManSystem.Attached?.Read(code, symbology ?? "DATAMATRIX");
+                    break;
+                case ScannerType.Camera:
+                    Com.Cognex.Mobile.Barcode.Sdk.PhoneCamera.Opened?.Read(code, symbology ?? "DATAMATRIX");
+                    break;
+                case ScannerType.MockFile:
+                    scanner.SendSimulatorCode(code);
+                    break;
+                default:
+                    throw new InvalidOperationException($"the {scanner.GetScannerType()} scanner reads no barcode (an RFID sled reads tags: tag <EPC hex>)");
+            }
+        }
+
+        /// <summary>
+        /// The RFD2000 sled's field holds the tag (its EPC in hex) while the user pulls the trigger and lets it go.
+        /// </summary>
+        private void Tag(string epc)
+        {
+            if (sled == null)
+                throw new InvalidOperationException("no RFID sled is attached");
+            sled.TagsInField.Clear();
+            sled.TagsInField.Add(epc);
+            sled.PressTrigger(true);
+            Thread.Sleep(300);
+            sled.PressTrigger(false);
         }
 
         private static T OnMain<T>(Func<T> function) => Dispatcher.Main.Invoke(function).GetAwaiter().GetResult();

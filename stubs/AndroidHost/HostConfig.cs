@@ -11,6 +11,11 @@ namespace Evribex.AndroidHost
 
         public string Model { get; set; } = string.Empty;
 
+        /// <summary>
+        /// The device's Android id (its secure setting android_id).
+        /// </summary>
+        public string AndroidId { get; set; } = string.Empty;
+
         public Dictionary<string, string> Settings { get; set; } = new Dictionary<string, string>();
 
         /// <summary>

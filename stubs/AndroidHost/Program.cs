@@ -20,7 +20,10 @@ namespace Evribex.AndroidHost
                 if (args[i] == "--maker") config.Manufacturer = args[i + 1];
                 if (args[i] == "--model") config.Model = args[i + 1];
             }
-            using var device = DeviceHost.Start(config);
+            // When the app closes itself (a restart it asks for), the user opens it again from the launcher.
+            bool closed = false;
+            Android.App.Activity.Finished += (sender, e) => closed = true;
+            var device = DeviceHost.Start(config);
             Console.WriteLine(device.Screen());
             string line;
             while ((line = Console.ReadLine()) != null)
@@ -28,7 +31,16 @@ namespace Evribex.AndroidHost
                 if (line.Trim() == "quit")
                     break;
                 Console.WriteLine(device.Command(line));
+                if (closed)
+                {
+                    closed = false;
+                    device.Dispose();
+                    device = DeviceHost.Start(config);
+                    Console.WriteLine("(the app closed; it is opened again)");
+                    Console.WriteLine(device.Screen());
+                }
             }
+            device.Dispose();
             return 0;
         }
     }

@@ -74,6 +74,22 @@ namespace Evribex.Tests.App
         }
 
         [Fact]
+        public void OnAZebraDeviceAScanReachesTheListThroughDataWedge()
+        {
+            Config.Manufacturer = "Zebra";
+            Config.Model = "TC52";
+            global::Zebra.DataWedge.DataWedgeService.Profiles.Remove("Briveria");
+            // The first start makes the app's DataWedge profile and asks for a restart.
+            Assert.Contains("Zebra Profile has been created", Start().Screen());
+
+            StartEnrolled();
+            Device.Command("tap Scan in");
+            Device.Command("type Document = DN-13");
+            Device.Command("tap Next");
+            Assert.Contains("Product one | P1 | 09506000134352 | Unit type pack | 1", Device.Command($"scan {Pack1}"));
+        }
+
+        [Fact]
         public void AnUnknownCodeIsRefusedWithItsMessage()
         {
             OpenScanIn("DN-8");

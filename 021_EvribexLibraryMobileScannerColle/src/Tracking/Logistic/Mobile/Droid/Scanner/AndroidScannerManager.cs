@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Android.App;
 using Evribex.Tracking.Logistic.Mobile.Droid.Scanner.Cognex;
 using Evribex.Tracking.Logistic.Mobile.Droid.Scanner.Manatee;
@@ -63,6 +64,11 @@ namespace Evribex.Tracking.Logistic.Mobile.Droid.Scanner
                 _ => throw new NotSupportedException($"No scan engine {type} on this device.")
             };
 
+            // Every symbology of the engine on, each stored per type, so that an engine that applies only its stored
+            // states when it connects (Datalogic, Urovo) turns them on too; the app's 1D setting still filters reads.
+            scanner.SetAllSymbologiesEnabled(true);
+            foreach (CodeType symbology in Enum.GetValues<CodeType>().Distinct())
+                scanner.SetSymbologyEnabled(symbology, true);
             scanner.Set1DSymbolsEnabled(string.Equals(scannerInit.Value("Enable1DSymbology", bool.FalseString), bool.TrueString, StringComparison.OrdinalIgnoreCase));
             return CurrentScanner = scanner;
         }
