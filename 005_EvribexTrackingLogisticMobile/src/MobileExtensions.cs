@@ -69,13 +69,10 @@ namespace Evribex.Tracking.Logistic.Mobile
         public static RItemTypeDescriptor GetItemTypeDescriptor(this RItem item) => item?.Realm?.Find<RItemTypeDescriptor>(item.ItemTypeId);
 
         /// <summary>
-        /// An item counted by its GTIN: one whose type is neither an SSCC nor a pallet code.
+        /// An item whose code is a GTIN (its type is Gtin): it is sent as its code. Other codes (an SGTIN, an SSCC) are
+        /// sent with the product and GTIN they were resolved to.
         /// </summary>
-        public static bool IsGtinCode(this RItem item) =>
-            item.GetItemTypeDescriptor() is { } descriptor
-            && !descriptor.IsSSCC()
-            && !descriptor.IsOfItemType(ItemType.SOLVATIAPallet)
-            && !descriptor.IsOfItemType(ItemType.JALVEVOPallet);
+        public static bool IsGtinCode(this RItem item) => item.GetItemTypeDescriptor().IsOfItemType(ItemType.Gtin);
 
         /// <summary>
         /// An undefined type matches no type.

@@ -102,6 +102,7 @@ namespace Evribex.Tests.Mobile
                         Document = new RDocument { DocumentType = "BriveriaDocument", DocumentNumber = "D1", SystemCode = "BRIVERIA" }
                     });
                     evt.Items.Add(new RItem { ItemCode = "010950600013435221ABC123", ItemTypeId = (byte)ItemType.Gtin2DTrackedItem, ProductCode = "P1" });
+                    realm.Add(new RItemTypeDescriptor { ItemTypeId = (byte)ItemType.Sgtin, Name = "SGTINItems" });
                 });
             }
 
@@ -113,6 +114,8 @@ namespace Evribex.Tests.Mobile
             using var after = gate.GetInstance();
             Assert.Equal(1, after.Find<REvent>("E1").SyncState);
             Assert.Contains("010950600013435221ABC123", server.Bodies[storeEvent]);
+            // An SGTIN is sent with the product it was resolved to.
+            Assert.Contains("\"productCode\":\"P1\"", server.Bodies[storeEvent]);
         }
 
         [Fact]
