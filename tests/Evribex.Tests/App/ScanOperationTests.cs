@@ -82,10 +82,7 @@ namespace Evribex.Tests.App
             // The first start makes the app's DataWedge profile and asks for a restart.
             Assert.Contains("Zebra Profile has been created", Start().Screen());
 
-            StartEnrolled();
-            Device.Command("tap Scan in");
-            Device.Command("type Document = DN-13");
-            Device.Command("tap Next");
+            OpenScanIn("DN-13");
             Assert.Contains("Product one | P1 | 09506000134352 | Unit type pack | 1", Device.Command($"scan {Pack1}"));
         }
 
