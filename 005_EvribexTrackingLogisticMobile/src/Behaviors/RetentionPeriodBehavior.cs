@@ -19,12 +19,15 @@ namespace Evribex.Tracking.Logistic.Mobile.Behaviors
         {
             if (sender is Entry entry)
             {
-                var value = entry.Text;
+                var value = entry.Text ?? string.Empty;
 
                 // Text longer than three characters is reverted. Setting Text raises TextChanged
                 // again, so the reverted text is then validated in turn.
                 if (value.Length > 3)
+                {
                     entry.Text = e.OldTextValue;
+                    return;
+                }
 
                 IsValid = ValidateText(value);
                 ((Entry)sender).TextColor = IsValid ? Color.Default : Color.Red;
