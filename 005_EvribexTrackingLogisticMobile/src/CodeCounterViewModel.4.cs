@@ -352,14 +352,19 @@ namespace Evribex.Tracking.Logistic.Mobile
                         // hierarchies fall through to a single-item display.
                         if (startCode != null && !startCode.AggregationParent.Any())
                         {
-                            var res = (await ResolverEngine.ResolveCode(startCode.DisplayItemCode, Mode, AppContext.DeviceSettings.CodeSettings)).Items;
-                            // First() throws when the resolver returns no items for the parent.
-                            result.StorageItem = res.First();
+                            var res = (await ResolverEngine.ResolveCode(startCode.DisplayItemCode, Mode, AppContext.DeviceSettings.CodeSettings))?.Items;
+                            // A parent the resolver returns no items for falls through to a
+                            // single-item display.
+                            var parentItem = res?.FirstOrDefault();
+                            if (parentItem != null)
+                            {
+                                result.StorageItem = parentItem;
 
-                            var children = startCode.AggregatedChildren.ToList();
-                            await AddChildren(result, children);
+                                var children = startCode.AggregatedChildren.ToList();
+                                await AddChildren(result, children);
 
-                            return result;
+                                return result;
+                            }
                         }
                     }
                 }
@@ -424,7 +429,8 @@ namespace Evribex.Tracking.Logistic.Mobile
             if (parentGroup != null && parentGroup.OrderedItems?.Count > parentGroup.Codes.Count())
             {
                 var orderedCodeInfoProduct = Realm.All<RProduct>().FirstOrDefault(p => p.ProductCode == codeInfo.ProductCode && p.UnitTypeName == codeInfo.ProductUnitType && !p.IsDeleted);
-                var orderedParentProduct = Realm.All<RProduct>().FirstOrDefault(p => p.ProductCode == codeInfo.ProductCode && p.UnitTypeName == parentGroup.UnitType && !p.IsDeleted);
+                var parentProductCode = parentGroup.ProductCode;
+                var orderedParentProduct = Realm.All<RProduct>().FirstOrDefault(p => p.ProductCode == parentProductCode && p.UnitTypeName == parentGroup.UnitType && !p.IsDeleted);
                 if (orderedCodeInfoProduct != null && orderedParentProduct != null)
                 {
                     // Integer division: a parent smaller than the child gives 0 and no split.
