@@ -93,7 +93,7 @@ namespace Evribex.Tracking.Logistic.Mobile
                 var parentUnitTypeLocalized = ResourceHelper.GetUnitTypeLocalized(parentProduct.UnitTypeName);
 
                 // create the parent
-                var nb = cg.OrderedItems.Count * product.NbUnits / parentProduct.NbUnits;
+                var nb = parentUnitConsumed * product.NbUnits / parentProduct.NbUnits;
                 var orderedItems = Enumerable.Range(0, nb)
                     .Select(_ => new RItem
                 {
@@ -134,7 +134,7 @@ namespace Evribex.Tracking.Logistic.Mobile
             {
                 // The same unit conversion as for a new parent, but added to the existing parent's
                 // ordered count instead of building items.
-                var orderedItemsToAdd = cg.OrderedItems.Count * product.NbUnits / parentProduct.NbUnits;
+                var orderedItemsToAdd = parentUnitConsumed * product.NbUnits / parentProduct.NbUnits;
                 parentGroup.IncrementOrderedItems(orderedItemsToAdd);
             }
 
