@@ -372,13 +372,16 @@ namespace Evribex.Tracking.Logistic.Mobile
                     if (parentItem != null)
                     {
                         var itemToRemove = parentItem.AggregatedChildren.FirstOrDefault(x => x.ItemCode == storageCode.ItemCode);
-                        KeepTraceForStock(itemToRemove, false);
+                        if (itemToRemove != null)
+                        {
+                            KeepTraceForStock(itemToRemove, false);
 
-                        parentItem.AggregatedChildren.Remove(itemToRemove);
-                        // A removed child is deleted from Realm only when orphaned and childless;
-                        // otherwise it stays stored, just detached from the parent.
-                        if (itemToRemove.Orphaned && !itemToRemove.AggregatedChildren.Any())
-                            Parent.CurrentEvent.Realm?.RemoveCascade(itemToRemove, true);
+                            parentItem.AggregatedChildren.Remove(itemToRemove);
+                            // A removed child is deleted from Realm only when orphaned and childless;
+                            // otherwise it stays stored, just detached from the parent.
+                            if (itemToRemove.Orphaned && !itemToRemove.AggregatedChildren.Any())
+                                Parent.CurrentEvent.Realm?.RemoveCascade(itemToRemove, true);
+                        }
                     }
                 }
             }
