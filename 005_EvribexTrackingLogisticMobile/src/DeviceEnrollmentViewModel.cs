@@ -130,8 +130,8 @@ namespace Evribex.Tracking.Logistic.Mobile
         #region Button implementation
 
         /// <summary>
-        /// async void: exceptions rethrown at the end are not awaited by the command and surface on
-        /// the synchronisation context.
+        /// async void: exceptions caught at the end are logged and shown to the user rather than
+        /// rethrown, since the command does not await this method.
         /// </summary>
         private async void DoEnroll()
         {
@@ -291,11 +291,11 @@ namespace Evribex.Tracking.Logistic.Mobile
                 }
                 catch (Exception ex)
                 {
-                    // The property is added after logging but the event is not sent on this path,
-                    // since the exception is rethrown.
+                    // The property is added after logging but the event is not sent on this path;
+                    // an error message is shown instead.
                     Logger.LogError(ex, nameof(DeviceEnrollmentViewModel) + ":" + nameof(DoEnroll));
                     eventProperties.Add(nameof(DeviceEnrollmentViewModel) + ":" + nameof(DoEnroll), "Exception thrown");
-                    throw;
+                    UIService.MessageBox(Resources.MessageBox_ErrorTitle, Resources.EnrollmentExecution_FailureText, Resources.Button_Close);
                 }
             }
         }
