@@ -158,9 +158,10 @@ namespace Evribex.Tracking.Logistic.Mobile
 
             // Configuration must be available if Login is Required
             var config = DynamicMenuItem.FindDynamicMenuItem(MenuItems, ScanModes.Configuration);
-            // Overrides the loop's result for Configuration: it is visible exactly when login is
+            // Overrides the loop's result for Configuration: it is forced visible when login is
             // required.
-            SetVisibilityMenuItem(config, AppContext.DeviceSettings.LoginRequired);
+            if (AppContext.DeviceSettings.LoginRequired)
+                SetVisibilityMenuItem(config, true);
 
             VisibleMenuItems = MenuItems.Where(mi => mi.IsVisible).ToList();
         }
