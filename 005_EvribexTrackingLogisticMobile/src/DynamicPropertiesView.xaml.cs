@@ -46,6 +46,7 @@ namespace Evribex.Tracking.Logistic.Mobile
             // Old bullets are removed first, so their handlers and id entries go before new ones
             // are added.
             DeleteCarouselButtons();
+            _selectedImageIndex = 0;
 
             for (int i = 0; i < bindingContext.Categories.Count; i++)
             {
@@ -224,6 +225,10 @@ namespace Evribex.Tracking.Logistic.Mobile
             if (prevContext != null)
             {
                 prevContext.OnCategoryStatusChangedEventHandler -= OnCategoryStatusChangedEventHandler;
+                if (!ReferenceEquals(prevContext, BindingContext))
+                {
+                    ResetDynamicContent();
+                }
             }
 
             var bindingCtx = BindingContext as DynamicPropertiesViewModel;
