@@ -108,7 +108,7 @@ namespace Evribex.Tracking.Logistic.Mobile
                                         // the same key instead of failing, so scanning the same
                                         // label twice leaves one mapping per master/alternative
                                         // pair with a refreshed date.
-                                        realm.Add(mapping, true);
+                                        realm.Write(() => realm.Add(mapping, true));
 
                                         // An alternative code that is not a known product is
                                         // queued with quantity zero, once only. It may be resolved
