@@ -36,13 +36,14 @@ namespace Evribex.Tracking.Logistic.Mobile
         public SynchronizationState SyncState
         {
             get => (SynchronizationState)Event.SyncState;
-            // The state is stored on the event as a byte. Only SyncIcon, SyncIconColor and
-            // DateTime are announced to bindings here.
+            // The state is stored on the event as a byte. Only SyncIcon, SyncIconColor,
+            // SyncStatusText and DateTime are announced to bindings here.
             set
             {
                 Event.SyncState = (byte)value;
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(SyncIcon)));
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(SyncIconColor)));
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(SyncStatusText)));
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(DateTime)));
             }
         }
