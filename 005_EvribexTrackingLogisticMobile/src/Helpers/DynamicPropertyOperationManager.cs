@@ -275,10 +275,9 @@ namespace Evribex.Tracking.Logistic.Mobile.Helpers
 						// selection of UnitType - based on selected Scanned product
 						case EntityType.UnitType:
 
-							// When no scanned product or unit type exists, the status is not
-							// touched. It still holds the previous input's result, or
-							// MissingTemplateData from DetectTemplateStatus if this is the first
-							// input, so the loop may stop here.
+							// When no scanned product or unit type exists, the input is left
+							// unfilled and the loop continues with the next input.
+							operation.Status = OperationStatus.IntermediateElementLoadingOk;
 							if (context.ProductSelectionItemCode is not null && context.ProductSelectionItemCode.ProductUnitType != "Undefined")
 							{
 								operation.Status = inpt.Initialize<UnitType>(
