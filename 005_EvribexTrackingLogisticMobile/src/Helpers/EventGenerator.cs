@@ -41,53 +41,60 @@ namespace Evribex.Tracking.Logistic.Mobile.Helpers
                 tx = realm.BeginWrite();
             }
 
-            // With no working document, a new one is created inside the same write.
-            var currentDocument = appContext.WorkingDocument ?? DocumentExtensions.CreateNewDocument(realm, null, null, "", appContext, mode);
-
-            // Entities are added only to a document that has none, so repeated calls add no
-            // duplicates.
-            if (!currentDocument.BusinessEntities.Any())
+            try
             {
-                var gln = realm.All<RBusinessEntity>().FirstOrDefault(b => b.BusinessEntityTypeId == 2);
+                // With no working document, a new one is created inside the same write.
+                var currentDocument = appContext.WorkingDocument ?? DocumentExtensions.CreateNewDocument(realm, null, null, "", appContext, mode);
 
-                if (gln != null)
+                // Entities are added only to a document that has none, so repeated calls add no
+                // duplicates.
+                if (!currentDocument.BusinessEntities.Any())
                 {
-                    currentDocument.BusinessEntities.Add(gln);
+                    var gln = realm.All<RBusinessEntity>().FirstOrDefault(b => b.BusinessEntityTypeId == 2);
+
+                    if (gln != null)
+                    {
+                        currentDocument.BusinessEntities.Add(gln);
+                    }
+
+                    if (mode == ScanModes.DispatchOutboundTransport)
+                    {
+                        // Picks the most recently updated entity of type 5, then of type 4; either is
+                        // skipped when absent.
+                        var outLocation = realm.All<RBusinessEntity>().OrderByDescending(b => b.LastUpdateDate)
+                            .FirstOrDefault(b => b.BusinessEntityTypeId == 5);
+                        if (outLocation != null)
+                        {
+                            currentDocument.BusinessEntities.Add(outLocation);
+                        }
+
+                        var inLocation = realm.All<RBusinessEntity>().OrderByDescending(b => b.LastUpdateDate)
+                            .FirstOrDefault(b => b.BusinessEntityTypeId == 4);
+
+                        if (inLocation != null)
+                        {
+                            currentDocument.BusinessEntities.Add(inLocation);
+                        }
+                    }
                 }
 
-                if (mode == ScanModes.DispatchOutboundTransport)
+                await GenerateSgtinItems(realm, currentDocument, 50, orderedItems, mode,
+                    appContext.DeviceSettings.CodeSettings, appContext.TrackingLocation.Id);
+
+                // First() throws when the document has no local event; GenerateSgtinItems creates one
+                // only for a managed document.
+                var currentEvent = currentDocument.LocalEvents.First();
+                currentEvent.Finalized = true;
+                if (realm.IsInTransaction)
                 {
-                    // Picks the most recently updated entity of type 5, then of type 4; either is
-                    // skipped when absent.
-                    var outLocation = realm.All<RBusinessEntity>().OrderByDescending(b => b.LastUpdateDate)
-                        .FirstOrDefault(b => b.BusinessEntityTypeId == 5);
-                    if (outLocation != null)
-                    {
-                        currentDocument.BusinessEntities.Add(outLocation);
-                    }
-
-                    var inLocation = realm.All<RBusinessEntity>().OrderByDescending(b => b.LastUpdateDate)
-                        .FirstOrDefault(b => b.BusinessEntityTypeId == 4);
-
-                    if (inLocation != null)
-                    {
-                        currentDocument.BusinessEntities.Add(inLocation);
-                    }
+                    // tx is non-null only when this method began the write, so a caller's open
+                    // transaction is left for the caller to commit.
+                    tx?.Commit();
                 }
             }
-
-            await GenerateSgtinItems(realm, currentDocument, 50, orderedItems, mode,
-                appContext.DeviceSettings.CodeSettings, appContext.TrackingLocation.Id);
-
-            // First() throws when the document has no local event; GenerateSgtinItems creates one
-            // only for a managed document.
-            var currentEvent = currentDocument.LocalEvents.First();
-            currentEvent.Finalized = true;
-            if (realm.IsInTransaction)
+            finally
             {
-                // tx is non-null only when this method began the write, so a caller's open
-                // transaction is left for the caller to commit.
-                tx?.Commit();
+                tx?.Dispose();
             }
         }
 
