@@ -74,8 +74,8 @@ namespace Evribex.Tracking.Logistic.Mobile
 
             set
             {
-                // Stores the DateTimeOffset itself, not a string.
-                PayloadValue = value;
+                // Stores the value as a round-trip string.
+                PayloadValue = value?.ToString("o", CultureInfo.InvariantCulture);
                 RaiseCurrentPropertyChanged(nameof(SelectedDate));
             }
         }
