@@ -21,7 +21,12 @@ namespace Evribex.Tracking.Logistic.Mobile
                     return DateTime.Now.Date;
                 }
 
-                if (DateTime.TryParse((string)PayloadValue, out var date))
+                if (PayloadValue is DateTime storedDate)
+                {
+                    return storedDate.Date;
+                }
+
+                if (DateTime.TryParse(PayloadValue.ToString(), out var date))
                 {
                     return date.Date;
                 }
@@ -77,11 +82,11 @@ namespace Evribex.Tracking.Logistic.Mobile
 
         public override void ApplyValidation(bool force)
         {
-            if (!Mandatory && string.IsNullOrEmpty((string)PayloadValue))
+            if (!Mandatory && string.IsNullOrEmpty(PayloadValue?.ToString()))
             {
                 IsValid = EnumValidationStatus.Optional;
             }
-            else if (Mandatory && string.IsNullOrEmpty((string)PayloadValue))
+            else if (Mandatory && string.IsNullOrEmpty(PayloadValue?.ToString()))
             {
                 IsValid = EnumValidationStatus.Invalid;
             }
