@@ -20,7 +20,7 @@ namespace Evribex.Tracking.Logistic.Mobile
                     return new TimeSpan(DateTime.Now.Hour, DateTime.Now.Minute, DateTime.Now.Second);
                 }
 
-                if (TimeSpan.TryParse((string)PayloadValue, out var time))
+                if (PayloadValue is TimeSpan time || TimeSpan.TryParse(PayloadValue.ToString(), out time))
                 {
                     return time;
                 }
@@ -73,11 +73,11 @@ namespace Evribex.Tracking.Logistic.Mobile
         
         public override void ApplyValidation(bool force)
         {
-            if (!Mandatory && string.IsNullOrEmpty((string)PayloadValue))
+            if (!Mandatory && string.IsNullOrEmpty(PayloadValue?.ToString()))
             {
                 IsValid = EnumValidationStatus.Optional;
             }
-            else if (Mandatory && string.IsNullOrEmpty((string)PayloadValue))
+            else if (Mandatory && string.IsNullOrEmpty(PayloadValue?.ToString()))
             {
                 IsValid = EnumValidationStatus.Invalid;
             }

@@ -37,6 +37,25 @@ namespace Evribex.Tests.Mobile
         }
 
         [Fact]
+        public void DateAndTimeFieldsKeepAndValidateTheValueSetOnThem()
+        {
+            var date = new InputDateViewModel { Mandatory = true };
+            date.SetValue("2024-03-05");
+            date.ApplyValidation(false);
+            Assert.Equal(new System.DateTime(2024, 3, 5), date.SelectedDate);
+            Assert.Equal(EnumValidationStatus.Valid, date.IsValid);
+
+            var time = new InputTimeViewModel { Mandatory = true };
+            time.SetValue("09:15:00");
+            time.ApplyValidation(false);
+            Assert.Equal(new System.TimeSpan(9, 15, 0), time.SelectedTime);
+            Assert.Equal(EnumValidationStatus.Valid, time.IsValid);
+
+            var picked = new System.DateTimeOffset(2024, 3, 5, 9, 15, 0, System.TimeSpan.Zero);
+            Assert.Equal(picked, new InputDateTimeViewModel { SelectedDate = picked }.SelectedDate);
+        }
+
+        [Fact]
         public async Task TheSessionExpiresAfterTheInactivityTimeAndNotBefore()
         {
             var expired = 0;
