@@ -569,10 +569,10 @@ namespace Evribex.Tracking.Logistic.Mobile
                 {
                     foreach (ISscc code in printedLabels.Ssccs)
                     {
-                        // The comparison is ordinal and takes the whole printed string, with no
-                        // pallet prefix cut, so a code counts as printed only if it matches
-                        // exactly.
-                        if (printedLabels.PrinterResult.PrintedCodes.FirstOrDefault(c => c.Equals(code.Code, StringComparison.Ordinal)) != null)
+                        // The comparison is ordinal; in pallet mode only the first 20 characters
+                        // of a longer printed string are compared, otherwise a code counts as
+                        // printed only if it matches exactly.
+                        if (printedLabels.PrinterResult.PrintedCodes.FirstOrDefault(c => (IsJALVEVOPalletMode && c.Length > 20 ? c.Substring(0, 20) : c).Equals(code.Code, StringComparison.Ordinal)) != null)
                         {
                             Logger.LogInformation("LabelPrintViewModel.ProcessPrintedCodes Error: Consume code {code}!.", code.Code);
                             await code.Consume();
