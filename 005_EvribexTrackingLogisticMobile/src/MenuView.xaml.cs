@@ -56,13 +56,14 @@ namespace Evribex.Tracking.Logistic.Mobile
 				// Check is device enrolled & activated, otherwise, redirect to enrollment screen
 				if (enrollmentService.IsDeviceEnrolled() == false)
 				{
-					// Only the navigation is deferred; migration and sync below still run for an
-					// unenrolled device.
+					// Only the navigation is deferred; migration, sync and the login check below
+					// are skipped for an unenrolled device.
 					Device.BeginInvokeOnMainThread(async () =>
 					{
 						this.enrollmentService.ClearAllData(true);
 						await this._navigationService.Push<DeviceEnrollmentViewModel>();
 					});
+					return;
 				}
 				else
 				{
