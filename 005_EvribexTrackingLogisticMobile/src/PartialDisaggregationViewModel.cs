@@ -175,12 +175,16 @@ public class PartialDisaggregationViewModel : BaseOperationViewModel
         }
 
         // The child codes are kept as a sorted set, so duplicate codes collapse into one. The
-        // working set is only replaced when the container has children.
+        // working set is emptied when the container has no children.
         IList<RItem> aggregatedChildren = item.AggregatedChildren;
         if (aggregatedChildren.Any())
         {
             AppContext.WorkingAggregationChildren = new SortedSet<string>(
                 aggregatedChildren.Select(c => { return c.ItemCode; }));
+        }
+        else
+        {
+            AppContext.WorkingAggregationChildren = new SortedSet<string>();
         }
 
         return item;
