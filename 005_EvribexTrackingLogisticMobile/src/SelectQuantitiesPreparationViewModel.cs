@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 using Xamarin.Forms;
@@ -23,6 +24,7 @@ namespace Evribex.Tracking.Logistic.Mobile
         private readonly IApplicationContext _appContext;
         private readonly IDisposable registration;
         private readonly ResolverEngine resolver;
+        private int handlingScan;
 
         public SelectQuantitiesPreparationViewModel(IScannerManager scannerManager, ILogger<SelectQuantitiesPreparationViewModel> logger, ResolverEngine resolver) : base(logger)
         {
@@ -77,10 +79,14 @@ namespace Evribex.Tracking.Logistic.Mobile
         /// </summary>
         public async void Scanner_CodeScan(CodeScanCompletedEventArgs a)
         {
+            if (Interlocked.CompareExchange(ref handlingScan, 1, 0) != 0)
+            {
+                return;
+            }
             try
             {
-                // Scanning stops before the code is resolved, so a second read cannot start
-                // another resolve and push a second page.
+                // Scanning stops before the code is resolved, and a read arriving while one is
+                // being handled is ignored, so it cannot push a second page.
                 await Task.Run(() => { this.Scanner.StopScanning(); });
                 Logger.LogDebug($"SelectQuantitiesPreparationViewModel:Scanner_CodeScan" +
                                 $"Activity {Xamarin.Forms.BindableObject.BindingContextProperty.GetHashCode()}: Scanned (unlabelled) code \"{a.Code}\" of type \"{a.TypeData}\", Ok.");
@@ -121,6 +127,10 @@ namespace Evribex.Tracking.Logistic.Mobile
                     Resources.Scan_SaveErrorBody,
                     Resources.Button_Close,
                     (int) TimeSpan.FromSeconds(3).TotalMilliseconds);
+            }
+            finally
+            {
+                Interlocked.Exchange(ref handlingScan, 0);
             }
         }
 
