@@ -131,9 +131,6 @@ namespace Evribex.Tracking.Logistic.Mobile
                 // compared against the item code.
                 this.scannedCode = item?.ItemCode ?? code;
 
-                // This reads orderedQuantities before it is assigned below, so it reflects the
-                // value from the previous run, which is 0 on a new instance.
-                ProductOrderedVisible = orderedQuantities != 0;
                 ProductGtin = item?.ProductBarcode;
                 ProductDescription = item?.ProductCode ?? "Unknown";
 
@@ -141,6 +138,7 @@ namespace Evribex.Tracking.Logistic.Mobile
                 // exception is rethrown.
                 var codeGroup = codeCounterViewModel.FindExistingCodeGroup(item, item.ProductBarcode);
                 orderedQuantities = codeGroup?.OrderedQuantities ?? 0;
+                ProductOrderedVisible = orderedQuantities != 0;
 
                 // Event items are matched case-insensitively; a null event or item list gives 0.
                 Quantity = codeCounterViewModel.CurrentEvent?.Items?.Where(i => i.ItemCode.Equals(scannedCode, StringComparison.OrdinalIgnoreCase))?.Sum(i => i.Quantity) ?? 0;
@@ -364,10 +362,10 @@ namespace Evribex.Tracking.Logistic.Mobile
                     }  
                 }
 
-                // A code that does not resolve leaves item null, so a later Finish or Cancel skips
-                // the event update.
+                // A code that does not resolve keeps the previous item.
                 if (item == null)
                 {
+                    item = savedItem;
                     await CodeCounterViewModel.DisplayMessage(Resources.MessageBox_ErrorTitle,
                         Resources.Scan_InvalidCodeBody + "\n" + trimmedCode, block: true);
                     return;
