@@ -310,7 +310,6 @@ namespace Evribex.Tracking.Logistic.Mobile
                     catch ( Exception ex )
                     {
                         Logger.LogError( ex , $"{nameof(SynchronizationResultViewModel)}:" + "DoUnregister" );
-                        throw;
                     }
                     finally
                     {
@@ -365,6 +364,7 @@ namespace Evribex.Tracking.Logistic.Mobile
             // Initialize runs again from the new results, which replaces the command instances the
             // view is bound to.
             Initialize();
+            RaisePropertyChanged( string.Empty );
         }
 
         private async void DoPreparationScreenCommand()
