@@ -118,6 +118,9 @@ namespace Evribex.Tracking.Logistic.Mobile.UI
                 return;
             }
 
+            // The items are kept when the source becomes null, but no key can be found for them.
+            if (this.ItemsSource == null) return;
+
             var item = this.Items[this.SelectedIndex];
 
             foreach (var key in this.ItemsSource.Keys)
@@ -141,15 +144,24 @@ namespace Evribex.Tracking.Logistic.Mobile.UI
             // This is null when the bindable is not an AdvancedPicker.
             if (picker == null) return;
 
-            if (picker.ItemsSource != null && picker.SelectedItem != null)
+            if (picker.ItemsSource != null)
             {
-                for (int i = 0; i < picker.Items.Count; i++)
+                var index = -1;
+                if (picker.SelectedItem != null)
                 {
-                    if (picker.Items[i] == picker.ItemsSource[picker.SelectedItem]?.ToString())
+                    for (int i = 0; i < picker.Items.Count; i++)
                     {
-                        picker.SelectedIndex = i;
+                        if (picker.Items[i] == picker.ItemsSource[picker.SelectedItem]?.ToString())
+                        {
+                            index = i;
+                        }
                     }
                 }
+
+                var wasUpdating = picker.updatingSelectedItem;
+                picker.updatingSelectedItem = true;
+                picker.SelectedIndex = index;
+                picker.updatingSelectedItem = wasUpdating;
             }
         }
     }
