@@ -18,7 +18,7 @@ namespace Evribex.Tracking.Logistic.Mobile.UI
         /// </summary>
         public void ResetCommandCache()
         {
-            canExecuteCachedResult = canExecute?.Invoke() ?? false;
+            canExecuteCachedResult = canExecute?.Invoke() ?? true;
         }
 
         public SimpleCachedCommand(Action execute) : base(execute, null)
