@@ -162,6 +162,8 @@ namespace PalletCode
             string _ssccTemp = _PalletCode;
             if (_ssccTemp.IndexOf(this._Qindicator) != -1)
                 _ssccTemp = _ssccTemp.Substring(0, _ssccTemp.IndexOf(this._Qindicator));
+            else if (_ssccTemp.IndexOf(this._Mindicator) != -1)
+                _ssccTemp = _ssccTemp.Substring(0, _ssccTemp.IndexOf(this._Mindicator));
             _splittedPalletCode.Add(_ssccTemp);
 
             if ((_PalletCode.IndexOf(this._Qindicator) != -1) & (_PalletCode.IndexOf(this._Mindicator) != -1))
@@ -170,6 +172,8 @@ namespace PalletCode
                 String _tYPECountry = _PalletCode.Substring(_PalletCode.IndexOf(this._Qindicator) + 2, _l);
                 _splittedPalletCode.Add(_tYPECountry);
             }
+            else if (_PalletCode.IndexOf(this._Mindicator) != -1)
+                _splittedPalletCode.Add(string.Empty);
 
             string _MCtemp = _PalletCode;
             if (_MCtemp.IndexOf(this._Mindicator) != -1)
