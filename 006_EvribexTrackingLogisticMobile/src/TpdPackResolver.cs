@@ -68,6 +68,7 @@ namespace Evribex.Tracking.Logistic.Mobile
         private class CompiledCodeFormatProvider : IDisposable
         {
             private readonly Realms.Realm realm;
+            private readonly IDisposable subscriptionToken;
             private List<CompiledCodeFormat> All { get; set; }
 
             public CompiledCodeFormatProvider(Realms.Realm realm)
@@ -75,7 +76,7 @@ namespace Evribex.Tracking.Logistic.Mobile
                 this.realm = realm;
                 // Any change to the non-deleted formats rebuilds the whole list, which also resets
                 // every MatchCount to zero.
-                realm.All<RCodeFormat>().Where(x => !x.IsDeleted).SubscribeForNotifications(
+                subscriptionToken = realm.All<RCodeFormat>().Where(x => !x.IsDeleted).SubscribeForNotifications(
                     (sender, changes) =>
                     {
                         Reload();
@@ -132,6 +133,7 @@ namespace Evribex.Tracking.Logistic.Mobile
 
             public void Dispose()
             {
+                subscriptionToken?.Dispose();
                 realm.Dispose();
             }
         }
