@@ -46,7 +46,7 @@ namespace Evribex.Tracking.Logistic.Mobile.Model
             // there is no preparation event in current document. Assumes the document is returned certificate.
             // check if there is a document with the same number and prepare event.
 
-            return doc.Realm?.All<RDocument>().Where(d => d.DocumentNumber == doc.DocumentNumber)
+            return doc.Realm?.All<RDocument>().Where(d => d.DocumentNumber == doc.DocumentNumber).AsEnumerable()
                 .SelectMany(d => d.LocalEvents, (d, e) => new { d, e })
                 .Where(h => !h.e.Finalized && h.e.EventPreparation)
                 .Select(h => h.d)
@@ -107,6 +107,7 @@ namespace Evribex.Tracking.Logistic.Mobile.Model
             {
                 document = realm.All<RDocument>()
                     .Where(d => d.DocumentNumber == documentNumber && d.DocumentType == documentType && d.SystemCode == systemCode)
+                    .AsEnumerable()
                     .FirstOrDefault(d => d.CreationDateTimeUtc.Year == documentDateTime.Year);
             }
             else
