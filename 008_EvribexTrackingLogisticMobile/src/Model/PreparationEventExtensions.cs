@@ -152,8 +152,8 @@ namespace Evribex.Tracking.Logistic.Mobile.Model
                             Document = documentToUpdate,
                             EventType = transmissionMessage.Event.EventType ??
                                         "Unknown",
-                            EventUid = transmissionMessage.Event.EventUid ??
-                                       trackingLocationId.NewTlPrefixedKey(),
+                            EventUid = string.IsNullOrEmpty(transmissionMessage.Event.EventUid)
+                                       ? trackingLocationId.NewTlPrefixedKey() : transmissionMessage.Event.EventUid,
                             Latitude = transmissionMessage.Event.Coordinates?.Latitude,
                             Longitude = transmissionMessage.Event.Coordinates?.Longitude,
                             Accuracy = transmissionMessage.Event.Coordinates?.Accuracy,
@@ -202,6 +202,7 @@ namespace Evribex.Tracking.Logistic.Mobile.Model
                         });
                     eventToUpdate.Items.Clear();
                     eventToUpdate.Items.AddRange(updatedPackageTrack);
+                    eventToUpdate.Properties.Clear();
                     eventToUpdate.Properties.AddRange( transmissionMessage.Event.Properties.EmptyIfNull().Select(ep => new RProperty
                     {
                         Name = ep.Key,
