@@ -58,6 +58,6 @@ namespace Evribex.Tracking.Logistic.Mobile.Model
         /// Kullanicinin Adi ve Soyadinin ilk harflerini dondurur (Orn: ACE KULLANICI = AK)
         /// </summary>
         [Ignored]
-        public string Initials => string.Format("{0}{1}", FirstName?.First(), LastName?.First());
+        public string Initials => string.Format("{0}{1}", FirstName?.Substring(0, Math.Min(1, FirstName.Length)), LastName?.Substring(0, Math.Min(1, LastName.Length)));
     }
 }
