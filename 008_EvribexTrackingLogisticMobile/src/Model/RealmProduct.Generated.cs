@@ -525,10 +525,9 @@ public class RProduct : RealmObject, IEquatable<RProduct>
 
     public bool Equals(RProduct other)
     {
-        // Only this instance's ProductId picks the path. When it is non-zero, ids are compared and
-        // codes are ignored. When it is 0, codes are compared with ordinal, case-sensitive string
-        // equality.
-        if (this.ProductId != 0)
+        // When either ProductId is non-zero, ids are compared and codes are ignored. When both
+        // are 0, codes are compared with ordinal, case-sensitive string equality.
+        if (this.ProductId != 0 || other.ProductId != 0)
             return other.ProductId.Equals(this.ProductId);
 
         return string.Equals(other.ProductCode, this.ProductCode);
