@@ -419,8 +419,8 @@ namespace Evribex.Tracking.Logistic.Mobile
 
         internal static void CreateVirtualRoute(Realm realm)
         {
-            // Fixed id 9 catch-all route meaning every destination; same insert-only rule as the
-            // dummy device.
+            // Fixed id 9 catch-all route meaning every destination; a row with that id kept by an
+            // unregister is updated in place.
             realm.Add(new RBusinessEntity()
             {
                 Id = 9,
@@ -429,7 +429,7 @@ namespace Evribex.Tracking.Logistic.Mobile
                 SystemCode = "BRIVERIA",
                 BusinessEntityTypeId = 9,
                 IsActive = true,
-            }, update: false);
+            }, update: true);
         }
 
         private void MigrateToVersion24(Realm newRealm, ulong oldSchemaVersion)

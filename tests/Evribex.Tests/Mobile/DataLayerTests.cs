@@ -59,6 +59,23 @@ namespace Evribex.Tests.Mobile
         }
 
         [Fact]
+        public async System.Threading.Tasks.Task AnUnregisterThatKeepsAnInvoiceOnTheVirtualRouteKeepsBoth()
+        {
+            var gate = NewGate();
+            using (var realm = gate.GetInstance())
+            {
+                realm.Write(() => realm.Add(new RDocument { DocumentType = "Invoice" }).BusinessEntities.Add(realm.Find<RBusinessEntity>(9)));
+            }
+
+            // The settings screen unregisters from the main thread, whose realm the wipe refreshes.
+            await Xamarin.Forms.Device.InvokeOnMainThreadAsync(() => gate.RemoveAll(false));
+
+            using var wiped = gate.GetInstance();
+            Assert.Equal("Invoice", wiped.All<RDocument>().Single().DocumentType);
+            Assert.Single(wiped.All<RBusinessEntity>().Where(b => b.Id == 9));
+        }
+
+        [Fact]
         public void AddingAnExistingKeyWithoutUpdateIsRefusedAndAnUncommittedWriteLeavesNothing()
         {
             using var realm = NewGate().GetInstance();
