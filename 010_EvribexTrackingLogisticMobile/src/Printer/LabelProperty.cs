@@ -132,9 +132,11 @@ namespace Evribex.Tracking.Logistic.Mobile.Printer
                         if (itemProperty != null)
                         {
                             // Offsets count the spaces already inserted, so the value becomes
-                            // groups of three: "ABCDEFGHIJKL" becomes "ABC DEF GHI JKL". The value
-                            // needs at least 11 characters.
-                            barcodeValue = itemProperty.Value?.Insert(3, " ").Insert(7, " ").Insert(11, " ") ?? string.Empty;
+                            // groups of three: "ABCDEFGHIJKL" becomes "ABC DEF GHI JKL". A value
+                            // shorter than nine characters is kept as it is.
+                            barcodeValue = itemProperty.Value?.Length >= 9
+                                ? itemProperty.Value.Insert(3, " ").Insert(7, " ").Insert(11, " ")
+                                : itemProperty.Value ?? string.Empty;
                         }
 
                         break;
@@ -641,7 +643,7 @@ DateTimeStyles.None).Date;
                 var prodDateTime = prodDate.Value?.Substring(0, 10) + "T" + prodTime.Value + ".0000000";
                 productionTime = DateTime.ParseExact(prodDateTime, "o", CultureInfo.InvariantCulture);
             }
-            catch (FormatException)
+            catch (Exception ex) when (ex is FormatException || ex is ArgumentOutOfRangeException)
             {
                 return (null, null, null, null,null);
             }
