@@ -88,6 +88,8 @@ namespace Evribex.Tracking.Logistic.Mobile
                 return;
 
             var parentItem = GetParentItemOrDefault(disaggregationEvent.Items);
+            if (parentItem == null)
+                return;
 
             // Snapshot taken before ProcessDisaggregation clears the live children list.
             var parentChildrens = parentItem.AggregatedChildren.ToList();
