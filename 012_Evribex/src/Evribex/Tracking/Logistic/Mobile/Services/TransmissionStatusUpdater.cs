@@ -136,7 +136,7 @@ namespace Evribex.Tracking.Logistic.Mobile.Services
             // period of 30 asks from 30 days ago, while 3 still asks from 10 days ago.
             var minimumRequestDays = DateTimeOffset.UtcNow.AddDays(-10); //we always ask for at least 10 days back.
             var sinceLastUpdateDate = DateTimeOffset.UtcNow.AddDays(trackedDataRetentionPeriod * -1);
-            if (sinceLastUpdateDate < minimumRequestDays)
+            if (sinceLastUpdateDate > minimumRequestDays)
                 sinceLastUpdateDate = minimumRequestDays;
 
             var message = GenerateTransmissionStatusRequest(sinceLastUpdateDate, eventUidsToCheckForTransmission);
