@@ -19,6 +19,7 @@ namespace Evribex.Tracking.Logistic.Mobile.Synchronization
         DateTimeOffset lastStockMovementDate;
         DateTimeOffset lastStockMovementNotificationDate;
         bool canSynchronize;
+        Task pendingSync = Task.CompletedTask;
 
         public BackgroundSynchronizer(ILogger<BackgroundSynchronizer> logger, Func<SynchronizationEngine> syncEngineFactory)
         {
@@ -63,12 +64,15 @@ namespace Evribex.Tracking.Logistic.Mobile.Synchronization
         }
 
         /// <summary>
-        /// async void: Run invokes this without awaiting it, so the loop check can run before the
-        /// sync finishes.
+        /// async void: Run invokes this without awaiting it, and waits on pendingSync before the
+        /// loop check.
         /// </summary>
         async void StartSynchronize()
         {
             if (!CanSynchronize) return;
+
+            var syncDone = new TaskCompletionSource<bool>();
+            pendingSync = syncDone.Task;
 
             // Marked before the await, so a change arriving during the sync leaves the dates
             // different and Run loops again.
@@ -89,6 +93,8 @@ namespace Evribex.Tracking.Logistic.Mobile.Synchronization
                         }
                     });
             }
+
+            syncDone.TrySetResult(true);
         }
 
         public Task Run(Action action, TimeSpan period) => Run(action, period, CancellationToken.None);
@@ -107,7 +113,10 @@ namespace Evribex.Tracking.Logistic.Mobile.Synchronization
                 // too.
                 await Task.Delay(period, cancellationToken);
                 if (!cancellationToken.IsCancellationRequested)
+                {
                     action.Invoke();
+                    await pendingSync;
+                }
 
                 if (!CanSynchronize || lastStockMovementNotificationDate == lastStockMovementDate)
                     break;
