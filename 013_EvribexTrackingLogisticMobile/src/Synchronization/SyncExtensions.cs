@@ -39,7 +39,7 @@ namespace Evribex.Tracking.Logistic.Mobile.Synchronization
 
                 var exes = new List<AggregateException>();
 
-                while (!filled)
+                while (!filled || waiting.Count > 0)
                 {
                     while (!filled && waiting.Count < parrallelFactor)
                     {

@@ -162,5 +162,14 @@ namespace Evribex.Tests.Mobile
 
             Assert.True(context.LastSynchronizationResults.SecurityEnrollmentRequired);
         }
+
+        [Fact]
+        public async Task AStepThatFailsLastIsWeighedLikeTheOthers()
+        {
+            // An ordinary failure is collected; a failure the caller stops on still ends the wait.
+            await new[] { Task.CompletedTask, Task.FromException(new System.InvalidOperationException()) }.WaitAllEventually(4);
+            await Assert.ThrowsAsync<System.TimeoutException>(() =>
+                new[] { Task.CompletedTask, Task.FromException(new System.TimeoutException()) }.WaitAllEventually(4, e => e is System.TimeoutException));
+        }
     }
 }
