@@ -155,9 +155,9 @@ namespace Evribex.Tracking.Logistic.Mobile.Synchronization
                     var local = realm.All<RBusinessEntity>().ToListHackP1();
 
                     //update all changed/added linking
-                    foreach (var target in from bel in links
-                                           group bel.LinkedBusinessEntityId by bel.BusinessEntityId into gl
-                                           join left in local on gl.Key equals left.Id
+                    foreach (var target in from left in local
+                                           join bel in links on left.Id equals bel.BusinessEntityId into gj
+                                           let gl = gj.Select(bel => bel.LinkedBusinessEntityId).ToList()
                                            let existingLinkedIds = left.LinkedBusinessEntities.Select(lb => lb.Id).ToList()
                                            let removed = existingLinkedIds.Except(gl).ToList()
                                            let added = gl.Except(existingLinkedIds).ToList()
