@@ -119,7 +119,7 @@ namespace Evribex.Tracking.Logistic.Mobile.Synchronization
                         result = await pending;
 
                         var more = result?.More;
-                        since = more?.Since;
+                        since = more?.Since ?? since;
                         // A missing More or HasMore other than true ends the loop; the request
                         // already in flight is still awaited and its events yielded.
                         isLastChunk = more?.HasMore != true;
