@@ -540,7 +540,7 @@ namespace Evribex.Tracking.Logistic.Mobile
             // Synchronized documents are left unchanged, to avoid diverging from the server copy.
             foreach (Document document in dbConnection.Table<Document>().Where(d => d.IsSynchronized == false))
             {
-                if (!System.Text.RegularExpressions.Regex.Match(document.DocumentNumber, "^[/A-Za-z0-9_ ()-]*$").Success)
+                if (document.DocumentNumber != null && !System.Text.RegularExpressions.Regex.Match(document.DocumentNumber, "^[/A-Za-z0-9_ ()-]*$").Success)
                 {
                     // Each run of disallowed characters collapses into a single hyphen; for
                     // example, "A#$B" becomes "A-B".
