@@ -19,7 +19,7 @@ namespace Evribex.Tracking.Logistic.Mobile.Helpers
 		/// Initialization is lazy and unsynchronized, so concurrent first calls may each build a
 		/// configuration.
 		/// </summary>
-		static bool _initialized;
+		static volatile bool _initialized;
 		static Mapper _mapper;
 
 		[Obsolete]
@@ -52,10 +52,10 @@ namespace Evribex.Tracking.Logistic.Mobile.Helpers
 					cfg.CreateMap<ProductMessageMappingV2, ProductMapping>();
 					cfg.CreateMap<Evribex.Tracking.Repository.Transmission.Interfaces.Messages.Template, Tracking.Logistic.Mobile.Model.Template>();
 				});
-			// The flag is set before the mapper is assigned, so another thread may see it true
-			// while the mapper is still null.
-			_initialized = true;
+			// The mapper is assigned before the flag is set, so a thread that sees the flag true
+			// also sees the mapper.
 			_mapper = new Mapper(config);
+			_initialized = true;
 		}
 
 		public static TDestination Map<TDestination>(object source) where TDestination : class
