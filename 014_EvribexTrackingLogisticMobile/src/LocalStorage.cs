@@ -414,7 +414,7 @@ namespace Evribex.Tracking.Logistic.Mobile
                             {
                                 Latitude = (float)eventToSync.Latitude.Value,
                                 Longitude = (float)eventToSync.Longitude.Value,
-                                Accuracy = eventToSync.Accuracy.Value
+                                Accuracy = eventToSync.Accuracy
                             },
                         UserId = eventToSync.UserId,
                         Properties = docProps.Count > 0 ? docProps.ToArray() : null
