@@ -85,9 +85,9 @@ namespace Evribex.Tracking.Logistic.Mobile
                     appTitle += System.IO.Path.GetExtension(dbPath);
 
                 appTitle = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(dbPath), appTitle);
-                // The copy task is not awaited, so the backup may still be in progress when the
-                // caller deletes the original.
-                FileHelper.CopyFileAsync(dbPath, appTitle).GetAwaiter();
+                // The copy is waited for, so the backup is complete before the caller deletes
+                // the original.
+                System.Threading.Tasks.Task.Run(() => FileHelper.CopyFileAsync(dbPath, appTitle)).GetAwaiter().GetResult();
                 logger.LogInformation($"EnrollmentProcess:CreateDatabaseBackup Created a backup of the Database on the Device :: Original database: \"{dbPath}\" => Copied to \"{appTitle}\"...");
             }
             catch(Exception ex)
