@@ -55,12 +55,12 @@ namespace Evribex.Tracking.Logistic.Mobile.Model
 
         /// <summary>
         /// Both sides of the link use the same join table. Parents are read through
-        /// LinkedBusinessEntityId and linked entities through BusinessEntityId.
+        /// BusinessEntityId and linked entities through LinkedBusinessEntityId.
         /// </summary>
-        [ManyToMany(typeof(BusinessEntityToBusinessEntity), "LinkedBusinessEntityId", "LinkedBusinessEntities")]
+        [ManyToMany(typeof(BusinessEntityToBusinessEntity), "BusinessEntityId", "LinkedBusinessEntities")]
         public virtual List<BusinessEntity> ParentBusinessEntities { get; set; }
 
-        [ManyToMany(typeof(BusinessEntityToBusinessEntity), "BusinessEntityId", "ParentBusinessEntities")]
+        [ManyToMany(typeof(BusinessEntityToBusinessEntity), "LinkedBusinessEntityId", "ParentBusinessEntities")]
         public virtual List<BusinessEntity> LinkedBusinessEntities { get; set; }
 
         [MaxLength(50)]
@@ -92,14 +92,21 @@ namespace Evribex.Tracking.Logistic.Mobile.Model
             {
                 return 1;
             }
-            // This only reports equal (0) or greater (1), never less, and equality is judged by
-            // hash code. It gives no usable ordering for sorting.
-            if (obj.GetHashCode() == GetHashCode())
+            // Entities are ordered by Id; entities that both have Id 0 are ordered by Code, then Name.
+            var other = obj as BusinessEntity;
+            if (other == null)
             {
-                return 0;
+                return 1;
             }
 
-            return 1;
+            int result = Id.CompareTo(other.Id);
+            if (result != 0 || Id != 0)
+            {
+                return result;
+            }
+
+            result = string.CompareOrdinal(Code, other.Code);
+            return result != 0 ? result : string.CompareOrdinal(Name, other.Name);
         }
 
         public bool Equals(BusinessEntity other)
