@@ -72,7 +72,7 @@ namespace Evribex.Tracking.Logistic.Mobile.Model
         /// First character of each name, e.g. "Ann", "Bo" gives "AB"; a null name adds nothing.
         /// </summary>
         [Ignore]
-        public string Initials => $"{FirstName?.First()}{LastName?.First()}";
+        public string Initials => $"{FirstName?.Substring(0, Math.Min(1, FirstName.Length))}{LastName?.Substring(0, Math.Min(1, LastName.Length))}";
         #endregion
     }
 }
