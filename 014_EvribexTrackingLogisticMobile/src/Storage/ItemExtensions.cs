@@ -15,8 +15,8 @@ namespace Evribex.Tracking.Logistic.Mobile.Storage
             // the descriptor service. All other items become a quantity element.
             return item.HasUniqueIdentifier ?
                 descriptorService.IsGtinCode(item) ? 
-                    (ItemBase)item.AsItem() :
-                    (ItemBase)item.AsDeterminatedItem() 
+                    (ItemBase)item.AsDeterminatedItem() :
+                    (ItemBase)item.AsItem() 
                 : item.AsQuantityElement();
         }
 
