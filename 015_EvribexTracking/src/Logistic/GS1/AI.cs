@@ -60,7 +60,7 @@ namespace Evribex.Tracking.Logistic.GS1
 			/// gives [0-9A-Za-z...].
 			/// </summary>
 			public const string XChar = Digit + Alpha + XSymbol;
-			public const string YChar = Digit + UpperAlpha + XSymbol;
+			public const string YChar = Digit + UpperAlpha + YSymbol;
 		}
 		private static readonly Dictionary<string, Regex> compiledRegex = new();
 
@@ -293,7 +293,7 @@ namespace Evribex.Tracking.Logistic.GS1
 			new MetaData(ApplicationIdentifier.Gcn)
 			{
 				DeprecatedAlias = "gcn",
-				Type = Digit(14, 25).CheckDigit(13),
+				Type = Digit(13, 25).CheckDigit(13),
 			},
 			new MetaData(ApplicationIdentifier.Sscc)
 			{
@@ -303,7 +303,7 @@ namespace Evribex.Tracking.Logistic.GS1
 			new MetaData(ApplicationIdentifier.Gdti)
 			{
 				DeprecatedAlias = "gdti",
-				Type = DigitThenXChar(14, 0, 17).CheckDigit(14),
+				Type = DigitThenXChar(13, 0, 17).CheckDigit(13),
 			},
 			new MetaData(ApplicationIdentifier.Ginc)
 			{
