@@ -46,6 +46,9 @@ namespace Evribex.Tests.Tracking
             Assert.Equal("SER42", dl.GetValue(ApplicationIdentifier.Ser));
             Assert.Equal("251231", dl.GetValue(ApplicationIdentifier.ExpiryDate));
             Assert.Equal($"01{Gtin}21SER42", ((IGS1SGtin)dl).ToMinimalSerializedCode());
+
+            // A GTIN with a TPX code walks the second path the GTIN heads.
+            Assert.Equal("upui-path", DigitalLink.Parse($"https://id.gs1.org/01/{Gtin}/235/TPX1").PathName);
         }
 
         [Theory]

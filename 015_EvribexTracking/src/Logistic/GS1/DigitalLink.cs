@@ -317,7 +317,9 @@ namespace Evribex.Tracking.Logistic.GS1
 
             // When the first pass finds no keys and there are at least three segments, the last
             // segment is tried as compressed data and the others are re-read as pairs.
-            if (write(elements, ref reason) && values.Count == 0 && elements.Length >= 3)
+            if (!write(elements, ref reason)) return false;
+
+            if (values.Count == 0 && elements.Length >= 3)
             {
                 if (!(options.HasFlag(ParseOptions.DigitalLink_ImplicitDecompression)
                     && PlausibleCompressedElement(elements[0])
@@ -421,7 +423,7 @@ namespace Evribex.Tracking.Logistic.GS1
                     }
 
                     // Query positions count up from 1, while path positions are 0 or below.
-                    values.Add(ai.Value, new QueryParameterValue { AI = ai.Value, ParsedId = parsedId, MetaData = metaData, Value = davalue, Position = ++pos });
+                    values.Add(ai.Value, new QueryParameterValue { AI = ai.Value, ParsedId = parsedId, MetaData = metaData, Value = val, Position = ++pos });
                 }
             }
 
@@ -468,11 +470,14 @@ namespace Evribex.Tracking.Logistic.GS1
                 // key before it, so keys may be left out but not reordered. With Order [Gtin, Cpv,
                 // Lot, Ser], [Gtin, Lot, Ser] passes and [Gtin, Ser, Lot] fails, because Lot is
                 // searched for from index 3.
-                for (int i = 1, t = 1; i < parsed.Length; i++)
+                int t = 1;
+                for (int i = 1; i < parsed.Length; i++)
                 {
                     t = Array.IndexOf(p.Order, parsed[i], t);
-                    if (t < 0) return false;
+                    if (t < 0) break;
                 }
+
+                if (t < 0) continue;
 
                 walkedPath = p;
                 return true;
@@ -485,7 +490,7 @@ namespace Evribex.Tracking.Logistic.GS1
         {
 
             var queryItems = from v in Values.Where(v => v is QueryParameterValue).OrderBy(v => (int)v.AI)
-                             select $"{v.AI}={v.Value}";
+                             select $"{v.AI.ToIdString()}={v.Value}";
 
             // The host is always id.gs1.org, while the path, including any prefix, is kept as it
             // was. Query items are sorted by the AI's numeric value, and non-GS1 parameters are
