@@ -129,10 +129,10 @@ public sealed class Sgln : Gln
         // The application identifier is written as its numeric value in front of the 13 digits.
         ss.Append((int)glnId);
         ss.Append(Gln13);
-        // Extension 414 is only appended when an extension is present.
+        // Extension 254 is only appended when an extension is present.
         if (!string.IsNullOrEmpty(Extension))
         {
-            ss.Append("414");
+            ss.Append((int)ApplicationIdentifier.Glnx);
             ss.Append(Extension);
         }
         return ss.ToString();
@@ -204,8 +204,12 @@ public sealed class Sgln : Gln
             return (false, new FormatException($"Invalid company prefix length. Company prefix should be {gs1CpLen} chars"));
         }
 
-        // Substring throws when prefix plus location is under 12 digits, which can happen when
+        // Prefix plus location under 12 digits is rejected, which can happen when
         // CheckLengths is off; extra digits past 12 are dropped.
+        if ((companyPrefix + location).Length < 12)
+        {
+            return (false, new FormatException("Company prefix and location reference must have at least 12 digits"));
+        }
         var gln12 = (companyPrefix + location).Substring(0, 12);
         var checkDigit = GS1CheckDigit.CalculateCheckDigit(13, gln12);
         var gln13 = gln12 + (char)(0x30+checkDigit);
