@@ -15,7 +15,7 @@ public static class NamespaceSpecificString
         new Regex(@"([A-Za-z0-9()+,-.:=@;$_!*']|%[a-fA-F0-9]{2})+", RegexOptions.Compiled | RegexOptions.CultureInvariant);
 
     private static readonly Regex specialChars =
-        new Regex(@"[^a-zA-Z0-9 .,:;?!@()*+'/-]", RegexOptions.Compiled | RegexOptions.CultureInvariant);
+        new Regex(@"[\uD800-\uDBFF][\uDC00-\uDFFF]|[^a-zA-Z0-9 .,:;?!@()*+'/-]", RegexOptions.Compiled | RegexOptions.CultureInvariant);
 
     /// <summary>
     /// Each %XX becomes one char (%41 becomes "A"); Uri.UnescapeDataString then runs over the
@@ -43,7 +43,7 @@ public static class NamespaceSpecificString
     /// </summary>
     public static string Escape(string content)
     {
-        string partlyEscaped = specialChars.Replace(content, m => "%" + ((int)m.Value[0]).ToString("X2"));
+        string partlyEscaped = specialChars.Replace(content, m => string.Concat(Array.ConvertAll(System.Text.Encoding.UTF8.GetBytes(m.Value), b => "%" + b.ToString("X2"))));
         string escaped = Uri.EscapeDataString(partlyEscaped);
         return escaped;
     }
