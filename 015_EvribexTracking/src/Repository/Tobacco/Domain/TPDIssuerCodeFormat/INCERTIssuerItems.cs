@@ -131,7 +131,7 @@ namespace Evribex.Tracking.Repository.Tobacco.Domain.TPDIssuerCodeFormat
                     RegexExpression = new Regex(@"^(?<UPUIL>(?<IAC>QCLUXX)(?<Serial>[Uu]{1}[A-HJ-NP-Za-hkmnp-z2-9#>@\?%\*\+\^/=]{11})(?<PC>[A-HJ-NP-Za-hkmnp-z2-9#>@\?%\*\+\^/=]{7}[0-9]{14})(?<CD>\d{8}))$", RegexOptions.Compiled | RegexOptions.CultureInvariant),
                     RegexListOfGroupsForIdentifier = new string[] { "Serial" },
                     RegexListOfGroupsForCodeType = new string[] { "IAC" },
-                    IsHumanReadable = true
+                    IsHumanReadable = false
                 },
 
                 // TP439555705_Code_Format_Implementation_Guideline_spec_version_5.0_clean_2.0_clean_GMi
@@ -143,7 +143,7 @@ namespace Evribex.Tracking.Repository.Tobacco.Domain.TPDIssuerCodeFormat
                     RegexExpression = new Regex(@"^(?<UPUIL>(?<IAC>QCLUXX)(?<Serial>[Uu]{1}[A-HJ-NP-Za-hkmnp-z2-9#>@\?%\*\+\^/=\-\(;]{11})(?<PC>[A-HJ-NP-Za-hkmnp-z2-9#>@\?%\*\+\^/=\-\(;]{7})(?<CD>\d{8}))$", RegexOptions.Compiled | RegexOptions.CultureInvariant),
                     RegexListOfGroupsForIdentifier = new string[] { "Serial" },
                     RegexListOfGroupsForCodeType = new string[] { "IAC" },
-                    IsHumanReadable = true
+                    IsHumanReadable = false
                 },
 
                 // TP439555705_Code_Format_Implementation_Guideline_spec_version_5.0_clean_2.0_clean_GMi
@@ -155,7 +155,7 @@ namespace Evribex.Tracking.Repository.Tobacco.Domain.TPDIssuerCodeFormat
                     RegexExpression = new Regex(@"^(?<UPUIL>(?<IAC>QCLUXX)(?<Serial>[Uu]{1}[A-HJ-NP-Za-hkmnp-z2-9#>@\?%\*\+\^/=\-\(;]{11})(?<PC>[A-HJ-NP-Za-hkmnp-z2-9#>@\?%\*\+\^/=\-\(;]{7}[0-9]{14})(?<CD>\d{8}))$", RegexOptions.Compiled | RegexOptions.CultureInvariant),
                     RegexListOfGroupsForIdentifier = new string[] { "Serial" },
                     RegexListOfGroupsForCodeType = new string[] { "IAC" },
-                    IsHumanReadable = true
+                    IsHumanReadable = false
                 }
             };
     }
