@@ -25,7 +25,7 @@ public static class TransmissionConstants
     /// </summary>
     public static readonly string[] EmcsKeys = ["urn:evribex:tpd:emcs", "emcs"];
     public static readonly string[] SaadKeys = ["urn:evribex:tpd:saad", "saad"];
-    public static readonly string[] MrnKeys = ["urn:evribex:tpd:saad", "mrn"];
+    public static readonly string[] MrnKeys = ["urn:evribex:tpd:mrn", "mrn"];
     public static readonly string[] AsnKeys = ["urn:evribex:tpd:asn", "asn"];
     public static readonly string[] HousewayKeys = ["urn:evribex:tpd:houseway", "houseway"];
 
