@@ -3,7 +3,7 @@ using System;
 namespace Evribex.Tracking.Repository.Transmission.Enums
 {
     /// <summary>
-    /// True when value is a TEnum, a name or number Enum.TryParse accepts, or an integral value
+    /// True when value is a TEnum, a name or number Enum.TryParse accepts whose value is defined, or an integral value
     /// defined in TEnum.
     /// </summary>
     static class EnumExtensions
@@ -19,7 +19,7 @@ namespace Evribex.Tracking.Repository.Transmission.Enums
                 {
                     // Parsing ignores case. Enum.TryParse also accepts numeric and comma-separated
                     // strings.
-                    return Enum.TryParse(value as string, true, out TEnum t);
+                    return Enum.TryParse(value as string, true, out TEnum t) && Enum.IsDefined(typeof(TEnum), t);
                 }
 
                 var t2 = typeof(TEnum);
