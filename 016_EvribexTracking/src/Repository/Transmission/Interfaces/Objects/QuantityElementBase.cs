@@ -66,6 +66,7 @@ namespace Evribex.Tracking.Repository.Transmission.Interfaces.Objects
     /// <summary>
     /// Plain quantity line with no extra members.
     /// </summary>
+    [DataContract]
     public class QuantityElement : QuantityElementBase
     {
     }
