@@ -28,5 +28,13 @@ namespace Evribex.Tracking.Repository.Transmission.Messages.Mobile
             // A null other throws here instead of returning false.
             return (other.EventId.Equals(this.EventId) && other.DocumentId.Equals(this.DocumentId) && other.TrackingDocumentId.Equals(TrackingDocumentId));
         }
+
+        public override int GetHashCode()
+        {
+            unchecked
+            {
+                return (EventId.GetHashCode() * 397 ^ DocumentId.GetHashCode()) * 397 ^ TrackingDocumentId.GetHashCode();
+            }
+        }
     }
 }
