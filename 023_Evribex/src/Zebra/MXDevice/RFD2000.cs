@@ -277,8 +277,8 @@ namespace Evribex.Zebra.MXDevice
                         {
                             // The cleanup timer runs one second less often than the window, e.g.
                             // DoubleReadTimeout 5 gives a 4000 ms interval. A DoubleReadTimeout of
-                            // 1 or less yields an interval of zero or below, which Timer rejects.
-                            _tReadTimeout = new Timer { Interval = (DoubleReadTimeout - 1) * 1000, Enabled = true };
+                            // 1 or less falls back to the smallest interval of this formula, 1000 ms.
+                            _tReadTimeout = new Timer { Interval = System.Math.Max(DoubleReadTimeout - 1, 1) * 1000, Enabled = true };
                             _tReadTimeout.Elapsed += ((sender, e) =>
                             {
                                 RFItemManager.RemoveOldCodes();
@@ -293,10 +293,19 @@ namespace Evribex.Zebra.MXDevice
                             // Antenna 1's current transmit power index is read back into
                             // AntennaPower, so the public value reflects the device after
                             // connecting.
-                            _antennaRFConfig = Reader.Config.Antennas.GetAntennaRfConfig(1);
-                            AntennaPower = _antennaRFConfig.TransmitPowerIndex;
-                            Log.Debug("Method <RFID.Connect> - ", "RFID Reader Connected");
-                            ConfigureReader();
+                            try
+                            {
+                                _antennaRFConfig = Reader.Config.Antennas.GetAntennaRfConfig(1);
+                                AntennaPower = _antennaRFConfig.TransmitPowerIndex;
+                                Log.Debug("Method <RFID.Connect> - ", "RFID Reader Connected");
+                                ConfigureReader();
+                            }
+                            catch (Exception ex)
+                            {
+                                OnErrorTrigger.Invoke(Reader, ex.Message);
+                                Log.Debug("Method <RFID.Connect> - ", ex.Message);
+                                Log.Debug("Method <RFID.Connect> STACKTRACE - ", ex.StackTrace);
+                            }
                         }
                     }
                     else
