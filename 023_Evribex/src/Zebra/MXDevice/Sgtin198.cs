@@ -106,11 +106,11 @@ namespace Evribex.Zebra.MXDevice
         {
             int oddValues = 0;
             int evenValues = 0;
-            bool isOdd = true;
+            bool isOdd = code.Length % 2 == 0;
 
             // Strings of 7 or 12 digits start with the lighter weight and 13 or 17 digits with
-            // weight 3, so the rightmost digit always gets weight 3. Other lengths start with the
-            // lighter weight.
+            // weight 3, so the rightmost digit always gets weight 3. Other lengths start with
+            // weight 3 when their length is odd and with the lighter weight when it is even.
             if (code.Length == 7)
             {
                 isOdd = true;
