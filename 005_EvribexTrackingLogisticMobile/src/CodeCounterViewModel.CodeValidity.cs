@@ -429,8 +429,7 @@ namespace Evribex.Tracking.Logistic.Mobile
             if (parentGroup != null && parentGroup.OrderedItems?.Count > parentGroup.Codes.Count())
             {
                 var orderedCodeInfoProduct = Realm.All<RProduct>().FirstOrDefault(p => p.ProductCode == codeInfo.ProductCode && p.UnitTypeName == codeInfo.ProductUnitType && !p.IsDeleted);
-                var parentProductCode = parentGroup.ProductCode;
-                var orderedParentProduct = Realm.All<RProduct>().FirstOrDefault(p => p.ProductCode == parentProductCode && p.UnitTypeName == parentGroup.UnitType && !p.IsDeleted);
+                var orderedParentProduct = Realm.All<RProduct>().FirstOrDefault(p => p.ProductCode == parentGroup.ProductCode && p.UnitTypeName == parentGroup.UnitType && !p.IsDeleted);
                 if (orderedCodeInfoProduct != null && orderedParentProduct != null)
                 {
                     // Integer division: a parent smaller than the child gives 0 and no split.

@@ -31,7 +31,7 @@ namespace Evribex.Tracking.Logistic.GS1
     /// The first segment of each two is the value and the second is the key. An odd trailing
     /// segment is dropped.
     /// </summary>
-    public static IEnumerable<(string value, string key)> RPairs(this IEnumerable<string> path)
+    public static IEnumerable<(string key, string value)> RPairs(this IEnumerable<string> path)
     {
         string value = null;
         foreach (string segment in path)
