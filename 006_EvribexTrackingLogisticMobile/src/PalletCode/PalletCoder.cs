@@ -169,8 +169,8 @@ namespace PalletCode
             if ((_PalletCode.IndexOf(this._Qindicator) != -1) & (_PalletCode.IndexOf(this._Mindicator) != -1))
             {
                 int _l = _PalletCode.IndexOf(this._Mindicator) - _PalletCode.IndexOf(this._Qindicator) - this._Qindicator.Length;
-                String _tYPECountry = _PalletCode.Substring(_PalletCode.IndexOf(this._Qindicator) + 2, _l);
-                _splittedPalletCode.Add(_tYPECountry);
+                String _typeCountry = _PalletCode.Substring(_PalletCode.IndexOf(this._Qindicator) + 2, _l);
+                _splittedPalletCode.Add(_typeCountry);
             }
             else if (_PalletCode.IndexOf(this._Mindicator) != -1)
                 _splittedPalletCode.Add(string.Empty);
