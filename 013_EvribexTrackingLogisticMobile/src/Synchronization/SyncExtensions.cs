@@ -66,18 +66,6 @@ namespace Evribex.Tracking.Logistic.Mobile.Synchronization
                         waiting.Remove(completed);
                     }
                 }
-                // After the main loop waiting is always empty, because the loop only ends once the
-                // sequence is exhausted and every task has been removed.
-                try
-                {
-                    if (waiting.Any())
-                        await Task.WhenAll(waiting);
-                }
-                catch (AggregateException ex)
-                {
-                    exes.Add(ex);
-                }
-
                 if (exes.Any())
                 {
                     // Faults are swallowed unless one of them has a CriticalStepException at its
