@@ -269,8 +269,6 @@ namespace Evribex.Tracking.Logistic.Mobile
         private async void DoSendFullFeedback()
         {
             DeviceDisplay.KeepScreenOn = true;
-            // The full report button passes fastReport: true and the plain feedback button passes
-            // false.
             await this.crashDumpService.SendCrashDump(includeDatabases: true);
             DeviceDisplay.KeepScreenOn = false;
         }
