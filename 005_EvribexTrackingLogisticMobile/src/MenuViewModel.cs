@@ -1124,9 +1124,11 @@ namespace Evribex.Tracking.Logistic.Mobile
         public async Task PerformMigrationStep()
         {
             // A missing "RealmPostMigration" record parses as 0, so a fresh or reset database runs
-            // every step in order. Each step writes its own number only on success, so a failed
-            // step is tried again on the next call.
-            _ = int.TryParse(AppContext.Realm.Find<RApplicationData>("RealmPostMigration")?.Value ?? "0", out var migrationVersion);
+            // every step in order. Each step writes its own number only on success, and a step
+            // runs only when the one before it has written its number, so a failed step is tried
+            // again on the next call.
+            int StoredVersion() => int.TryParse(AppContext.Realm.Find<RApplicationData>("RealmPostMigration")?.Value ?? "0", out var stored) ? stored : 0;
+            var migrationVersion = StoredVersion();
 
             //Migration to version 15, all documents are keep during migration
             if (!migrationRunning && migrationVersion < 15)
@@ -1135,37 +1137,37 @@ namespace Evribex.Tracking.Logistic.Mobile
             }
 
             //Migration to version 19, all documents are keep during migration
-            if (!migrationRunning && migrationVersion < 19)
+            if (!migrationRunning && migrationVersion < 19 && StoredVersion() >= 15)
             {
                 await PerformMigrationStep19();
             }
 
             //Migration to version 22
-            if (!migrationRunning && migrationVersion < 22)
+            if (!migrationRunning && migrationVersion < 22 && StoredVersion() >= 19)
             {
                 await PerformMigrationStep22();
             }
 
             //Migration to version 23
-            if (!migrationRunning && migrationVersion < 23)
+            if (!migrationRunning && migrationVersion < 23 && StoredVersion() >= 22)
             {
                 await PerformMigrationStep23();
             }
 
             //Migration to version 24
-            if (!migrationRunning && migrationVersion < 24)
+            if (!migrationRunning && migrationVersion < 24 && StoredVersion() >= 23)
             {
                 await PerformMigrationStep24();
             }
 
             //Migration to version 26
-            if (!migrationRunning && migrationVersion < 26)
+            if (!migrationRunning && migrationVersion < 26 && StoredVersion() >= 24)
             {
                 await PerformMigrationStep26();
             }
 
             //Migration to version 27
-            if (!migrationRunning && migrationVersion < 27)
+            if (!migrationRunning && migrationVersion < 27 && StoredVersion() >= 26)
             {
                 await PerformMigrationStep27();
             }
@@ -1247,7 +1249,7 @@ namespace Evribex.Tracking.Logistic.Mobile
                     foreach (var docToUpdate in AppContext.Realm.All<RDocument>().Where(d => !d.IsSynchronized))
                     {
                         // Check if document number is compliant with API
-                        var matchCompliant = Regex.Match(docToUpdate.DocumentNumber , @"^[/A-Za-z0-9_ ()-]*$" );
+                        var matchCompliant = Regex.Match(docToUpdate.DocumentNumber ?? string.Empty, @"^[/A-Za-z0-9_ ()-]*$" );
                         if (!matchCompliant.Success)
                         {
                             // Each run of characters the API does not allow becomes a single "-".

@@ -2,6 +2,9 @@ using System;
 using System.IO;
 using Evribex.AndroidHost;
 using Evribex.Tests.Mobile;
+using Evribex.Tracking.Logistic.Mobile;
+using Evribex.Tracking.Logistic.Mobile.Model;
+using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace Evribex.Tests.App
@@ -73,6 +76,27 @@ namespace Evribex.Tests.App
             Assert.Contains("- Scan in", menu);
 
             Assert.StartsWith("=== MenuView", Start().Screen());
+        }
+
+        [Fact]
+        public void AMigrationStepThatFailsIsTriedAgainBeforeTheLaterOnes()
+        {
+            StartEnrolled();
+            using (var realm = Device.Services.GetRequiredService<RealmGate>().GetInstance())
+            {
+                realm.Write(() =>
+                {
+                    realm.Add(new RApplicationData { Key = "RealmPostMigration", Value = "15", KeepOnUnregister = true }, true);
+                    // Step 19 patches unsent document numbers, a missing one among them; step 22 cannot read this date.
+                    realm.Add(new RDocument { DocumentType = "Invoice" });
+                    realm.Add(new RDocument { DocumentType = "DeliveryNote", DocumentNumber = "DN#1" }).Properties.Add(new RProperty { Name = "ExpectedDeliveryDate", Value = "soon" });
+                });
+            }
+
+            Assert.StartsWith("=== MenuView", Start().Screen());
+
+            using var migrated = Device.Services.GetRequiredService<RealmGate>().GetInstance();
+            Assert.Equal("19", migrated.Find<RApplicationData>("RealmPostMigration").Value);
         }
     }
 }
