@@ -198,9 +198,9 @@ public partial class ResolverEngine : IResolverEngine, IDisposable
                 foreach (var c in result.ItemCodes)
                 {
                     // The nested codes go back through the public overload. That rebuilds the
-                    // settings with pallet mode and strips special characters again for every
-                    // code.
-                    var r = await ResolveCode(c, mode, resolverSettings, productCode);
+                    // settings in the same aggregation mode and strips special characters again
+                    // for every code.
+                    var r = await ResolveCode(c, mode, resolverSettings.AggregationScanMode, resolverSettings, productCode);
                     if (r != null)
                         itemList.AddRange(r.Items);
                 }
