@@ -67,11 +67,11 @@ public abstract partial class BaseRealmGate : IHostedService
         return GetInstance(this.GetEncryptionKeyVersion()) ?? throw new Exception("Database cannot be recreated!");
     }
 
-    private T HandleOpenRealmExceptions<T>(Func<T> func, T fallback, int? version)
+    private async Task<T> HandleOpenRealmExceptions<T>(Func<Task<T>> func, T fallback, int? version)
     {
         try
         {
-            return func();
+            return await func();
         }
         catch (RealmMismatchedConfigException ex) when (ex.Message.Contains("already opened with a different encryption key"))
         {
@@ -81,7 +81,8 @@ public abstract partial class BaseRealmGate : IHostedService
         catch (RealmFileAccessErrorException ex)
         {
             logger.LogWarning(ex, "A RealmFileAccessErrorException occurred (async). KeyVersion: {version}.", version);
-            //the file is busy - we are locking it too often
+            //the file is busy - we are locking it too often; no other key can open it, and it must not be recreated
+            throw;
         }
         catch (RealmException ex) when (ex.Message.Contains("Decryption failed"))
         {
@@ -108,8 +109,8 @@ public abstract partial class BaseRealmGate : IHostedService
             byte[] key = this.GetEncryptionKey(version);
             Realm realm = Realms.Realm.GetInstance(this.GetRealmConfiguration(dbPath, key));
             knownKeyVersions[dbPath] = version;
-            return this.OpeningCeremony(realm);
-        }, null , version);
+            return Task.FromResult(this.OpeningCeremony(realm));
+        }, null , version).GetAwaiter().GetResult();
     }
 #nullable enable
     private Task<Realm?> GetInstanceAsync(int version, string? dbPath = null)
@@ -122,7 +123,7 @@ public abstract partial class BaseRealmGate : IHostedService
             Realm realm = await Realms.Realm.GetInstanceAsync(GetRealmConfiguration(dbPath, key)).UnwrapAggregateExceptions();
             knownKeyVersions[dbPath] = version;
             return OpeningCeremony(realm);
-        }, Task.FromResult<Realm?>(null), version);
+        }, null, version);
     }
 #nullable disable
     public async Task<Realm> GetInstanceAsync()

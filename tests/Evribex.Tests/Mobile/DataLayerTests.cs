@@ -59,6 +59,19 @@ namespace Evribex.Tests.Mobile
         }
 
         [Fact]
+        public async System.Threading.Tasks.Task ADatabaseWrittenWithTheDeviceKeyIsOpenedWithThatKey()
+        {
+            var gate = NewGate();
+            using (var old = Realm.GetInstance(gate.GetRealmConfiguration(Storage.GetRealmPath(), BaseRealmGate.GetEncryptionKey(new TestDevice()))))
+            {
+                old.Write(() => old.Add(new RApplicationData { Key = "Kept", Value = "1" }));
+            }
+
+            using var realm = await gate.GetInstanceAsync();
+            Assert.Equal("1", realm.Find<RApplicationData>("Kept").Value);
+        }
+
+        [Fact]
         public async System.Threading.Tasks.Task AnUnregisterThatKeepsAnInvoiceOnTheVirtualRouteKeepsBoth()
         {
             var gate = NewGate();
@@ -120,6 +133,13 @@ namespace Evribex.Tests.Mobile
             {
                 realm.Add(new REventTypeDescriptor { EventTypeId = 1, Name = "Commissioning", CanBeFlagged = false });
                 var document = realm.Add(new RDocument { DocumentType = "BriveriaDocument" });
+                // A limited run takes 250 events; events of a type that is kept do not count.
+                foreach (var i in Enumerable.Range(0, 250))
+                {
+                    realm.Add(new REvent { EventUid = $"kept{i}", EventType = "Receipt", EventDateTimeUtc = DateTimeOffset.UtcNow.AddDays(-20), SyncState = SyncState.Synchronized, Document = document });
+                }
+
+                realm.Add(new REvent { EventUid = "unsentDestruction", EventType = "Destruction", EventDateTimeUtc = DateTimeOffset.UtcNow.AddDays(-90) });
                 foreach (var (uid, days, state) in new[] { ("old", -20, SyncState.Synchronized), ("new", -1, SyncState.Synchronized), ("unsent", -20, SyncState.LocallyTracked) })
                 {
                     realm.Add(new REvent { EventUid = uid, EventType = "Commissioning", EventDateTimeUtc = DateTimeOffset.UtcNow.AddDays(days), SyncState = state, Document = document });
@@ -132,7 +152,7 @@ namespace Evribex.Tests.Mobile
             // The app runs the clean-up from a screen, on the main thread that the context's realm belongs to.
             await Xamarin.Forms.Device.InvokeOnMainThreadAsync(() => cleanUp.CleanUpData(UserDialogs.Instance.Progress(new ProgressDialogConfig())));
 
-            Assert.Equal(new[] { "new", "unsent" }, realm.All<REvent>().ToList().Select(e => e.EventUid).OrderBy(u => u));
+            Assert.Equal(new[] { "new", "unsent", "unsentDestruction" }, realm.All<REvent>().ToList().Select(e => e.EventUid).Where(u => !u.StartsWith("kept")).OrderBy(u => u));
             Assert.NotNull(realm.Find<RApplicationData>("LastDbCleanUpResult"));
         }
 

@@ -206,19 +206,12 @@ namespace Evribex.Tracking.Logistic.Mobile
 			var toDeleteEvents = r.All<REvent>().Filter("Document.DocumentType == 'BriveriaDocument'")
                                                 .Where(e => e.SyncState == (int)DocumentSynchronizationStatus.Synchronized);
 
-			if (!fullCleanup)
-			{
-				// Without fullCleanUp at most numberEventToDelete (250) events are queried per
-				// run; the type and shipment filters apply after the limit, so fewer may be
-				// deleted.
-				toDeleteEvents = toDeleteEvents.Filter($"EventDateTimeUtc < $0 LIMIT({numberEventToDelete})", baselineDate);
-			}
-			else
-			{
-				toDeleteEvents = toDeleteEvents.Filter("EventDateTimeUtc < $0", baselineDate);
-			}
+			toDeleteEvents = toDeleteEvents.Filter("EventDateTimeUtc < $0", baselineDate);
 
-			var eventUids = toDeleteEvents.ToListHackP1().Where(e => eventTypesToDelete.Contains(e.EventType) && !daRelatedEvents.Contains(e.EventUid)).Select(e => e.EventUid).ToList(); 
+			// Without fullCleanUp at most numberEventToDelete (250) events are deleted per run; the
+			// limit applies after the type and shipment filters, so kept events do not hold it up.
+			var eventUids = toDeleteEvents.ToListHackP1().Where(e => eventTypesToDelete.Contains(e.EventType) && !daRelatedEvents.Contains(e.EventUid)).Select(e => e.EventUid)
+				.Take(fullCleanup ? int.MaxValue : numberEventToDelete).ToList(); 
 
 			logger.LogDebug("CleanUpExpiredTrackedData event queries done");
 			if (Cancelled)
@@ -308,12 +301,13 @@ namespace Evribex.Tracking.Logistic.Mobile
 			var eventDocUids = expiredDocs.ToListHackP1().Select(d => d.DocumentUid);
 			logger.LogDebug("CleanUpExpiredTransactionalData query executed");
 			var totalToDelete = eventDocUids.Count();
-			// Destruction, Stolen, Burn and Seizure events past the baseline are removed in one
-			// transaction with no sync-state check and no limit, before the document batches, and
-			// are not counted in the result.
+			// Synchronized Destruction, Stolen, Burn and Seizure events past the baseline are removed
+			// in one transaction with no limit, before the document batches, and are not counted in
+			// the result.
 			r.Write(() =>
 			{
-                foreach (var expiredEvent in r.All<REvent>().Where(e => (e.EventType == "Destruction" || e.EventType == "Stolen" || e.EventType == "Burn" || e.EventType == "Seizure") && e.EventDateTimeUtc < baselineDate).ToList())
+                foreach (var expiredEvent in r.All<REvent>().Where(e => (e.EventType == "Destruction" || e.EventType == "Stolen" || e.EventType == "Burn" || e.EventType == "Seizure") && e.EventDateTimeUtc < baselineDate
+                             && e.SyncState == (int)DocumentSynchronizationStatus.Synchronized).ToList())
 				{					
 					if (expiredEvent.Document != null)
 					{
