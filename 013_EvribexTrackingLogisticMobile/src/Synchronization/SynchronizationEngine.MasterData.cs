@@ -22,7 +22,9 @@ namespace Evribex.Tracking.Logistic.Mobile.Synchronization
                 // every pull relies on that one row.
                 device = realm.All<RDevice>().Single();
                 // Only code formats changed since the last stored date are requested, so an empty
-                // answer means nothing new and the date stays unchanged.
+                // answer means nothing new and the date stays unchanged. The next date is the time
+                // of this request, so a change made while it runs is asked for again.
+                var requestDate = DateTimeOffset.UtcNow;
                 receivedData = await facade.GetCodeFormats(device.LastCodeFormatDate);
                 if (receivedData == null || !receivedData.Any())
                 {
@@ -55,7 +57,7 @@ namespace Evribex.Tracking.Logistic.Mobile.Synchronization
                     context.SynchronizationResult.AppendToSummary(string.Format(Properties.Resources.Synchronization_SummaryPackCodeFormatsNewIn, receivedData.Count));
                     // The sync date is set inside the same transaction, so it only advances when
                     // the upserts commit too.
-                    device.LastCodeFormatDate = DateTimeOffset.UtcNow;
+                    device.LastCodeFormatDate = requestDate;
 
                     tran.Commit();
                 }

@@ -42,50 +42,53 @@ namespace Evribex.Tracking.Logistic.Mobile.Synchronization
                     && !e.EventPreparation);
 
       // One write transaction covers every push below, so the SyncState = 1 and IsSynchronized
-      // marks stay pending until the single Commit after the last message. If anything throws
-      // before the commit, the disposed transaction discards all of them, including the marks for
-      // messages the back end already accepted.
+      // marks stay pending until the single Commit after the last message. The commit runs even
+      // when a later push throws, so the messages the back end already accepted are not sent again.
       using var trans = await realm.BeginWriteExAsync();
-      
-      var objectEvents = await EventSyncMapper.MapTrackingEventsIntoMessages(realm, trackingEvents, logger);
-      IEnumerable<ScanEvent> objectEventsForSynchro = objectEvents.Cast<ScanEvent>();
-
-      var aggregationEvents = await EventSyncMapper.MapAggregationEventsIntoMessages(realm, GetAggregationEvents(realm), logger);
-
-      // Scan and aggregation messages are merged and sent in event date order, so the back end
-      // sees them in the order they happened. Messages whose Event is null are dropped here,
-      // before the Push methods reach their null check.
-      var allEventsOrderedByDateTime = objectEventsForSynchro.Concat(aggregationEvents)
-                                                  .Where(se => se.Event != null)
-                                                  .OrderBy(se => se.Event.EventDateTime).ToList();
-
-      // Only AggregationEvent and ObjectEvent are dispatched. Any other ScanEvent subtype is
-      // skipped without being counted or marked.
-      foreach (var message in allEventsOrderedByDateTime)
+      try
       {
-        switch (message)
+        var objectEvents = await EventSyncMapper.MapTrackingEventsIntoMessages(realm, trackingEvents, logger);
+        IEnumerable<ScanEvent> objectEventsForSynchro = objectEvents.Cast<ScanEvent>();
+
+        var aggregationEvents = await EventSyncMapper.MapAggregationEventsIntoMessages(realm, GetAggregationEvents(realm), logger);
+
+        // Scan and aggregation messages are merged and sent in event date order, so the back end
+        // sees them in the order they happened. Messages whose Event is null are dropped here,
+        // before the Push methods reach their null check.
+        var allEventsOrderedByDateTime = objectEventsForSynchro.Concat(aggregationEvents)
+                                                    .Where(se => se.Event != null)
+                                                    .OrderBy(se => se.Event.EventDateTime).ToList();
+
+        // Only AggregationEvent and ObjectEvent are dispatched. Any other ScanEvent subtype is
+        // skipped without being counted or marked.
+        foreach (var message in allEventsOrderedByDateTime)
         {
-          case AggregationEvent eventTransmission:
-            await PushAggregationEvent(eventTransmission, resultTracking);
-            break;
-          case ObjectEvent objectEvent:
-            await PushTrackingEvent(trackingEvents, objectEvent, resultTracking);
-            break;
+          switch (message)
+          {
+            case AggregationEvent eventTransmission:
+              await PushAggregationEvent(eventTransmission, resultTracking);
+              break;
+            case ObjectEvent objectEvent:
+              await PushTrackingEvent(trackingEvents, objectEvent, resultTracking);
+              break;
+          }
+        }
+
+        // Generic events are sent after all dated scan and aggregation events and are not merged
+        // into the date ordering.
+        var genericEvents = EventSyncMapper.MapGenericEventsIntoMessages(realm, GetGenericEvents(realm));
+        // Single throws unless exactly one device row exists, which aborts the step after the
+        // commit of the marks made so far.
+        var device = realm.All<RDevice>().Single();
+        foreach (var message in genericEvents)
+        {
+          await PushGenericEvent(message, resultTracking, device.TrackingLocation.Code);
         }
       }
-
-      // Generic events are sent after all dated scan and aggregation events and are not merged
-      // into the date ordering.
-      var genericEvents = EventSyncMapper.MapGenericEventsIntoMessages(realm, GetGenericEvents(realm));
-      // Single throws unless exactly one device row exists, which aborts the step before the
-      // commit.
-      var device = realm.All<RDevice>().Single();
-      foreach (var message in genericEvents)
+      finally
       {
-        await PushGenericEvent(message, resultTracking, device.TrackingLocation.Code);
+        trans.Commit();
       }
-
-      trans.Commit(); ;
 
       // The success summary lists one line per event type, giving its item count and message
       // count.

@@ -102,6 +102,12 @@ namespace Evribex.Tests.Mobile
                         Document = new RDocument { DocumentType = "BriveriaDocument", DocumentNumber = "D1", SystemCode = "BRIVERIA" }
                     });
                     evt.Items.Add(new RItem { ItemCode = "010950600013435221ABC123", ItemTypeId = (byte)ItemType.Gtin2DTrackedItem, ProductCode = "P1" });
+                    // A later message that the server does not take ends the push.
+                    realm.Add(new REvent
+                    {
+                        EventUid = "E2", EventType = "Disaggregation", Finalized = true, EventDateTimeUtc = System.DateTimeOffset.UtcNow.AddMinutes(1),
+                        Document = new RDocument { DocumentType = "BriveriaDocument", DocumentNumber = "D2", SystemCode = "BRIVERIA" }
+                    }).Items.Add(new RItem { ItemCode = "106141411234567897", ItemTypeId = (byte)ItemType.GSCode });
                     realm.Add(new RItemTypeDescriptor { ItemTypeId = (byte)ItemType.Sgtin, Name = "SGTINItems" });
                 });
             }
@@ -113,6 +119,7 @@ namespace Evribex.Tests.Mobile
 
             using var after = gate.GetInstance();
             Assert.Equal(1, after.Find<REvent>("E1").SyncState);
+            Assert.Equal(0, after.Find<REvent>("E2").SyncState);
             Assert.Contains("010950600013435221ABC123", server.Bodies[storeEvent]);
             // An SGTIN is sent with the product it was resolved to.
             Assert.Contains("\"productCode\":\"P1\"", server.Bodies[storeEvent]);
