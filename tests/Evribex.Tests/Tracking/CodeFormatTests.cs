@@ -47,6 +47,7 @@ namespace Evribex.Tests.Tracking
             Assert.True(EvribexPrdUrn.TryParse("urn:evribex:id:prd:gtin:bv:04012345678901.07", out var bv));
             Assert.Equal("04012345678901", bv.GetGtin());
             Assert.Equal("07", bv.GetBarcodeVariant());
+            Assert.Equal("urn:evribex:id:prd:gtin:bv:04012345678901.07", bv.ToString());
 
             Assert.True(EvribexPrdUrn.TryParse("urn:evribex:id:prd:msku:M-1", out var msku));
             Assert.Equal("M-1", msku.GetMSku());

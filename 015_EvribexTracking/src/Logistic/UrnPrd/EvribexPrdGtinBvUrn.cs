@@ -2,8 +2,7 @@ namespace Evribex.Tracking.Logistic.UrnPrd;
 
 /// <summary>
 /// GTIN plus barcode variant URN, for example gtin 123 and bv 01 give
-/// urn:evribex:id:prd::gtin:bv:123:01. The text has an empty segment after "prd", which the other
-/// product URNs do not.
+/// urn:evribex:id:prd:gtin:bv:123.01, the form that TryParse reads back.
 /// </summary>
 public class EvribexPrdGtinBvUrn : EvribexPrdUrn<EvribexPrdGtinBvUrn>, IGtinBvUrn
 {
@@ -16,5 +15,5 @@ public class EvribexPrdGtinBvUrn : EvribexPrdUrn<EvribexPrdGtinBvUrn>, IGtinBvUr
     public string Gtin { get; init; }
     public string BarcodeVariant { get; init; }
 
-    public override string ToString() => $"urn:evribex:id:prd::gtin:bv:{NamespaceSpecificString.Escape(Gtin)}:{NamespaceSpecificString.Escape(BarcodeVariant)}";
+    public override string ToString() => $"urn:evribex:id:prd:gtin:bv:{NamespaceSpecificString.Escape(Gtin)}.{NamespaceSpecificString.Escape(BarcodeVariant)}";
 }
