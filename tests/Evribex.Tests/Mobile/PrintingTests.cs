@@ -30,6 +30,19 @@ namespace Evribex.Tests.Mobile
         }
 
         [Fact]
+        public void APrinterAddedOverAnUnreadableSettingsFileLeavesThatFileAside()
+        {
+            var settings = new PrinterSettingsService(Storage, null);
+            var file = Path.Combine(Storage.GetConfigFolderPath(), "printersettings.config");
+            File.WriteAllText(file, "[{\"Name\":\"Truck\"");
+
+            Assert.True(settings.AddPrinter(new TcpPrinter { Name = "Dock", Address = "127.0.0.1", Port = 6101 }));
+
+            Assert.Equal("Dock", settings.Printers.Single().Name);
+            Assert.Contains(Directory.EnumerateFiles(Storage.GetConfigFolderPath()), f => File.ReadAllText(f) == "[{\"Name\":\"Truck\"");
+        }
+
+        [Fact]
         public async Task PrintingWithoutAPrinterSaysNoPrinterIsSelected()
         {
             var result = await new AndroidPrinterManager(NullLogger<AndroidPrinterManager>.Instance, null).PrintLabel(null, "^XA^XZ", new List<LabelProperty>());

@@ -17,7 +17,8 @@ namespace Evribex.Tracking.Logistic.Mobile.Framework.Application.Printer
 
         /// <summary>
         /// Reads the file again on every access, so each caller gets its own list, and changes only
-        /// persist once written back. Any read or parse error yields an empty list.
+        /// persist once written back. Any read or parse error yields an empty list; a file that
+        /// cannot be read is moved aside first, so that saving a printer does not overwrite it.
         /// </summary>
         public List<IPrinter> Printers
         {
@@ -47,6 +48,8 @@ namespace Evribex.Tracking.Logistic.Mobile.Framework.Application.Printer
                 }
                 catch
                 {
+                    if (File.Exists(_printerSettingsPath))
+                        File.Move(_printerSettingsPath, $"{_printerSettingsPath}.{DateTime.UtcNow:yyyyMMddHHmmss}", true);
                     return new List<IPrinter>();
                 }
             }
