@@ -132,9 +132,10 @@ namespace Evribex.Tracking.Logistic.Mobile
                         RecordDate = i.RecordDate
                     })
                     .ToList();
-                // This assumes the related document has at least one local event. An empty
-                // LocalEvents gives a null from FirstOrDefault and throws on .Id.
-                StoreDeleteItems(handlingUnitsAssigned.LocalEvents.FirstOrDefault().Id, handlingUnitDocItems);
+                // A related document without a local event has nowhere to take the items.
+                var handlingUnitsEvent = handlingUnitsAssigned.LocalEvents?.FirstOrDefault();
+                if (handlingUnitsEvent != null)
+                    StoreDeleteItems(handlingUnitsEvent.Id, handlingUnitDocItems);
                 // An AssignTransportUnit related document takes precedence, so the
                 // quantity-document branch below is never reached for the same event.
                 return;
@@ -163,7 +164,9 @@ namespace Evribex.Tracking.Logistic.Mobile
                         RecordDate = i.RecordDate
                     })
                     .ToList();
-                StoreDeleteItems(otherRelatedDocument.LocalEvents.FirstOrDefault().Id, deliverItems);
+                var otherRelatedEvent = otherRelatedDocument.LocalEvents?.FirstOrDefault();
+                if (otherRelatedEvent != null)
+                    StoreDeleteItems(otherRelatedEvent.Id, deliverItems);
             }
         }
 
