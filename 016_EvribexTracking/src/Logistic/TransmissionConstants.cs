@@ -45,12 +45,11 @@ public static class TransmissionConstants
     public static readonly string[] InvoiceCurrencyKeys = ["invoice_currency"];
 
     /// <summary>
-    /// Payment type, amount and currency reuse the invoice key spellings as written, so one
-    /// property key can feed both an invoice field and a payment field.
+    /// Payment type, amount and currency have their own keys, in the long form of the payer's.
     /// </summary>
-    public static readonly string[] PaymentTypeKeys = ["invoice_seller", "invoiceseller", "seller"];
-    public static readonly string[] PaymentAmountKeys = ["invoice_buyer2", "invoice_buyer", "invoicebuyer"];
-    public static readonly string[] PaymentCurrencyKeys = ["invoice_net"];
+    public static readonly string[] PaymentTypeKeys = ["payment_type"];
+    public static readonly string[] PaymentAmountKeys = ["payment_amount"];
+    public static readonly string[] PaymentCurrencyKeys = ["payment_currency"];
     /// <summary>
     /// Payer and recipient have their own keys, each in a long and a short form.
     /// </summary>
