@@ -151,23 +151,30 @@ namespace Evribex.Library.Mobile.Scanner.Honeywell.Droid
         /// Does nothing unless the device is connected. A failed close is reported as non-fatal and
         /// OnDisconnected is still raised afterwards.
         /// </summary>
-        public async void Disconnect()
+        public async Task Disconnect()
         {
             if (!isConnected)
                 return;
 
             if (barcodeReader != null && barcodeReader.IsReaderOpened)
             {
-                var res = await barcodeReader.CloseAsync();
-                if (res.Code != BarcodeReader.Result.Codes.SUCCESS)
+                try
                 {
-                    OnError?.Invoke(this, $"HoneywellDevice.Disconnect failed, Code: {res.Code} Message: {res.Message}", false);
+                    var res = await barcodeReader.CloseAsync();
+                    if (res.Code != BarcodeReader.Result.Codes.SUCCESS)
+                    {
+                        OnError?.Invoke(this, $"HoneywellDevice.Disconnect failed, Code: {res.Code} Message: {res.Message}", false);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    OnError?.Invoke(this, $"HoneywellDevice.Disconnect failed, Message: {ex.Message}", false);
                 }
             }
 
             OnDisconnected?.Invoke(this, null);
-            // The flag is cleared only after the awaited close, so Release, which does not wait
-            // for this, may run Dispose before CloseAsync finishes.
+            // The flag is cleared only after the awaited close; Release waits for it before it
+            // disposes the reader.
             isConnected = false;
         }
 
@@ -185,13 +192,11 @@ namespace Evribex.Library.Mobile.Scanner.Honeywell.Droid
         }
 
         /// <summary>
-        /// Disconnect is not awaited. Release raises OnDisconnected and clears the flag itself, so
-        /// subscribers can get OnDisconnected twice.
+        /// The reader is disposed once Disconnect, which raises OnDisconnected, has closed it.
         /// </summary>
-        public void Release()
+        public async void Release()
         {
-            Disconnect();
-            OnDisconnected?.Invoke(this, null);
+            await Disconnect();
             isConnected = false;
             barcodeReader?.Dispose();
             barcodeReader = null;
@@ -409,9 +414,8 @@ namespace Evribex.Library.Mobile.Scanner.Honeywell.Droid
             properties.Add(barcodeReader.SettingKeys.DecodeWindowLeft, 50);
             properties.Add(barcodeReader.SettingKeys.DecodeWindowRight, 50);
 
-            // Sent in seconds as stored, not in the milliseconds that GetContinuousScanTimeout
-            // returns.
-            properties.Add(barcodeReader.SettingKeys.TriggerTimeout, continuousScanTimeout);
+            // The reader takes the timeout in milliseconds, as GetContinuousScanTimeout returns it.
+            properties.Add(barcodeReader.SettingKeys.TriggerTimeout, GetContinuousScanTimeout());
 
             BarcodeReader.Result result = await barcodeReader.SetAsync(properties);
             if (result.Code != BarcodeReader.Result.Codes.SUCCESS)

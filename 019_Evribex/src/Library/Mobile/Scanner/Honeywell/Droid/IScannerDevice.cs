@@ -24,7 +24,7 @@ namespace Evribex.Library.Mobile.Scanner.Honeywell.Droid
 
         void InitDevice();
         Task Connect();
-        void Disconnect();
+        Task Disconnect();
         Task SetSymbologiesTypeEnabled(Dictionary<CodeType, bool> symbologies, bool enabled);
         Task SetSymbologyTypeEnabled(CodeType symbology, bool enabled);
         Task DisableAllSymbologies();
