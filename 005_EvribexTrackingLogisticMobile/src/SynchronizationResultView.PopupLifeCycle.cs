@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Evribex.Tracking.Logistic.Mobile
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SynchronizationResultView : BaseContentPage
 	{
         protected override void OnAppearing()
