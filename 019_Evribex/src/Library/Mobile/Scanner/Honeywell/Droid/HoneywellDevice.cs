@@ -197,7 +197,6 @@ namespace Evribex.Library.Mobile.Scanner.Honeywell.Droid
         public async void Release()
         {
             await Disconnect();
-            isConnected = false;
             barcodeReader?.Dispose();
             barcodeReader = null;
         }
